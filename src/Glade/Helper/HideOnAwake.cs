@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Glade.Helper
+{
+    public class HideOnAwake : MonoBehaviour
+    {
+        void Awake()
+        {
+            Destroy(gameObject);
+        }
+    }
+}

@@ -1,0 +1,268 @@
+using UnityEngine;
+namespace Glade.Map
+{
+    /// <summary>
+    /// Per-cell wall state inside a chunk. It records which wall tile covers the cell and swaps
+    /// that tile's prefab based on its four neighbours.
+    /// </summary>
+    public class WallMaskTile : Tile
+    {
+        public EdgeDirection wallDirection;
+        public Tile wallTile;
+        public WallMaskTile[] soroundingTiles;
+        public float[] currentArea;
+        public int isWall
+        {
+            get { 
+                if(wallTile == null)
+                {
+                    return 0; 
+                }
+                        int wallstate = 1;
+               return wallstate;
+            }
+        }
+
+        const int top = 0;
+        const int right = 1;
+        const int bot = 2;
+        const int left = 3;
+
+        public bool fulllySetup;
+
+        public WallMaskTile(int x, int y, int z, Chunk chunk) : base(x,y,z,chunk)
+        {
+            fulllySetup = false;
+        }
+        /// <summary>
+        /// Five entries for the edge detector in the order top, left, centre, right, bottom. The
+        /// centre is always 0.
+        /// </summary>
+        float[] BuildOriginalAreaFromSoroundedTiles()
+        {
+            float[] area = new float[]
+            {
+                soroundingTiles[top].isWall, soroundingTiles[left].isWall, 0, soroundingTiles[right].isWall, soroundingTiles[bot].isWall
+            };
+            return area;
+            
+        }
+
+        public void BruteForceUpdateEdgesFromSoroundíngTiles()
+        {
+            if (fulllySetup)
+            {
+                UpdateFromSoroundedTiles();
+                return;
+            }
+            else
+                Debug.LogError("NOT SETUP");
+        }
+        /// <summary>
+        /// Replaces the wall's GameObject with the directional prefab or the plain prefab. It keeps
+        /// the same offset as Tile.Render and parents the result to this chunk.
+        /// </summary>
+        public void UpdateFromSoroundedTiles()
+        {
+            if (wallTile == null)
+            {
+                return;
+            }
+
+            TileAssetWall assetWall = wallTile.tileAsset as TileAssetWall;
+
+            if (!assetWall.HasDirectionPrefabs)
+            {
+                return;
+            }
+
+            this.currentArea = BuildOriginalAreaFromSoroundedTiles();
+
+
+            EdgeDetectionHelper.EdgeHit hit = chunk.map.edgeDetectionHelper.detectEdge(currentArea);
+
+            GameObject detectedEdge = null;
+            if (hit.hit)
+            {
+                detectedEdge = GameObject.Instantiate(assetWall.getDirectionPrefab(hit.direction));
+            }
+            else
+            {
+                detectedEdge = GameObject.Instantiate(assetWall.prefab);
+            }
+            GameObject.Destroy(this.wallTile.gameObject);
+            
+            var worldScripts = detectedEdge.GetComponents<TileWorld>();
+            if (worldScripts != null)
+            {
+                foreach (TileWorld worldScript in worldScripts)
+                {
+                    worldScript.SetTile(this.wallTile);
+                }
+            }
+
+            float assetOffsetX = (this.wallTile.GetCenter().x * 2f - (this.wallTile.tileAsset.colliderBlock.x)) * 0.5f;
+            float assetOffsetY = this.wallTile.GetCenter().y- this.wallTile.tileAsset.colliderBlock.y / 2;
+            detectedEdge.transform.position = new Vector3(wallTile.x - (assetOffsetX), y, wallTile.chunk.GetWorldZForLayer(wallTile.z));
+            detectedEdge.transform.SetParent(this.chunk.container, false);
+            this.wallTile.gameObject = detectedEdge;
+        }
+
+        /// <summary>
+        /// Links the four neighbours. Neighbours past a chunk edge are looked up through world
+        /// coordinates. The first unloaded neighbour returns an overlap task, and fulllySetup stays
+        /// false until all four are linked.
+        /// </summary>
+        public override Chunk.ChunkOverlapTask trySetupAffectedTiles()
+        {
+            fulllySetup = false;
+            soroundingTiles = new WallMaskTile[4];
+            if (this.y +1 < Chunk.size)
+            {
+                soroundingTiles[top] = this.chunk.wallMask[x, y + 1];
+            }
+            else
+            {
+                WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x, (int)this.worldPosition.y + 1));
+                if (wall != null)
+                {
+                    soroundingTiles[top] = wall;
+                }
+                else
+                {
+                    return new Chunk.ChunkOverlapTask(this, chunk.x, chunk.y + 1);
+                }
+            }
+
+            if (x + 1 < Chunk.size)
+            {
+                soroundingTiles[right] = this.chunk.wallMask[x + 1, y];
+            }
+            else
+            {
+                WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x + 1, (int)this.worldPosition.y));
+                if (wall != null)
+                {
+                    soroundingTiles[right] = wall;
+                }
+                else
+                {
+                    return new Chunk.ChunkOverlapTask(this, chunk.x + 1, chunk.y);
+                }
+            }
+
+            if (this.y - 1 >= 0)
+            {
+                soroundingTiles[bot] = this.chunk.wallMask[x, y - 1];
+            }
+            else
+            {
+                WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x, (int)this.worldPosition.y - 1));
+                if (wall != null)
+                {
+                    soroundingTiles[bot] = wall;
+                }
+                else
+                {
+                    return new Chunk.ChunkOverlapTask(this, chunk.x, chunk.y - 1);
+                }
+            }
+
+            if (this.x - 1 >= 0)
+            {
+                soroundingTiles[left] = this.chunk.wallMask[x - 1, y];
+            }
+            else
+            {
+                WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x - 1, (int)this.worldPosition.y));
+                if (wall != null)
+                {
+                    soroundingTiles[left] = wall;
+                }
+                else
+                {
+                    return new Chunk.ChunkOverlapTask(this, chunk.x - 1, chunk.y);
+                }
+            }
+
+            fulllySetup = true;
+            UpdateFromSoroundedTiles();
+            return null;
+        }
+
+        /// <summary>
+        /// When linked, refreshes the four neighbours and then itself, because one wall changes the
+        /// pieces around it.
+        /// </summary>
+        public void RegisterTile(Tile tile, bool updateSoroundingEdges = true)
+        {
+            this.wallTile = tile;
+            if (updateSoroundingEdges && fulllySetup)
+            {
+                this.soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.BruteForceUpdateEdgesFromSoroundíngTiles();
+            }
+
+        }
+        public void RegisterTileInitially(Tile tile)
+        {
+            //Pure brute force initialization with no cascading updated and from a tile that is not wall!!! 
+            this.wallTile = tile;
+        }
+        public void UnRegisterTile(Tile tile)
+        {
+            //Check if the unregister is from a tileasset that's relevant
+            if (this.wallTile != tile)
+                return;
+
+            this.wallTile = null;
+            if (fulllySetup)
+            {
+                this.soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.BruteForceUpdateEdgesFromSoroundíngTiles();
+            }
+        }
+
+        /// <summary>
+        /// A neighbour chunk went away, so the link is dropped and queued to be rebuilt when that
+        /// chunk returns.
+        /// </summary>
+        public void NotifyMissingNeighbour(Tile missingTile)
+        {
+            this.fulllySetup = false;
+            chunk.overlapTasks.Add(new Chunk.ChunkOverlapTask(this, missingTile.chunk.x, missingTile.chunk.y));
+        }
+        public override void Destroy()
+        {
+            // Only cells on a chunk border have neighbours in another chunk, and those need
+            // notifying.
+            if (soroundingTiles != null)
+            {
+                if (x == Chunk.size - 1 && soroundingTiles[right] != null)
+                {
+                    soroundingTiles[right].NotifyMissingNeighbour(this);
+                }
+                if (y == Chunk.size - 1 && soroundingTiles[top] != null)
+                {
+                    soroundingTiles[top].NotifyMissingNeighbour(this);
+                }
+                if (y == 0 && soroundingTiles[bot] != null)
+                {
+                    soroundingTiles[bot].NotifyMissingNeighbour(this);
+                }
+                if (x == 0 && soroundingTiles[left] != null)
+                {
+                    soroundingTiles[left].NotifyMissingNeighbour(this);
+                }
+            }
+            base.Destroy();
+        }
+
+    }
+}
