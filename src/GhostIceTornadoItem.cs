@@ -1,11 +1,9 @@
 using Glade;
 using Glade.Actors;
-using Glade.Animations;
 using Glade.Cameras;
 using Glade.Items;
 using Glade.Map;
 using UnityEngine;
-using Glade.Manga;
 
 /// <summary>
 /// Every override only defers to ItemAsset; OnAction also always returns true, whatever the base

@@ -1,6 +1,5 @@
 using Glade;
 using Glade.Audio;
-using Glade.Manga;
 using Glade.Items;
 using System.Collections;
 using UnityEngine;

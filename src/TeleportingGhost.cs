@@ -6,7 +6,6 @@ using UnityEngine;
 using Glade.Server;
 using Glade.Actors;
 using Glade.Map;
-using Color = Glade.Manga.Color;
 using Random = UnityEngine.Random;
 
 public class TeleportingGhost : NPC

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Glade.Items.Armor;
 using Glade.Map.Server;
 using Glade.Map;
-using Glade.Network.Packages;
 using Glade.UI;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -7,7 +7,6 @@ using Glade.Actors;
 using Glade.Actors.Server;
 using Glade.Items;
 using Glade.Items.Server;
-using Glade.Network.Packages;
 
 using Glade.UI;
 using Glade.Map.Server;

@@ -3,7 +3,6 @@ using Glade.Actors;
 using Glade.Actors.Client;
 using Glade.Audio;
 using Glade.Client;
-using Glade.Effects;
 using Glade.Map;
 
 namespace Glade.Audio

@@ -1,6 +1,5 @@
 using Glade.Actors.Client;
 using Glade.Client;
-using Glade.Effects;
 using UnityEngine;
 
 namespace Glade.Buffs

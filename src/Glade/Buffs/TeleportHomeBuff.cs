@@ -1,7 +1,6 @@
 using Glade.Actors.Client;
 using Glade.Actors.Server;
 using Glade.Client;
-using Glade.Effects;
 using UnityEngine;
 
 namespace Glade.Buffs

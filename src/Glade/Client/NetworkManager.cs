@@ -251,7 +251,7 @@ public class NetworkManager : ClientBehaviour
     {
         InventoryData iData = message.AsPacket<InventoryData>();
 
-        if (iData.target == InventoryData.Target.Tile)
+        if (iData.target == InventoryUpdate.Target.Tile)
         {
             InventoryTile tile = MapManager.Instance.SetInventoryToTile(iData);
             // The external inventory opens only when the player is still interacting with that
@@ -302,8 +302,8 @@ public class NetworkManager : ClientBehaviour
     {
         InteractData p = message.AsPacket<InteractData>();
 
-        // Tile and Door share one path; other interaction types that are not NPC are ignored.
-        if (p.interactionType == InteractData.InteractionType.Tile || p.interactionType == InteractData.InteractionType.Door)
+        // Chest and Door share one path; other interaction types that are not NPC are ignored.
+        if (p.interactionType == InteractData.InteractionType.Chest || p.interactionType == InteractData.InteractionType.Door)
         {
             //make the tile indicated by the position open
             MapManager.Instance.InteractWithTile(p);

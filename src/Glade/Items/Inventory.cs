@@ -8,9 +8,9 @@ using Glade.Client;
 using Glade.Actors.Client;
 using Glade.Server;
 using Random = UnityEngine.Random;
+using NetworkManager = Glade.Client.NetworkManager;
 using UnityEngine.Analytics;
 using Glade.Actors.Server;
-using Glade.Crafting.Client;
 using Glade.Map;
 using Glade.Actors;
 using Glade.Map.Server;
@@ -51,7 +51,7 @@ public class Inventory
 
     }
 
-    public Inventory(Actor actor, int height, int width, InventorySlot[] p_inventorySlots)
+    public Inventory(Actor actor, int height, int width, InventorySlot[] p_inventorySlots = null)
     {
         this.actor = actor;
         this.height = height;
@@ -131,7 +131,7 @@ public class Inventory
         IsPrivate = false;
     }
 
-    public Inventory(InventoryTile tile, int height, int width, InventorySlot[] p_inventorySlots)
+    public Inventory(InventoryTile tile, int height, int width, InventorySlot[] p_inventorySlots = null)
     {
         this.tile = tile;
         this.height = height;
@@ -445,7 +445,7 @@ public class Inventory
                 if (IsServer)
                 {
                     //get a inventory update to remove item
-                    InventoryUpdate removeItemPacket = InventoryUpdate.RemoveItem(this, ingredient.item, (ingredient.count * count));
+                    InventoryUpdate removeItemPacket = InventoryUpdate.RemoveItem(this, ingredient.item, (ingredient.count * count), -1);
                     removeItemPacket.OperatorId = actor.id;
                     //send inventory update to client for the player
                     plyr.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
@@ -941,7 +941,7 @@ public class Inventory
         Debug.Log("Validating Inventory Update " + inventoryUpdate.target.ToString()) ;
         if (inventoryUpdate.state == InventoryUpdate.State.Add)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Add");
                 var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
@@ -989,7 +989,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Remove)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Remove");
                 var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
@@ -1031,7 +1031,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Replace)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Replace");
                 var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
@@ -1051,7 +1051,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.SplitStack)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating SplitStack");
                 var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
@@ -1088,7 +1088,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.ChangeIndex)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating ChangeIndex");
                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
@@ -1122,7 +1122,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.SwapIndex)
         {
-            if (inventoryUpdate.target == InventoryUpdate.Target.Chest || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Swap Index");
                 var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);

@@ -36,7 +36,7 @@ namespace Glade.Items
             IsServer = NetworkManager.Instance == null;
         }
 
-        public InventoryEquipment(Actor actor, int height, int width, InventorySlot[] p_inventorySlots) : base(actor, height, width, p_inventorySlots)
+        public InventoryEquipment(Actor actor, int height, int width, InventorySlot[] p_inventorySlots = null) : base(actor, height, width, p_inventorySlots)
         {
             this.actor = actor;
             int armorSlotsCount = Enum.GetValues(typeof(ArmorSlot)).Length;
@@ -126,7 +126,7 @@ namespace Glade.Items
             switch (inventoryUpdate.state)
             {
                 case InventoryUpdate.State.Add:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         ItemAsset itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
 
@@ -160,7 +160,7 @@ namespace Glade.Items
                     }
                     break;
                 case InventoryUpdate.State.Remove:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
 
@@ -176,7 +176,7 @@ namespace Glade.Items
                     }
                     break;
                 case InventoryUpdate.State.Replace:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                         if (!IsValidSlotIndex(inventoryUpdate.index))
@@ -194,8 +194,8 @@ namespace Glade.Items
                         return inventoryUpdate;
                     }
                     break;
-                case InventoryUpdate.State.SetAsset:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                case InventoryUpdate.State.ChangeIndex:
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         ItemAsset itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
 
@@ -214,7 +214,7 @@ namespace Glade.Items
                     }
                     break;
                 case InventoryUpdate.State.SwapIndex:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                         var otherItemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId_2);
@@ -237,7 +237,7 @@ namespace Glade.Items
                     }
                     break;
                 case InventoryUpdate.State.SplitStack:
-                    if (inventoryUpdate.target == InventoryUpdate.Target.Game || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+                    if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
                     {
                         ItemAsset targetItemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                         if (!IsValidSlotIndex(inventoryUpdate.index) || !IsValidSlotIndex(inventoryUpdate.newIndex))

@@ -6,7 +6,6 @@ using Glade.Crafting;
 using Glade.Items;
 using Glade.Map;
 using Glade.Projectiles;
-using Glade.Tiles;
 using System;
 using System.Collections;
 using System.Collections.Generic;

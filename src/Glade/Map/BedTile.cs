@@ -14,7 +14,6 @@ using Glade.Client;
 using Glade.Actors;
 using Glade.Actors.Client;
 using Glade.Actors.Server;
-using Glade.Actors.Combat;
 using Glade.Items;
 
 using Physics = UnityEngine.Physics2D;
@@ -74,8 +73,8 @@ namespace Glade.Map
                         interactionType = InteractData.InteractionType.Chest,
                         chunkx = (short)tile.chunk.x,
                         chunky = (short)tile.chunk.y,
-                        x = (short)tile.x,
-                        y = (short)tile.y,
+                        x = (byte)tile.x,
+                        y = (byte)tile.y,
                         z = (byte)tile.z,
                         start = true
                     };

@@ -17,6 +17,7 @@ namespace Glade.Map
     {
         public const int width = 10;
         public const int height = 10;
+        public const int size = width;
         public const float LayerDistance = 0.0016f;
 
         public Biome.Type biome;

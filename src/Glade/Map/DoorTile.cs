@@ -61,8 +61,8 @@ namespace Glade.Map
                         interactionType = InteractData.InteractionType.Door,
                         chunkx = (short)tile.chunk.x,
                         chunky = (short)tile.chunk.y,
-                        x = (short)tile.x,
-                        y = (short)tile.y,
+                        x = (byte)tile.x,
+                        y = (byte)tile.y,
                         z = (byte)tile.z,
                         start = true
                     };
@@ -90,8 +90,8 @@ namespace Glade.Map
                         interactionType = InteractData.InteractionType.Door,
                         chunkx = (short)tile.chunk.x,
                         chunky = (short)tile.chunk.y,
-                        x = (short)tile.x,
-                        y = (short)tile.y,
+                        x = (byte)tile.x,
+                        y = (byte)tile.y,
                         z = (byte)tile.z,
                         start = true
                     };

@@ -1,4 +1,3 @@
-using GladeLib.Logs;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

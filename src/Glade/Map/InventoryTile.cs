@@ -58,8 +58,8 @@ namespace Glade.Map
                         interactionType = InteractData.InteractionType.Chest,
                         chunkx = (short)tile.chunk.x,
                         chunky = (short)tile.chunk.y,
-                        x = (short)tile.x,
-                        y = (short)tile.y,
+                        x = (byte)tile.x,
+                        y = (byte)tile.y,
                         z = (byte)tile.z,
                         start = true
                     };
@@ -116,14 +116,14 @@ namespace Glade.Map
                         interactionType = InteractData.InteractionType.Chest,
                         chunkx = (short)tile.chunk.x,
                         chunky = (short)tile.chunk.y,
-                        x = (short)tile.x,
-                        y = (short)tile.y,
+                        x = (byte)tile.x,
+                        y = (byte)tile.y,
                         z = (byte)tile.z,
                         start = false
                     };
                     Glade.Client.NetworkManager.Instance.Client.Socket.Send(NeoOpCode.Interact, interactData);
                 }
-                if(actor == GameManager.Instance.player)
+                if(actor == Glade.Client.GameManager.Instance.player)
                 {
                       if (IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory)
                         {
@@ -158,8 +158,8 @@ namespace Glade.Map
                                 interactionType = InteractData.InteractionType.Chest,
                                 chunkx = (short)tile.chunk.x,
                                 chunky = (short)tile.chunk.y,
-                                x = (short)tile.x,
-                                y = (short)tile.y,
+                                x = (byte)tile.x,
+                                y = (byte)tile.y,
                                 z = (byte)tile.z,
                                 start = false
                             };

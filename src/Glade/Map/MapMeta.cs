@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Glade.Actors.Server;
-using Glade.Effects;
-using Glade.Inventory.Server;
 using Neo;
 using Neo.Networking;
 using UnityEngine;

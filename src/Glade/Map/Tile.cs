@@ -301,8 +301,8 @@ namespace Glade.Map
             BlockingMaskTile[] tilesToCheck = new BlockingMaskTile[totalTilesToCheck];
             bool missingChunks = false;
             //Special handling of tiles taking up one block only
-            if (tileAsset.FlaggedBlockedState == BlockingMaskTile.BlockedState.None &&
-                tileAsset.RemovedBlockedStates == BlockingMaskTile.BlockedState.None && 
+            if (tileAsset.FlaggedBlockedState == (BlockingMaskTile.BlockedState)0 &&
+                tileAsset.RemovedBlockedStates == (BlockingMaskTile.BlockedState)0 && 
                 tileAsset.colliderBlock.x == 1 &&
                 tileAsset.colliderBlock.y == 1)
             {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Glade.Audio;
-using Glade.Craftables;
 using Glade.Items;
-using Glade.PrefabManager;
 using SubjectNerd.Utilities;
 using UnityEngine;
 

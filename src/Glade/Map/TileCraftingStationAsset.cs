@@ -1,5 +1,4 @@
 using Glade.Actors;
-using Glade.Actors.Building;
 using Glade.Crafting;
 using Glade.Items;
 using Glade.Map.Client;

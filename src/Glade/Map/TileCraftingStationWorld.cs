@@ -34,12 +34,12 @@ namespace Glade.Map
            public void Interact(Actor actor, bool packetInduced)
             {
 
-                if (actor == GameManager.Instance.player)// only local player
+                if (actor == Glade.Client.GameManager.Instance.player)// only local player
                 {
                     interactingActor = actor;
                     // Unlocks the recipes of the first loot entry's collectable; this fails when
                     // the tile's lootTable is empty.
-                    GameManager.Instance.player.UnlockRecipes(tile.tileAsset.lootTable[0].collectable.unlockedRecipesOnPickup);
+                    Glade.Client.GameManager.Instance.player.UnlockRecipes(tile.tileAsset.lootTable[0].collectable.unlockedRecipesOnPickup);
                     IngameUIManager.Instance.SetCurrentRecipes(asset.recipes);
                     IngameUIManager.Instance.OpenInventory();
 

@@ -1,4 +1,3 @@
-using GladeLib.Logs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

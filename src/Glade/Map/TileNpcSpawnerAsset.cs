@@ -1,5 +1,4 @@
 using Glade.Actors;
-using Glade.Actors.Building;
 using UnityEngine;
 
 namespace Glade.Map

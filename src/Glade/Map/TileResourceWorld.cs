@@ -12,7 +12,6 @@ using Glade.Client;
 using Glade.Actors;
 using Glade.Actors.Client;
 using Glade.Actors.Server;
-using Glade.Actors.Combat;
 using Glade.Items;
 
 using Physics = UnityEngine.Physics2D;

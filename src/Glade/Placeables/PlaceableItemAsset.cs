@@ -52,7 +52,7 @@ namespace Glade.Placeables
                 if (owner == GameManager.Instance.player)
                 {
                     var slot = owner.inventory.GetSlotOfType(this);
-                    var inventoryUpdate = InventoryUpdate.RemoveItem(slot);
+                    var inventoryUpdate = InventoryUpdate.RemoveItem(slot, 1);
                     owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
 
                     if (slot.isEmpty)
@@ -85,7 +85,7 @@ namespace Glade.Placeables
             if (CheckPlaceableServer(inPosition,rotation))
             {
                 var newTile = SetUpAndPlaceTile(inPosition, rotation);
-                var inventoryUpdate = InventoryUpdate.RemoveItem(ownedSlot);
+                var inventoryUpdate = InventoryUpdate.RemoveItem(ownedSlot, 1);
                 owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
                 
                 ((Map.Server.ChunkServer)newTile.chunk).Broadcast(NeoOpCode.C2WTileDataChanged, new TileDataUpdate((short)newTile.chunk.x,(short)newTile.chunk.y,newTile.tileData));
@@ -93,7 +93,7 @@ namespace Glade.Placeables
             else
             {
                 var slot = owner.inventory.GetSlotOfType(this);
-                var inventoryUpdate = InventoryUpdate.AddItem(owner.inventory, this);
+                var inventoryUpdate = InventoryUpdate.AddItem(owner.inventory, this, 1);
                 owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
                 
                 var message = new Neo.Networking.Message(NeoOpCode.W2CRemoveItemRequest, inventoryUpdate);

@@ -113,7 +113,7 @@ namespace Glade.Placeables
                     if (blockingMaskTile != null)
                     {
                         if (!blockingMaskTile.IsPlacementAllowed(BlockingMaskTile.BlockedState.Wall | BlockingMaskTile.BlockedState.WallDeko,
-                                BlockingMaskTile.BlockedState.Nothing, BlockingMaskTile.BlockedState.Water))
+                                (BlockingMaskTile.BlockedState)0, BlockingMaskTile.BlockedState.Water))
                         {
                             isShovelable = false;
                             break;
@@ -142,7 +142,7 @@ namespace Glade.Placeables
                     {
                         if (!blockingMaskTile.IsPlacementAllowed(
                                 BlockingMaskTile.BlockedState.Wall | BlockingMaskTile.BlockedState.WallDeko,
-                                BlockingMaskTile.BlockedState.Nothing, BlockingMaskTile.BlockedState.Water))
+                                (BlockingMaskTile.BlockedState)0, BlockingMaskTile.BlockedState.Water))
                         {
                             isShovelable = false;
                             break;

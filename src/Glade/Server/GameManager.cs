@@ -1,6 +1,6 @@
 using Glade.Actors.Server;
 using Glade.Items;
-using Glade.Items.Inventory;
+using static Glade.Items.Inventory;
 using Glade.Map.Server;
 using Neo;
 using Neo.Logging;

@@ -9,6 +9,7 @@ using Neo.Server;
 using Glade.Map.Server;
 using Glade.Actors.Server;
 using Glade.Items;
+using Logger = Neo.Logging.Logger;
 
 namespace Glade.Server
 {
@@ -178,7 +179,7 @@ namespace Glade.Server
         {
             var interactData = message.AsPacket<InteractData>();
             Debug.Log(interactData.ToString());
-            if(interactData.interactionType == InteractData.InteractionType.Tile || interactData.interactionType==InteractData.InteractionType.Door)
+            if(interactData.interactionType == InteractData.InteractionType.Chest || interactData.interactionType==InteractData.InteractionType.Door)
             {
                 MapManager.Instance.InteractWithTile(interactData);
             }

@@ -61,7 +61,7 @@ namespace Glade.UI
                 hairStyleIndex = hairStyleIndex == 0 ? Hairstyles.Length - 1 : hairStyleIndex - 1;
             }
 
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[hairStyleIndex]);
+            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[hairStyleIndex], 1);
             UpdateSpriteSheet();
         }
 
@@ -77,9 +77,9 @@ namespace Glade.UI
             }
 
             equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest)
-                .SetAsset(SkinTones[skinToneIndex].body);
+                .SetAsset(SkinTones[skinToneIndex].body, 1);
             equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Face)
-                .SetAsset(SkinTones[skinToneIndex].face);
+                .SetAsset(SkinTones[skinToneIndex].face, 1);
             UpdateSpriteSheet();
         }
 
@@ -90,10 +90,10 @@ namespace Glade.UI
         void Start()
         {
             equipmentInventory = new InventoryEquipment(GetComponent<MenuActor>(), 1, 8);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[0]);
+            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[0], 1);
             equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest)
-                .SetAsset(SkinTones[0].body);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Face).SetAsset(SkinTones[0].face);
+                .SetAsset(SkinTones[0].body, 1);
+            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Face).SetAsset(SkinTones[0].face, 1);
 
             nextHairStyle.onClick.AddListener(() => { ChangeHairStyle(1); });
             prevHairStyle.onClick.AddListener(() => { ChangeHairStyle(-1); });

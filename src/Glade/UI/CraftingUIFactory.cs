@@ -131,7 +131,7 @@ namespace Glade.UI {
         /// Other states leave the canvas as it is.
         /// </summary>
         public void SetVisibleState(IngameUIManager.InventoryState state) {
-            if (state == IngameUIManager.InventoryState.Crafting) {
+            if (state == IngameUIManager.InventoryState.Inventory) {
                 Open();
             }
 

@@ -155,7 +155,7 @@ namespace Glade.UI
 
 		void HideChatInput()
 		{
-			owner.SetupInput();
+			((Player)owner).SetupInput();
 			ChatlogUI.HideLogs();
 			ChatInput.gameObject.SetActive(false);
 			ChatInputOpen = false;
@@ -166,7 +166,7 @@ namespace Glade.UI
 		void ShowChatInput()
 		{
 			// Player input is cleared while typing and set up again in HideChatInput.
-			owner.ClearInput();
+			((Player)owner).ClearInput();
 			ChatInput.gameObject.SetActive(true);
 			ChatInputOpen = true;
 			ChatInput.ActivateInputField();

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Glade.Items;
 using UnityEngine;
 using UnityEngine.UI;
-using static IngameUIManager;
+using static Glade.UI.IngameUIManager;
 
 namespace Glade.UI
 {
@@ -126,7 +126,7 @@ namespace Glade.UI
         public virtual void SetVisibleState(InventoryState state)
         {
             // Other states leave the canvas as it is.
-            if (state == InventoryState.OpenWorldInventory)
+            if (state == InventoryState.Inventory)
             {
                 canvas.enabled = true;
             }

@@ -19,7 +19,7 @@ namespace Glade.UI
         /// </summary>
         public override void SetVisibleState(IngameUIManager.InventoryState state)
         {
-            if (state == IngameUIManager.InventoryState.Open
+            if (state == IngameUIManager.InventoryState.Inventory
                 || state == IngameUIManager.InventoryState.ExternalInventory)
             {
                 canvas.enabled = true;

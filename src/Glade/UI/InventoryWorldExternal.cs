@@ -17,7 +17,7 @@ namespace Glade.UI
                 canvas.enabled = true;
             }
 
-            if (state == IngameUIManager.InventoryState.Closed || state == IngameUIManager.InventoryState.Open)
+            if (state == IngameUIManager.InventoryState.Closed || state == IngameUIManager.InventoryState.Inventory)
             {
                 canvas.enabled = false;
             }

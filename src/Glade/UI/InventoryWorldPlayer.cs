@@ -101,7 +101,7 @@ namespace Glade.UI
         {
             if (HotbarOnly)
             {
-                if (state == IngameUIManager.InventoryState.Open
+                if (state == IngameUIManager.InventoryState.Inventory
                     || state == IngameUIManager.InventoryState.ExternalInventory)
                 {
                     canvas.enabled = false;
@@ -114,7 +114,7 @@ namespace Glade.UI
             }
             else
             {
-                if (state == IngameUIManager.InventoryState.Open
+                if (state == IngameUIManager.InventoryState.Inventory
                     || state == IngameUIManager.InventoryState.ExternalInventory)
                 {
                     canvas.enabled = true;

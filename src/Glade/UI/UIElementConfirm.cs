@@ -1,7 +1,5 @@
 using System;
-using Jabber;
 
-using Glade.Scenes;
 using Glade.Client;
 
 
@@ -33,8 +31,8 @@ namespace Glade.UI
         {
             switch (confirmType)
             {
-                // Ok type hides Cancel so the dialog can only be acknowledged.
-                case UIConfirmType.Ok:
+                // Info type hides Cancel so the dialog can only be acknowledged.
+                case UIConfirmType.Info:
                     buttonCancel.gameObject.SetActive(false);
                     break;
                 case UIConfirmType.Confirm:

@@ -1,6 +1,4 @@
-using Jabber;
 
-using Glade.Scenes;
 using Glade.Client;
 
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Glade.UI;
 using Glade.Client;
-using Jabber;
 using Glade.Crafting;
 using UnityEngine;
 using UnityEngine.Events;
@@ -41,7 +40,7 @@ namespace Glade.UI
 
         public void SetVisibleState(IngameUIManager.InventoryState state)
         {
-            if (state == IngameUIManager.InventoryState.Opened)
+            if (state == IngameUIManager.InventoryState.Inventory)
                 canvas.enabled = false;
             if (state == IngameUIManager.InventoryState.Closed || state == IngameUIManager.InventoryState.ExternalInventory)
                 canvas.enabled = true;

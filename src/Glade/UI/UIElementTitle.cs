@@ -192,7 +192,7 @@ namespace Glade.UI
         /// </summary>
         public void WorldSelected(int seed)
         {
-            MapManager.SetSeed(seed);
+            Map.Client.MapManager.SetSeed(seed);
 
             if (multiplayer)
             {

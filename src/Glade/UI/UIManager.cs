@@ -218,8 +218,8 @@ namespace Glade.UI
                 Debug.LogWarning("Could not close UIElement of type " + type + ". Not found.");
                 return;
             }
-            element.Destroy();
             OpenUIElements.RemoveAt(i);
+            element.Destroy();
 
             if (OpenUIElements.Count == 0)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jabber;
 using Glade.Client;
 using Glade.Cameras;
 using Glade;

@@ -1,4 +1,3 @@
-using Jabber;
 using Glade.Client;
 using Glade.Cameras;
 using UnityEngine;

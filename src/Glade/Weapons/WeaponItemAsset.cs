@@ -1,9 +1,7 @@
 using UnityEngine;
 using Glade.Actors;
-using Glade.Effects;
 using Glade.Items;
 using Glade.Map;
-using Glade.Tiles;
 
 namespace Glade.Weapons
 {

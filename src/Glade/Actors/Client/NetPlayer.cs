@@ -1,6 +1,5 @@
 using Glade.Audio;
 using Glade.Client;
-using Glade.ClockManagement;
 using Glade.Items;
 using Glade.Items.Armor;
 using Glade.Map.Client;

@@ -17,7 +17,6 @@ using Glade.Cameras;
 using Glade.Map;
 using Glade.Map.Client;
 using Glade.Placeables;
-using Glade.Duels;
 using Glade.Crafting;
 
 namespace Glade.Actors.Client
@@ -585,7 +584,7 @@ namespace Glade.Actors.Client
                                 else {
                                     if (currentInteractable != null) {
                                         currentInteractable.StopInteract(this, false);
-                                        if (currentInteractable.GetInteractionType() == IInteractable.InteractionType.Inventory) {
+                                        if (currentInteractable.GetInteractionType() == InteractionType.UI) {
                                             IngameUIManager.Instance.ResetExternalInventory();
                                         }
                                         currentInteractable = null;
@@ -616,7 +615,7 @@ namespace Glade.Actors.Client
             // the server with stop set to true.
             if (input.GetButtonUp("Interact")) {
                 
-                InventorySlot shieldSlot = equipmentInventory.GetSlotForOfArmorType(Armor.ArmorSlot.Shield);
+                InventorySlot shieldSlot = equipmentInventory.GetSlotForOfArmorType(Items.Armor.ArmorSlot.Shield);
                 if (!shieldSlot.isEmpty && !equipmentInventory.IsSlotDisabled(shieldSlot)) {
                     position = GetMouseAim(); 
                     if (shieldSlot.itemAsset.OnAction(this, aimDirection, position)) {
@@ -815,7 +814,7 @@ namespace Glade.Actors.Client
                 if (currentInteractable != null)
                 {
 
-                    if (currentInteractable.GetInteractionType() == IInteractable.InteractionType.Inventory)
+                    if (currentInteractable.GetInteractionType() == InteractionType.UI)
                     {
                         Debug.Log("ineractable not null");
                         currentInteractable.StopInteract(this, false);

@@ -1,6 +1,5 @@
 using Glade.Audio;
 using Glade.Client;
-using Glade.Hexasphere;
 using Glade.Items;
 using Glade.UI;
 using Neo.Packets;

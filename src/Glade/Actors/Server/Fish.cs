@@ -1,4 +1,4 @@
-using Glade.Tools;
+using Neo.Networking;
 using Neo.Packets;
 using VectorMath = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;

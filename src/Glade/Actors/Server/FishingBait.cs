@@ -7,8 +7,8 @@ namespace Glade.Actors.Server
     /// </summary>
     public class FishingBait : MonoBehaviour
     {
-        Glade.Actors.Server.Actor owner;
-        public void SetOwner(Glade.Actors.Server.Actor owner)
+        Glade.Actors.Actor owner;
+        public void SetOwner(Glade.Actors.Actor owner)
         {
             this.owner = owner;
         }

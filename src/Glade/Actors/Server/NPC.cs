@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Glade.Networking;
 using Glade.Map.Server;
 using Glade.Server;
 using PolyNav;

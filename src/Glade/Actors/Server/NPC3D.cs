@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Neo;
 using Neo.Networking;
 using UnityEngine;
-using Glade.Tools;
 using Glade.Projectiles;
 using VectorMath = UnityEngine.Vector2;
 using Neo.Packets;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Glade.Networking;
 using Neo.Packets;
 
 namespace Glade.Actors.Server

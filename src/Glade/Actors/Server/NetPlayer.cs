@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CombatTextAssets;
 using Glade.Items;
 using Glade.Map;
 using Glade.Map.Server;

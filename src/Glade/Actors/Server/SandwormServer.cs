@@ -1,4 +1,4 @@
-using Glade.Tools;
+using Neo.Networking;
 using Neo.Packets;
 using UnityEngine;
 using VectorMath = UnityEngine.Vector2;

@@ -57,7 +57,7 @@ namespace Glade.Items.Client
                 Instantiate(Resources.Load("FX/WaterSplashParticle"), transform.position + new Vector3(0.5f, 0f, -0.85f), Quaternion.identity);
                 Audio.AudioManager.Instance.PlaySoundByName("splash", transform.position, 25f, 1f);
             }
-            else if (serializedItem.itemData.killReason == ItemData.KillReason.Collect)
+            else if (serializedItem.itemData.killReason == ItemData.KillReason.Collected)
             {
                 PlayCollectedFX();
 

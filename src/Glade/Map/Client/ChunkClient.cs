@@ -9,7 +9,6 @@ using Glade.Client;
 using Glade.Items;
 using Glade.Map;
 using Glade.Placeables;
-using Glade.Structures;
 using UnityEngine.SceneManagement;
 
 namespace Glade.Map.Client {

@@ -5,7 +5,6 @@ using Glade.Actors;
 using Glade.Client;
 using Glade.Items;
 using Glade.Map;
-using Glade.Structures;
 
 namespace Glade.Map.Client {
 	/// <summary>

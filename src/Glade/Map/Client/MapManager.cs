@@ -7,11 +7,9 @@ using Neo.Packets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using Glade.Generation;
 using Glade.Actors;
 using Glade.Actors.Client;
 using Glade.Client;
-using Glade.Structures;
 using Glade.Placeables;
 using Glade.Cameras;
 using Glade.Items;

@@ -6,7 +6,6 @@ using Glade.Client;
 using Glade.Items;
 using Glade.Map;
 using Glade.Placeables;
-using Glade.Structures;
 
 namespace Glade.Map.Client {
 	public class TileClient : Tile {

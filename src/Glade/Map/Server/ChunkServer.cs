@@ -402,7 +402,7 @@ namespace Glade.Map.Server
         /// </summary>
         public bool HasRegisteredPlayer(Player player)
         {
-            return this.registeredPlayers.Find(p => p.guid == player.guid);
+            return this.registeredPlayers.Find(p => p.guid == player.guid) != null;
         }
 
         /// <summary>
@@ -762,7 +762,7 @@ namespace Glade.Map.Server
         {
             foreach (NetPlayer netPlayer in this.registeredPlayers)
             {
-                netPlayer.Send(message);
+                ((Player)netPlayer).Send(message);
             }
         }
 
