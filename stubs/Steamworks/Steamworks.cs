@@ -40,6 +40,7 @@ namespace Steamworks
         /// <summary>Always true: the store is never running here, so the game must be restarted through it.</summary>
         public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
         {
+            System.Console.WriteLine("[Steamworks] The game was not started through the store: it must be restarted through the store, so it quits (licence check).");
             return true;
         }
 

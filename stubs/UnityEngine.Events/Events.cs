@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEvent and UnityAction (UnityEngine.Events): listeners fired in the order they were added.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -6,6 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    [Serializable]
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
@@ -21,6 +23,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
