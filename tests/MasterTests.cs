@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Neo.Networking;
@@ -11,16 +13,22 @@ namespace Tests
     /// The master server's job, through the real Glade.Master.NetworkManager over loopback.
     /// </summary>
     [Collection("Engine")]
-    public class MasterTests
+    public class MasterTests : IDisposable
     {
         private readonly Glade.Master.NetworkManager master;
 
         public MasterTests()
         {
             EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "glade-master-tests"));
             Neo.Neo.Args.Source = new string[0];
             master = MasterHost.Program.BuildScene(HolePunch.FindFreePort());
             EngineLoop.Step();
+        }
+
+        public void Dispose()
+        {
+            HolePunch.cancel = true;
         }
 
         /// <summary>
@@ -41,15 +49,41 @@ namespace Tests
             return host;
         }
 
-        [Fact]
-        public void HostSetupRegistersTheHostAndTellsItsPublicEndpoint()
+        /// <summary>
+        /// A game server with its MasterManager, registered at the master.
+        /// </summary>
+        private Glade.Server.NetworkManager StartGameServer()
         {
-            var host = Register("ABCD", out int localPort);
+            var server = new GameObject("Server").AddComponent<Glade.Server.NetworkManager>();
+            server.Port = HolePunch.FindFreePort();
+            server.gameObject.AddComponent<Glade.Server.MasterManager>().RemotePort = master.Port;
+            EngineLoop.RunUntil(() => Glade.Server.MasterManager.Instance.Client.Socket.RemoteEndPoint != null, 5);
+            return server;
+        }
 
-            Assert.Equal(ResponseCode.Success, host.Got(NeoOpCode.Handshake).Single().AsPacket<Response>().Code);
-            var reply = host.Got(NeoOpCode.HostSetup).Single().AsPacket<HostPacket>();
-            Assert.Equal(("127.0.0.1", localPort), (reply.RemoteIp, reply.RemotePort));
-            Assert.Equal("ABCD", master.Hosts.Single().FriendCode);
+        [Fact]
+        public void GameServerRegistersAndLearnsItsPublicEndpoint()
+        {
+            var server = StartGameServer();
+
+            var host = master.Hosts.Single();
+            Assert.Equal((server.FriendCode, "127.0.0.1", server.Port), (host.FriendCode, host.LanIp, host.LanPort));
+            Assert.Equal(host.RemotePort, Glade.Server.MasterManager.Instance.Client.Socket.RemoteEndPoint.Port);
+        }
+
+        [Fact]
+        public void ClientFindsTheHostByFriendCodeAndJoinsItsLanEndpoint()
+        {
+            var server = StartGameServer();
+            var client = new GameObject("Client").AddComponent<Glade.Client.NetworkManager>();
+            var finder = client.gameObject.AddComponent<Glade.Client.MasterManager>();
+            finder.RemotePort = master.Port;
+
+            finder.ConnectByFriendCode(server.FriendCode.ToLower());
+            EngineLoop.RunUntil(() => server.Peers.Count == 1, 5);
+
+            Assert.Equal(("127.0.0.1", server.Port), (client.RemoteIp, client.RemotePort));
+            Assert.Single(server.Peers);
         }
 
         [Fact]
