@@ -59,7 +59,7 @@ public class InventoryData : SerializablePacket
             InventoryItemData item = new InventoryItemData();
             // Each entry is 5 bytes: itemAssetId (2), count (2) and index (1), the layout of
             // InventoryItemData.Write.
-            item.FromBytes(reader.ReadBytes(5), new InventoryItemData());
+            item.FromBytes(reader.ReadBytes(5), item);
 
             items.Add(item);
         }

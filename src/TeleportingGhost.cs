@@ -38,8 +38,8 @@ public class TeleportingGhost : NPC
 
         cooldown = 4;
         Debug.Log("TELEPOOOOOOOOOOOORTIMH "+target.tile.worldPosition);
-        // Both the sent action and the local OnAction use the target's tile position.
+        // Both the sent action and the local OnActionServer use the target's tile position.
         SendAction(TeleportItem, target.tile.worldPosition, Vector2.zero);
-        TeleportItem.OnAction(this, Vector2.zero, target.tile.worldPosition);
+        TeleportItem.OnActionServer(this, Vector2.zero, target.tile.worldPosition);
     }
 }

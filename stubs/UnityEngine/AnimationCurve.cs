@@ -13,6 +13,7 @@ namespace UnityEngine
         }
     }
 
+    [System.Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];

@@ -70,6 +70,7 @@ public class CollectableNPC : MonoBehaviour, IInteractable
                                                             actor as Server.Player);
 
             }
+            StartCoroutine(Despawn());
         }
     }
 

@@ -449,6 +449,7 @@ public class Inventory
                     removeItemPacket.OperatorId = actor.id;
                     //send inventory update to client for the player
                     plyr.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
+                    ApplyInventoryUpdate(removeItemPacket);
                 }
             }
 
@@ -469,7 +470,7 @@ public class Inventory
                 Debug.LogError("ALL OK " + spaceAvailable);
                 var packet = InventoryUpdate.AddItem(this, recipe.drop.item, (recipe.drop.count * count));
                 packet.OperatorId = actor.id;
-                Glade.Server.GameManager.Instance.ForwardInventoryUpdateToActor(packet);
+                Glade.Server.GameManager.Instance.ForwardInventoryUpdateToActor(packet, true);
             }
             else //else we have to drop the difference if there is any
             {
@@ -479,7 +480,7 @@ public class Inventory
                 Debug.LogError("dropping diff " + diff + " " + spaceAvailable);
                 InventoryUpdate packet = InventoryUpdate.AddItem(this, recipe.drop.item, spaceAvailable);
                 packet.OperatorId = actor.id;
-                Glade.Server.GameManager.Instance.ForwardInventoryUpdateToActor(packet);
+                Glade.Server.GameManager.Instance.ForwardInventoryUpdateToActor(packet, true);
 
                 if (diff == 0)
                 {

@@ -75,7 +75,9 @@ namespace Glade.Map
                 
             }
 
-            // Rolled loot is not saved here; it reaches disk only after the first applied update.
+            // The rolled loot is saved at once, so that a reload does not roll it again.
+            this.inventory = inventory;
+            SaveInventoryToDisk();
             return inventory;
             
             

@@ -94,7 +94,6 @@ namespace Glade.Placeables
             {
                 var slot = owner.inventory.GetSlotOfType(this);
                 var inventoryUpdate = InventoryUpdate.AddItem(owner.inventory, this, 1);
-                owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
                 
                 var message = new Neo.Networking.Message(NeoOpCode.W2CRemoveItemRequest, inventoryUpdate);
                 (owner as Actors.Server.Player).Send(message);

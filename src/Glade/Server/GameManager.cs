@@ -23,6 +23,8 @@ namespace Glade.Server
         public static GameManager Instance;
         public GameObject PlayerPrefab;
         public List<GameObject> ActorPrefabs;
+        // Game seconds per real second: nothing else starts the server's clock.
+        public float TimeScale = 60f;
 
         public List<Player> Players { get; private set; }
         public List<NPC> Npcs { get; set; }
@@ -32,6 +34,7 @@ namespace Glade.Server
             Neo.Logging.Logger.isHeadlessMode = IsHeadless();
 
             Application.targetFrameRate = 60;
+            Map.TimeManager.TimeScale = TimeScale;
 
             Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
             Application.SetStackTraceLogType(LogType.Warning, StackTraceLogType.ScriptOnly);

@@ -217,7 +217,7 @@ namespace Glade.Server
                     Broadcast(message.Peer, new Message(NeoOpCode.InventoryUpdate, packet));
                 }
             }
-            else if (packet.target == InventoryUpdate.Target.ActorToTile || packet.target == InventoryUpdate.Target.ActorToActor || packet.target == InventoryUpdate.Target.TileToActor)
+            else if (packet.target == InventoryUpdate.Target.ActorToTile || packet.target == InventoryUpdate.Target.ActorToActor || packet.target == InventoryUpdate.Target.TileToActor || packet.target == InventoryUpdate.Target.TileToTile)
             {
                 Inventory firstInventory = null;
                 Inventory secondInventory = null;
@@ -293,7 +293,7 @@ namespace Glade.Server
                     Analytics.CustomEvent("INVENTORY DESYNC DETECTED");
                 }
 
-                if (splitinv == null)
+                if (splitinv == null || splitinv[0] == null || splitinv[1] == null)
                 {
                     return;
                 }
@@ -335,7 +335,8 @@ namespace Glade.Server
                                 actor.inventory.ValidateInventoryUpdate(inventoryUpdate);
                                 break;
                             case Inventory.TargetInventoryType.Equipment:
-                                actor.equipmentInventory.ValidateInventoryUpdate(inventoryUpdate);
+                                if (actor.equipmentInventory.ValidateInventoryUpdate(inventoryUpdate) == null)
+                                    throw new InvalidOperationException("Invalid Inventory Update");
                                 break;
                             default: break;
                         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Glade.Map;
+using Glade.Editor.Map;
 
 namespace Glade.Editor.UI
 {

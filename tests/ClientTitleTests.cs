@@ -1,0 +1,211 @@
+using System;
+using System.IO;
+using System.Linq;
+using Glade.Actors;
+using Glade.Client;
+using Glade.Helper;
+using Glade.Items.Armor;
+using Glade.Map;
+using Glade.Menu;
+using Glade.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+using MapManager = Glade.Map.Client.MapManager;
+
+namespace Tests
+{
+    /// <summary>
+    /// The title menus' jobs through the real components of the Title scene, built behind the licence check
+    /// (without the Steam object), as host/Client builds it.
+    /// </summary>
+    [Collection("Engine")]
+    public class ClientTitleTests : IDisposable
+    {
+        readonly GameObject canvas;
+        readonly UIElementTitle title;
+
+        public ClientTitleTests()
+        {
+            EngineLoop.Reset();
+            string map = Path.Combine(Application.persistentDataPath, "map");
+            if (Directory.Exists(map))
+                Directory.Delete(map, true);
+            File.Delete(Path.Combine(Application.persistentDataPath, GameManager.armorFileName));
+            foreach (string key in new[] { "Player0", "VolumeSFX", "VolumeMusic", "Screenshake", "Display", "UnitySelectMonitor" })
+                PlayerPrefs.DeleteKey(key);
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            Neo.Neo.Args.Source = new string[0];
+            canvas = ClientHost.Program.BuildTitleScene(false);
+            title = canvas.GetComponent<UIElementTitle>();
+            EngineLoop.Step();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        T Find<T>(string path) => canvas.transform.Find(path).GetComponent<T>();
+
+        T[] Listed<T>(string panel) => canvas.transform.Find(panel + "/Slots").GetComponentsInChildren<T>();
+
+        static string Text(Transform t) => t.GetComponentInChildren<TMP_Text>().text;
+
+        static void Click(Transform element, string button)
+        {
+            element.Find(button).GetComponent<Button>().onClick.Invoke();
+        }
+
+        /// <summary>
+        /// Answers the confirm dialog on top of the UI stack.
+        /// </summary>
+        static void Answer(bool ok)
+        {
+            var dialog = (UIElementConfirm)UIManager.Instance.GetTopElement();
+            (ok ? dialog.buttonOk : dialog.buttonCancel).onClick.Invoke();
+            EngineLoop.Step();
+        }
+
+        [Fact]
+        public void UsersStartQuitsAtTheLicenceCheck()
+        {
+            Assert.False(EngineLoop.QuitRequested);
+            EngineLoop.Reset();
+            ClientHost.Program.BuildTitleScene(true);
+            EngineLoop.Step();
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void WorldsAreCreatedListedSelectedAndDeleted()
+        {
+            title.ShowCharSelect(true);
+            title.ShowWorldSelect();
+            var create = Find<WorldCreate>("PanelWorldCreate");
+            foreach (var (name, seed) in new[] { ("Green Vale", "4242"), ("", "777") })
+            {
+                title.ShowWorldCreate();
+                create.inputName.text = name;
+                create.inputSeed.text = seed;
+                title.CreateWorld(create);
+            }
+            string Meta(string seed) => JsonUtility.FromJson<WorldMeta>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "map", seed, "world.meta"))).name;
+            Assert.Equal("Green Vale", Meta("4242"));
+            Assert.Equal("World 777", Meta("777"));
+            Assert.Equal(new[] { "Green Vale", "World 777" }, Listed<WorldSlot>("PanelWorldSelect").Select(s => Text(s.nametag)).OrderBy(n => n));
+
+            Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale").WorldSelected();
+            EngineLoop.Step();
+            Assert.Equal(4242, MapManager.Seed);
+            Assert.True(title.PanelHost.activeSelf);
+            Assert.Equal(GameManager.Instance.FriendCode.ToUpper(), Find<HostingMenu>("PanelHost").FriendCodeDisplay.text);
+
+            title.ShowWorldSelect();
+            Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale").DeleteWorld();
+            Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, "map", "4242")));
+            Answer(true);
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "map", "4242")));
+            Assert.Equal(new[] { "World 777" }, Listed<WorldSlot>("PanelWorldSelect").Select(s => Text(s.nametag)));
+        }
+
+        [Fact]
+        public void CharactersAreCreatedListedWithTheirLookSelectedAndDeleted()
+        {
+            title.ShowCharSelect(false);
+            Assert.Empty(Listed<CharacterSlot>("PanelCharSelect"));
+            title.ShowCharCreate();
+            EngineLoop.Step();
+            var creation = Find<CharackterCreation>("PanelCharCreate");
+            creation.nextHairStyle.onClick.Invoke();
+            creation.prevSkinTone.onClick.Invoke();
+            var input = Find<TMP_InputField>("PanelCharCreate/Name");
+            input.text = "Ayla";
+            creation.SaveCharacterToDisk();
+            title.CreateCharacter(input);
+
+            var saved = GameManager.Instance.LoadArmorInventoryFromDisk(creation.GetComponent<MenuActor>());
+            Assert.Equal(creation.Hairstyles[1 % creation.Hairstyles.Length], saved.GetSlotForOfArmorType(ArmorSlot.Hair).itemAsset);
+            Assert.Equal(creation.SkinTones.Last().body, saved.GetSlotForOfArmorType(ArmorSlot.NakedChest).itemAsset);
+            Assert.Equal(creation.SkinTones.Last().face, saved.GetSlotForOfArmorType(ArmorSlot.Face).itemAsset);
+            CharacterSlot slot = Listed<CharacterSlot>("PanelCharSelect").Single();
+            Assert.Equal("Ayla", Text(slot.nametag));
+            Assert.NotNull(slot.sprite.sprite);
+
+            slot.CharacterSelected();
+            Assert.Equal("Ayla", GameManager.Instance.PlayerName);
+            Assert.True(title.PanelWorldSelect.activeSelf);
+
+            title.ShowCharSelect();
+            Listed<CharacterSlot>("PanelCharSelect").Single().DeleteCharacter();
+            Answer(true);
+            Assert.False(PlayerPrefs.HasKey("Player0"));
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, GameManager.armorFileName)));
+            Assert.Empty(Listed<CharacterSlot>("PanelCharSelect"));
+        }
+
+        [Fact]
+        public void OptionsAreStoredAndApplied()
+        {
+            var system = Rewired.ReInput.players.GetSystemPlayer();
+            system.SetButton("Menu", true);
+            EngineLoop.Step();
+            system.SetButton("Menu", false);
+            Transform options = ((UIElementOptions)UIManager.Instance.GetTopElement()).transform;
+
+            options.Find("VolumeSFX").GetComponent<Slider>().value = 0.5f;
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("VolumeSFX"));
+            Resources.Load<AudioMixerGroup>("Audio/SFX").audioMixer.GetFloat("VolumeSFX", out float decibels);
+            Assert.Equal(-6.02, decibels, 2);
+
+            Click(options, "Resolution/Decrease");
+            Click(options, "Fullscreen/Increase");
+            Click(options, "Fullscreen/Increase");
+            Click(options, "Display/Increase");
+            Click(options, "Shake/Increase");
+            Click(options, "Shake/Increase");
+            Assert.Equal("1600x900", Text(options.Find("Resolution")));
+            Click(options, "Ok");
+            for (int i = 0; i < 8; i++)
+                EngineLoop.Step();
+            Assert.Equal((1600, 900, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
+            Assert.Equal(0, PlayerPrefs.GetInt("UnitySelectMonitor", -1));
+            Assert.Equal(0, PlayerPrefs.GetInt("Screenshake"));
+            Assert.Equal(Glade.Cameras.ScreenShake.Setting.Off, GameManager.SettingScreenshake);
+            Assert.Null(UIManager.Instance.GetTopElement());
+        }
+
+        [Fact]
+        public void HelpOpensAndClosesAndTheLinksAndVersionShow()
+        {
+            var game = UIManager.Instance.Open(UIElement.Type.Game).GetComponent<UIElementGame>();
+            Cursor.visible = false;
+            game.ShowHelp();
+            var help = (UIElementHelp)UIManager.Instance.GetTopElement();
+            Assert.True(Cursor.visible);
+            help.buttonOk.onClick.Invoke();
+            EngineLoop.Step();
+            Assert.True(help == null);
+            Assert.Equal(UIElement.Type.Game, UIManager.Instance.GetTopElement().type);
+            game.Resume();
+            Assert.Null(UIManager.Instance.GetTopElement());
+
+            canvas.GetComponent<SocialLinks>().OpenDiscord();
+            Assert.Equal(SocialLinks.Discord, Application.lastOpenedURL);
+            Assert.Equal("v" + Application.version, Text(canvas.transform.Find("Copyright/Version")));
+        }
+
+        [Fact]
+        public void QuitAsksFirstAndThenQuits()
+        {
+            title.QuitGame();
+            Answer(false);
+            Assert.False(EngineLoop.QuitRequested);
+            title.QuitGame();
+            Answer(true);
+            Assert.True(EngineLoop.QuitRequested);
+        }
+    }
+}
