@@ -99,6 +99,9 @@ namespace Glade.Map.Server
         /// </summary>
         public void RegisterPlayer(Player player)
         {
+            // A despawned player's coroutine may still run until its object is destroyed.
+            if (!Glade.Server.GameManager.Instance.Players.Contains(player))
+                return;
             foreach (ChunkServer chunk in map.LoadChunksAt(Mathf.FloorToInt(player.Position.x), Mathf.FloorToInt(player.Position.y)))
                 chunk.RegisterPlayer(player);
         }
