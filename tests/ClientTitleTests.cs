@@ -164,7 +164,7 @@ namespace Tests
             Click(options, "Fullscreen/Increase");
             Click(options, "Fullscreen/Increase");
             Click(options, "Display/Increase");
-            Click(options, "Shake/Increase");
+            Assert.Equal("On", Text(options.Find("Shake")));
             Click(options, "Shake/Increase");
             Assert.Equal("1600x900", Text(options.Find("Resolution")));
             Click(options, "Ok");

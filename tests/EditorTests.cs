@@ -26,7 +26,6 @@ public class EditorTests : IDisposable
     public EditorTests()
     {
         EngineLoop.Reset();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
         scene = EditorHost.Program.BuildScene();
         Editor.mapsFolder = dir;
         EngineLoop.Step();

@@ -20,7 +20,6 @@ namespace Tests
         public MasterTests()
         {
             EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "glade-master-tests"));
             Neo.Neo.Args.Source = new string[0];
             master = MasterHost.Program.BuildScene(HolePunch.FindFreePort());
             EngineLoop.Step();

@@ -31,8 +31,8 @@ namespace ClientHost
         }
 
         /// <summary>
-        /// Instantiates src/Resources/Scenes/&lt;name&gt;.json (an inactive root) and makes each child a root object, in
-        /// order, as a scene's objects are: each wakes as it is detached, and DontDestroyOnLoad applies to it alone.
+        /// Instantiates src/Resources/Scenes/&lt;name&gt;.json inactive and makes each child a root object, in order, as a
+        /// scene's objects are: each wakes as it is detached, and DontDestroyOnLoad applies to it alone.
         /// </summary>
         public static List<GameObject> BuildScene(string name)
         {
@@ -43,6 +43,7 @@ namespace ClientHost
                 Debug.LogWarning("No data for the scene " + name + " (src/Resources/Scenes/" + name + ".json).");
                 return roots;
             }
+            prefab.SetActive(false);
             GameObject scene = Object.Instantiate(prefab);
             for (int i = 0; i < scene.transform.childCount; i++)
                 roots.Add(scene.transform.GetChild(i).gameObject);

@@ -24,8 +24,7 @@ namespace Glade.UI
             maxLength = Enum.GetValues(typeof(ScreenShake.Setting)).Length;
             if (!PlayerPrefs.HasKey("Screenshake"))
             {
-                // The default is saved but index stays 0, so the label shows value 0 rather than
-                // defaultSetting unless they coincide.
+                index = (int)defaultSetting;
                 PlayerPrefs.SetInt("Screenshake", (int)defaultSetting);
             }
             else

@@ -765,7 +765,7 @@ namespace Glade.Actors.Client
         }
 
         private void ToggleMap() {
-            MapOpen = !MapOpen;
+            MapOpen = IngameUIManager.Instance.ToggleMap();
         }
 
         /// <summary>

@@ -1,0 +1,484 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Glade;
+using Glade.Actors.Client;
+using Glade.Cameras;
+using Glade.Client;
+using Glade.Map;
+using Glade.Menu;
+using Glade.UI;
+using Neo.Packets;
+using Neo.Networking;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using MapManager = Glade.Map.Client.MapManager;
+using Player = Glade.Actors.Client.Player;
+
+namespace Tests
+{
+    /// <summary>
+    /// The client's game jobs: the Title scene built behind the licence check (no Steam object), as host/Client builds
+    /// it, playing against a real server. The server runs as its own program (host/Server's build): client and server
+    /// tell their sides apart by which NetworkManager exists, so both can't share one process.
+    /// </summary>
+    [Collection("Engine")]
+    public class ClientPlayTests : IDisposable
+    {
+        readonly GameObject canvas;
+        Process server;
+        int port;
+
+        public ClientPlayTests()
+        {
+            EngineLoop.Reset();
+            foreach (string file in new[] { GameManager.inventoryFileName, GameManager.armorFileName, GameManager.unlockedRecipesFileName })
+                File.Delete(Path.Combine(Application.persistentDataPath, file));
+            PlayerPrefs.DeleteKey(UnityPlayerPrefs.PUID.ToString());
+            Neo.Neo.Args.Source = new string[0];
+            GameManager.CurrentScene = Scene.Title;
+            canvas = ClientHost.Program.BuildTitleScene(false);
+            GameManager.Instance.PlayerName = "Ayla";
+            EngineLoop.Step();
+        }
+
+        public void Dispose()
+        {
+            ReleaseInput();
+            EngineLoop.Reset();
+            if (server != null && !server.HasExited)
+                server.Kill(true);
+        }
+
+        static Rewired.Player Input => ReInput.players.GetPlayer(0);
+
+        static void ReleaseInput()
+        {
+            foreach (string button in new[] { "Jump", "Attack", "Interact", "Inventory", "ToggleMap", "ToggleMiniMap" })
+                Input.SetButton(button, false);
+            Input.SetAxis("Move Horizontal", 0f);
+            Input.SetAxis("Move Vertical", 0f);
+            foreach (string button in new[] { "Menu", "Chat", "UICancel" })
+                ReInput.players.GetSystemPlayer().SetButton(button, false);
+        }
+
+        /// <summary>
+        /// Starts host/Server's program with a fresh world and data folder, and waits until it listens.
+        /// </summary>
+        void StartServer(params string[] args)
+        {
+            port = HolePunch.FindFreePort();
+            var info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Server.dll"), "-neoPort", port.ToString(), "-seed", "1234" }.Concat(args))
+                info.ArgumentList.Add(arg);
+            info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "glade-server-" + Guid.NewGuid().ToString("N"));
+            server = Process.Start(info);
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            Wait(() =>
+            {
+                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
+                catch (System.Net.Sockets.SocketException) { return false; }
+            });
+        }
+
+        static void Wait(Func<bool> done, float seconds = 15)
+        {
+            Assert.True(EngineLoop.RunUntil(done, seconds));
+        }
+
+        static void Steps(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+                EngineLoop.Step();
+        }
+
+        /// <summary>
+        /// Joins by IP and port through the connection panel, and waits until the local player stands in a loaded map.
+        /// </summary>
+        Player Join()
+        {
+            var menu = canvas.transform.Find("PanelConnect").GetComponent<ConnectionMenu>();
+            menu.gameObject.SetActive(true);
+            EngineLoop.Step();
+            menu.inputIpAddress.text = "127.0.0.1";
+            menu.inputPort.text = port.ToString();
+            menu.Connect();
+            Wait(() => GameManager.Instance.player != null && !MapManager.Instance.LoadingChunks);
+            return GameManager.Instance.player;
+        }
+
+        static void Press(Rewired.Player input, string button)
+        {
+            input.SetButton(button, true);
+            EngineLoop.Step();
+            input.SetButton(button, false);
+            EngineLoop.Step();
+        }
+
+        /// <summary>
+        /// Opens the chat with the "Chat" action, types the text and sends it with "Chat" again.
+        /// </summary>
+        static void Say(string text)
+        {
+            Press(ReInput.players.GetSystemPlayer(), "Chat");
+            IngameUIManager.Instance.ChatInput.text = text;
+            Press(ReInput.players.GetSystemPlayer(), "Chat");
+        }
+
+        static bool Logged(string text) => IngameUIManager.Instance.ChatlogUI.GetComponentsInChildren<ChatlogEntry>().Any(e => e.UIText.text.Contains(text));
+
+        /// <summary>
+        /// Another player: a bare game client that greets and requests a player.
+        /// </summary>
+        Probe JoinOther(string name)
+        {
+            var probe = Probe.Join(port, NeoOpCode.ClientHandshake, NeoOpCode.SpawnPlayer, NeoOpCode.ChatMessage, NeoOpCode.PlayerUpdate, NeoOpCode.ITEMACTION);
+            probe.Client.Socket.Send(NeoOpCode.ClientHandshake, new ClientHandshake { WelcomeMessage = "Hello Server !!", Version = 1, puid = "" });
+            Wait(() => probe.Got(NeoOpCode.ClientHandshake).Count == 1);
+            var data = probe.Got(NeoOpCode.ClientHandshake)[0].AsPacket<ClientData>();
+            probe.Client.Socket.Send(NeoOpCode.RequestPlayer, new ClientData { ClientId = data.ClientId, puid = data.puid, Message = name });
+            probe.Client.Socket.Send(NeoOpCode.ChunkLoadComplete, new Response { Code = ResponseCode.Ok });
+            return probe;
+        }
+
+        /// <summary>
+        /// The character's saved inventory, which the client hands the server when its player spawns.
+        /// </summary>
+        static void SaveInventory(params (ItemType type, short count)[] items)
+        {
+            var data = new InventoryData { width = 5, height = 5, target = InventoryUpdate.Target.Actor, items = items.Select((item, i) => new InventoryItemData
+                { itemAssetId = (short)CatalogHolder.Instance.itemCatalog.GetAssetOfType(item.type).uniqueId, count = item.count, index = (byte)i }).ToList() };
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, GameManager.inventoryFileName), data.ToBytes());
+        }
+
+        /// <summary>
+        /// Points the mouse at a world position through the scene's camera.
+        /// </summary>
+        static void Aim(Vector2 world)
+        {
+            Vector3 c = Camera.main.transform.position;
+            float h = 2f * Camera.main.orthographicSize, w = h * Screen.width / Screen.height;
+            UnityEngine.Input.mousePosition = new Vector3(((world.x - c.x) / w + 0.5f) * Screen.width, ((world.y - c.y) / h + 0.5f) * Screen.height);
+        }
+
+        static T TileAt<T>(Vector2Int at) where T : Component
+        {
+            Glade.Map.Chunk chunk = MapManager.Instance.map.GetChunkFromWorldPosition(at);
+            for (int z = 0; chunk != null && z < chunk.tiles.GetLength(0); z++)
+            {
+                T found = chunk.GetTileFromWorldPosition(at.x, at.y, z)?.gameObject?.GetComponent<T>();
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Takes the hotbar slot's placeable and places it with "Attack" on the first free spot around the player.
+        /// </summary>
+        static Vector2Int Place<T>(Player player, int slot, List<Vector2Int> spots) where T : Component
+        {
+            Press(Input, "Hotbar" + slot);
+            Vector2Int at = new Vector2Int(Mathf.FloorToInt(player.Position.x), Mathf.FloorToInt(player.Position.y));
+            foreach (Vector2Int spot in spots)
+            {
+                var target = new Vector2Int(at.x + spot.x, at.y + spot.y);
+                Input.SetButton("Attack", true);
+                bool placed = EngineLoop.RunUntil(() => { Aim(new Vector2(target.x + 0.5f, target.y + 0.5f)); return TileAt<T>(target) != null; }, 0.3f);
+                Input.SetButton("Attack", false);
+                EngineLoop.Step();
+                if (placed) return target;
+            }
+            throw new Xunit.Sdk.XunitException("nowhere to place " + typeof(T).Name);
+        }
+
+        /// <summary>
+        /// Walks up to the tile, points at it and presses "Interact".
+        /// </summary>
+        static void Interact(Vector2Int at)
+        {
+            WalkTo(at);
+            Aim(new Vector2(at.x + 0.5f, at.y + 0.5f));
+            EngineLoop.Step();
+            Aim(new Vector2(at.x + 0.5f, at.y + 0.5f));
+            Press(Input, "Interact");
+        }
+
+        static void WalkTo(Vector2Int at)
+        {
+            Player player = GameManager.Instance.player;
+            Wait(() =>
+            {
+                Vector2 d = new Vector2(at.x + 0.5f, at.y + 0.5f) - player.Position;
+                Input.SetAxis("Move Horizontal", Mathf.Abs(d.x) > 1f ? Math.Sign(d.x) : 0);
+                Input.SetAxis("Move Vertical", Mathf.Abs(d.y) > 1f ? Math.Sign(d.y) : 0);
+                return Mathf.Abs(d.x) <= 1f && Mathf.Abs(d.y) <= 1f;
+            });
+            ReleaseInput();
+        }
+
+        static bool Holds(Player player, ItemType type, int count = 1) => player.inventory.inventorySlots.Any(s => !s.isEmpty && s.itemAsset.type == type && s.count >= count);
+
+        [Fact]
+        public void JoiningByIpPlaysInTheServersWorldUntilTheLinkDrops()
+        {
+            StartServer("-offline");
+            TimeManager.TimeScale = 0;
+            TimeManager.SetTime(-1000);
+            Player player = Join();
+
+            Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString(UnityPlayerPrefs.PUID.ToString())));
+            Assert.Equal(Scene.Game, GameManager.CurrentScene);
+            Assert.Equal("Ayla", player.displayName);
+            Assert.Same(player, IngameUIManager.Instance.owner);
+            Assert.Same(player.inventory, IngameUIManager.Instance.InventoryPlayer.inventory);
+            Assert.Same(player.equipmentInventory, IngameUIManager.Instance.EquipmentInventoryPlayer.inventory);
+            Assert.Equal(CatalogHolder.Instance.recipeCatalog.uniqueIds.Count, player.unlockedRecipes.Length);
+            Assert.Same(player, Camera.main.GetComponent<Follow>().target);
+            Assert.Equal(60, TimeManager.TimeScale);
+            Assert.True(TimeManager.PassedSeconds >= 0);
+            Assert.Equal(25, MapManager.Instance.map.chunks.Count);
+            Assert.True(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
+            Assert.Equal(1, IngameUIManager.Instance.MiniMapUI.transform.childCount);
+            Assert.NotNull(player.DirectionPointer);
+
+            // The full map opens (closing it here answers false); the minimap hides and the setting is kept.
+            Press(Input, "ToggleMap");
+            Assert.False(IngameUIManager.Instance.ToggleMap());
+            Press(Input, "ToggleMiniMap");
+            Assert.False(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
+            Assert.Equal(0, PlayerPrefs.GetInt("MiniMap"));
+            Press(Input, "ToggleMiniMap");
+            Assert.True(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
+
+            // Walking west into the next chunk: the column left behind goes, a new one comes.
+            int column = Mathf.FloorToInt(player.Position.x / 10f);
+            Input.SetAxis("Move Horizontal", -1f);
+            Wait(() => Mathf.FloorToInt(player.Position.x / 10f) < column);
+            Input.SetAxis("Move Horizontal", 0f);
+            Wait(() => MapManager.Instance.map.chunks.Any(c => c.x == column - 3) && MapManager.Instance.map.chunks.All(c => c.x < column + 2));
+
+            // The game link drops: back to the title.
+            server.Kill(true);
+            Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");
+            Assert.True(MapManager.Instance == null);
+        }
+
+        /// <summary>
+        /// Single player: ServerLauncher starts the server program where it looks for it, beside the client's build
+        /// (host/Client places it there), and connects to it.
+        /// </summary>
+        [Fact]
+        public void SinglePlayerStartsTheServerProgramAndPlaysOnIt()
+        {
+            string client = new[] { "../../Client/debug", "../../../../host/Client/bin/Debug/net10.0" }
+                .Select(d => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, d))).First(d => Directory.Exists(Path.Combine(d, "Server")));
+            var title = canvas.GetComponent<UIElementTitle>();
+            title.ShowCharSelect(false);
+            string baseDirectory = AppContext.BaseDirectory;
+            AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", client + "/");
+            try
+            {
+                title.WorldSelected(System.Random.Shared.Next(1000, 10000));
+            }
+            finally
+            {
+                AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", baseDirectory);
+            }
+            try
+            {
+                Wait(() => GameManager.Instance.player != null && !MapManager.Instance.LoadingChunks);
+                Assert.Equal(Scene.Game, GameManager.CurrentScene);
+            }
+            finally
+            {
+                ServerLauncher.Instance.KillProcess();
+            }
+        }
+
+        [Fact]
+        public void JoiningByFriendCodeFindsTheHostThroughTheMasterWhoseLinkMayDrop()
+        {
+            Glade.Master.NetworkManager master = MasterHost.Program.BuildScene(HolePunch.FindFreePort());
+            UnityEngine.Object.DontDestroyOnLoad(master.gameObject);
+            StartServer("-masterPort", master.Port.ToString(), "-friendCode", "QWERTY");
+            Wait(() => master.Hosts.Any(h => h.FriendCode == "QWERTY"));
+            MasterManager.Instance.RemotePort = master.Port;
+
+            var menu = canvas.transform.Find("PanelConnect").GetComponent<ConnectionMenu>();
+            menu.gameObject.SetActive(true);
+            EngineLoop.Step();
+            menu.inputFriendCode.text = "qwerty";
+            menu.ConnectFriendCode();
+            Wait(() => GameManager.Instance.player != null && !MapManager.Instance.LoadingChunks);
+            Assert.Equal(("127.0.0.1", port), (NetworkManager.Instance.RemoteIp, NetworkManager.Instance.RemotePort));
+            Assert.Equal("QWERTY", GameManager.Instance.FriendCode);
+
+            // The master goes away: the game goes on.
+            UnityEngine.Object.Destroy(master.gameObject);
+            Steps(30);
+            Assert.Equal(Scene.Game, GameManager.CurrentScene);
+            Assert.True(MapManager.Instance != null);
+        }
+
+        [Fact]
+        public void AFailedConnectionShowsItsError()
+        {
+            port = HolePunch.FindFreePort();
+            var menu = canvas.transform.Find("PanelConnect").GetComponent<ConnectionMenu>();
+            menu.gameObject.SetActive(true);
+            EngineLoop.Step();
+            menu.inputIpAddress.text = "127.0.0.1";
+            menu.inputPort.text = port.ToString();
+            menu.Connect();
+            Wait(() => UIManager.Instance.GetTopElement() is UIElementConfirm);
+            Assert.Equal(Scene.Title, GameManager.CurrentScene);
+            Assert.NotEmpty(((UIElementConfirm)UIManager.Instance.GetTopElement()).GetComponentInChildren<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void OtherPlayersAppearMoveTalkAndGo()
+        {
+            StartServer("-offline");
+            Player player = Join();
+            Probe other = JoinOther("Bob");
+            Wait(() => GameManager.Instance.players.Any(p => p.displayName == "Bob"));
+            NetPlayer bob = GameManager.Instance.players.Single(p => p.displayName == "Bob");
+            Assert.IsNotType<Player>(bob);
+
+            // Bob walks and talks; Ayla sees it.
+            Vector2 from = bob.Position;
+            other.Client.Socket.Send(NeoOpCode.PlayerUpdate, new PlayerUpdate { updateType = PlayerUpdate.UpdateType.Movement, guid = bob.guid, mx = 1 });
+            Wait(() => bob.Position.x > from.x + 1);
+            other.Client.Socket.Send(NeoOpCode.ChatMessage, new ChatMessage { guid = bob.guid, Message = "hello Ayla" });
+            Wait(() => Logged("Bob: hello Ayla"));
+
+            // Ayla walks, jumps, attacks and talks; Bob gets each.
+            Input.SetAxis("Move Vertical", 1f);
+            Wait(() => other.Got(NeoOpCode.PlayerUpdate).Select(m => m.AsPacket<PlayerUpdate>()).Any(u => u.guid == player.guid && u.my == 1));
+            Input.SetAxis("Move Vertical", 0f);
+            Press(Input, "Jump");
+            Wait(() => other.Got(NeoOpCode.PlayerUpdate).Select(m => m.AsPacket<PlayerUpdate>()).Any(u => u.guid == player.guid && u.updateType == PlayerUpdate.UpdateType.Jump));
+            Input.SetButton("Attack", true);
+            Wait(() => other.Got(NeoOpCode.ITEMACTION).Count > 0);
+            Input.SetButton("Attack", false);
+            Say("hi Bob");
+            Wait(() => other.Got(NeoOpCode.ChatMessage).Select(m => m.AsPacket<ChatMessage>()).Any(c => c.Message == "hi Bob"));
+            Assert.False(IngameUIManager.Instance.ChatInputOpen);
+
+            // Bob leaves.
+            other.Disconnect();
+            Wait(() => bob == null && GameManager.Instance.players.Count == 1);
+        }
+
+        [Fact]
+        public void PlacedTilesAnswerInteractAndTheStationCrafts()
+        {
+            StartServer("-offline");
+            SaveInventory((ItemType.Chest, 1), (ItemType.WoodDoor, 1), (ItemType.Workbench, 1), (ItemType.Bed, 1), (ItemType.Wood, 2), (ItemType.Stone, 3));
+            Player player = Join();
+            var spots = Enumerable.Range(-3, 7).SelectMany(x => Enumerable.Range(-3, 7).Select(y => new Vector2Int(x, y)))
+                .Where(v => v.x * v.x + v.y * v.y is > 0 and < 10).OrderBy(v => v.x * v.x + v.y * v.y).ToList();
+
+            // A chest opens its inventory.
+            Vector2Int chest = Place<Glade.Map.InventoryTile>(player, 0, spots);
+            Assert.False(Holds(player, ItemType.Chest));
+            Interact(chest);
+            Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory);
+            Assert.True(IngameUIManager.Instance.ExternalInventory.canvas.enabled);
+            Press(Input, "Inventory");
+
+            // A door opens.
+            Vector2Int door = Place<Glade.Map.DoorTile>(player, 1, spots);
+            Interact(door);
+            Wait(() => TileAt<Glade.Map.DoorTile>(door).OpenedGameObject.activeSelf);
+
+            // The workbench's recipes craft a pickaxe from the wood and stone.
+            Vector2Int bench = Place<Glade.Map.TileCraftingStationWorld>(player, 2, spots);
+            Interact(bench);
+            Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.Inventory);
+            CraftingListElement pickaxe = IngameUIManager.Instance.uIFactory.ListUIParent.GetComponentsInChildren<CraftingListElement>().Single(e => e.text.text.Contains("Pickaxe"));
+            pickaxe.button.onClick.Invoke();
+            CraftingDetailWindow.Instance.craftButton.onClick.Invoke();
+            Wait(() => Holds(player, ItemType.Pickaxe) && !Holds(player, ItemType.Wood));
+            Press(Input, "Inventory");
+
+            // The pickaxe breaks the door.
+            WalkTo(door);
+            Press(Input, "Hotbar" + player.inventory.inventorySlots.First(slot => !slot.isEmpty && slot.itemAsset.type == ItemType.Pickaxe).index);
+            Input.SetButton("Attack", true);
+            Wait(() => { Aim(new Vector2(door.x + 0.5f, door.y + 0.5f)); return TileAt<Glade.Map.DoorTile>(door) == null; });
+            Input.SetButton("Attack", false);
+
+            // A bed keeps the spawn point, with its effect.
+            Vector2Int bed = Place<Glade.Map.BedTile>(player, 3, spots);
+            Glade.Map.BedTile bedTile = TileAt<Glade.Map.BedTile>(bed);
+            Interact(bed);
+            Wait(() => bedTile.transform.childCount > 0);
+        }
+
+        [Fact]
+        public void ChatRunsCommandsAndTheInventoryUiMovesSplitsEquipsAndDrops()
+        {
+            StartServer("-offline");
+            SaveInventory((ItemType.Wood, 5), (ItemType.LeatherHelmet, 1));
+            Player player = Join();
+            Assert.True(Holds(player, ItemType.Wood, 5) && Holds(player, ItemType.LeatherHelmet));
+
+            // A step first: the server learns the player's chunk as it moves, and items spawn there.
+            float x = player.Position.x;
+            Input.SetAxis("Move Horizontal", -1f);
+            Wait(() => player.Position.x < x - 2);
+            Input.SetAxis("Move Horizontal", 0f);
+            Say("/dev 1");
+            Wait(() => Logged("Developer role granted."));
+            Say("/item Stone 3");
+            Wait(() => Logged("Spawning item Stone."));
+            Wait(() => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Any(i => i.itemWorld != null && i.itemData.count == 3));
+
+            Press(Input, "Inventory");
+            Assert.Equal(IngameUIManager.InventoryState.Inventory, IngameUIManager.Instance.state);
+            Assert.True(IngameUIManager.Instance.InventoryPlayer.canvas.enabled);
+            InventoryWorld window = IngameUIManager.Instance.InventoryPlayer;
+            InventorySlotWorld Item(ItemType type) => window.itemUiDict.Values.Single(s => s.inventorySlot.itemAsset.type == type);
+            var at = new PointerEventData(null);
+            void Drag(InventorySlotWorld item, Vector2 to)
+            {
+                at.position = to;
+                item.OnBeginDrag(at);
+                item.OnEndDrag(at);
+                EngineLoop.Step();
+            }
+
+            // Move the wood to the last cell (bottom right).
+            Drag(Item(ItemType.Wood), new Vector2(450, 550));
+            Wait(() => player.inventory.inventorySlots[24].count == 5);
+
+            // Split two off onto the first cell.
+            at.button = PointerEventData.InputButton.Right;
+            Item(ItemType.Wood).OnPointerClick(at);
+            Item(ItemType.Wood).OnPointerClick(at);
+            UnityEngine.Input.mousePosition = new Vector3(50, 950);
+            UnityEngine.Input.mouseButtonsHeld[0] = true;
+            EngineLoop.Step();
+            UnityEngine.Input.mouseButtonsHeld[0] = false;
+            Wait(() => player.inventory.inventorySlots[0].count == 2 && player.inventory.inventorySlots[24].count == 3);
+
+            // Equip the helmet on the equipment panel.
+            Drag(Item(ItemType.LeatherHelmet), new Vector2(650, 950));
+            Wait(() => !player.equipmentInventory.GetSlotForOfArmorType(Glade.Items.Armor.ArmorSlot.Head).isEmpty);
+            Assert.NotEmpty(IngameUIManager.Instance.statsDisplay.text.text);
+
+            // Drop the three wood into the world.
+            Drag(window.itemUiDict.Values.Single(s => s.inventorySlot.index == 24), new Vector2(1500, 100));
+            Wait(() => player.inventory.inventorySlots[24].isEmpty);
+            Press(Input, "Inventory");
+            Assert.False(IngameUIManager.Instance.InventoryPlayer.canvas.enabled);
+        }
+    }
+}
