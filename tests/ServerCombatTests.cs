@@ -35,15 +35,6 @@ namespace Tests
 
         private readonly int port;
 
-        private class Client
-        {
-            public Probe Probe;
-            public Player Player;
-            public string Puid;
-            public void Send(NeoOpCode opCode, ISerializablePacket packet) => Probe.Client.Socket.Send(opCode, packet);
-            public List<T> Got<T>(NeoOpCode opCode) where T : ISerializablePacket, new() => Probe.Got(opCode).Select(m => m.AsPacket<T>()).ToList();
-            public short Id => Player.id;
-        }
 
         public ServerCombatTests()
         {
@@ -105,33 +96,15 @@ namespace Tests
 
         private static void Wait(Func<bool> done, float seconds = 10) => Assert.True(Until(done, seconds));
 
-        /// <summary>
-        /// Handshake, RequestPlayer, both inventories and ChunkLoadComplete, as the game client sends them.
-        /// </summary>
-        private Client Join(string puid = "", params InventoryItemData[] items)
-        {
-            var client = new Client { Probe = Probe.Join(port, Heard) };
-            client.Send(NeoOpCode.ClientHandshake, new ClientHandshake { WelcomeMessage = "hi", Version = 1, puid = puid });
-            Wait(() => client.Probe.Got(NeoOpCode.ClientHandshake).Count == 1);
-            var data = client.Probe.Got(NeoOpCode.ClientHandshake)[0].AsPacket<ClientData>();
-            client.Puid = data.puid;
-            client.Send(NeoOpCode.RequestPlayer, new ClientData { ClientId = data.ClientId, puid = data.puid, Message = "Tester" });
-            Wait(() => GameManager.Instance.GetPlayerById(data.ClientId) != null);
-            client.Player = GameManager.Instance.GetPlayerById(data.ClientId);
-            client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 5, height = 5, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = items.ToList() });
-            client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 9, height = 1, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = new List<InventoryItemData>() });
-            client.Send(NeoOpCode.ChunkLoadComplete, new Response { Code = ResponseCode.Ok });
-            Wait(() => !client.Player.HasState(Actor.State.Loading) && client.Player.registeredChunks.All(c => c.finishedRendering), 20);
-            return client;
-        }
+        private GameClient Join(string puid = "", params InventoryItemData[] items) => GameClient.Join(port, Heard, puid, items);
 
-        private static void MoveTo(Client client, Vector2 position)
+        private static void MoveTo(GameClient client, Vector2 position)
         {
             client.Send(NeoOpCode.SPAWNER, new PlayerUpdate { guid = client.Player.guid, updateType = PlayerUpdate.UpdateType.Movement, updateX = true, updateY = true, x = position.x, y = position.y });
             Wait(() => client.Player.Position == position);
         }
 
-        private static void Use(Client client, ItemType item, Vector2 position, Vector2 aim) =>
+        private static void Use(GameClient client, ItemType item, Vector2 position, Vector2 aim) =>
             client.Send(NeoOpCode.ITEMACTION, new ItemAction { ownerId = client.Id, itemId = (short)item, x = position.x, y = position.y, mx = aim.x, my = aim.y });
 
         private static T Npc<T>() where T : NPC => GameManager.Instance.Npcs.OfType<T>().FirstOrDefault();
@@ -139,7 +112,7 @@ namespace Tests
         /// <summary>
         /// Back at the start (every arena chunk loaded, no spawner within 20), until the spawner of T has one.
         /// </summary>
-        private static T Fresh<T>(Client client) where T : NPC
+        private static T Fresh<T>(GameClient client) where T : NPC
         {
             MoveTo(client, new Vector2(25f, -14f));
             Wait(() => Npc<T>() != null, 30);
@@ -149,7 +122,7 @@ namespace Tests
         /// <summary>
         /// Steps up to the NPC and swings the item at it until it is hurt.
         /// </summary>
-        private static void Strike(Client client, NPC npc, ItemType item)
+        private static void Strike(GameClient client, NPC npc, ItemType item)
         {
             short health = npc.Health;
             Wait(() =>
@@ -160,7 +133,7 @@ namespace Tests
             });
         }
 
-        private static List<PlayerUpdate> UpdatesOf(Client client, Actor actor) => client.Got<PlayerUpdate>(NeoOpCode.PlayerUpdate).Where(u => u.guid == actor.guid).ToList();
+        private static List<PlayerUpdate> UpdatesOf(GameClient client, Actor actor) => client.Got<PlayerUpdate>(NeoOpCode.PlayerUpdate).Where(u => u.guid == actor.guid).ToList();
 
         [Fact]
         public void ASpawnerSpawnsItsNpcWhichRoamsChasesAttacksDiesAndDropsLoot()

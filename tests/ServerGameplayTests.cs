@@ -28,17 +28,6 @@ namespace Tests
 
         private int port;
 
-        /// <summary>
-        /// A joined game client: its socket, its id and the server's player for it.
-        /// </summary>
-        private class Client
-        {
-            public Probe Probe;
-            public Player Player;
-            public void Send(NeoOpCode opCode, ISerializablePacket packet) => Probe.Client.Socket.Send(opCode, packet);
-            public List<T> Got<T>(NeoOpCode opCode) where T : ISerializablePacket, new() => Probe.Got(opCode).Select(m => m.AsPacket<T>()).ToList();
-            public short Id => Player.id;
-        }
 
         public ServerGameplayTests()
         {
@@ -65,32 +54,15 @@ namespace Tests
         /// Handshake, RequestPlayer, both inventories and ChunkLoadComplete, as the client sends them;
         /// returns once the chunks around the player are rendered.
         /// </summary>
-        private Client Join(params InventoryItemData[] items)
-        {
-            var client = new Client { Probe = Probe.Join(port, Heard) };
-            client.Send(NeoOpCode.ClientHandshake, new ClientHandshake { WelcomeMessage = "hi", Version = 1 });
-            EngineLoop.RunUntil(() => client.Probe.Got(NeoOpCode.ClientHandshake).Count == 1, 5);
-            var data = client.Probe.Got(NeoOpCode.ClientHandshake)[0].AsPacket<ClientData>();
-            int players = Glade.Server.GameManager.Instance.Players.Count;
-            client.Send(NeoOpCode.RequestPlayer, new ClientData { ClientId = data.ClientId, puid = data.puid, Message = "Tester" });
-            EngineLoop.RunUntil(() => Glade.Server.GameManager.Instance.Players.Count > players, 5);
-            client.Player = Glade.Server.GameManager.Instance.GetPlayerById(data.ClientId);
-            client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 5, height = 5, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = items.ToList() });
-            client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 9, height = 1, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = new List<InventoryItemData>() });
-            client.Send(NeoOpCode.ChunkLoadComplete, new Response { Code = ResponseCode.Ok });
-            EngineLoop.RunUntil(() => !client.Player.HasState(Glade.Actors.Actor.State.Loading) && client.Player.registeredChunks.All(c => c.finishedRendering), 20);
-            Assert.True(client.Player.registeredChunks.All(c => c.finishedRendering));
-            EngineLoop.Step();
-            return client;
-        }
+        private GameClient Join(params InventoryItemData[] items) => GameClient.Join(port, Heard, "", items);
 
-        private static ChunkServer Chunk(Client client) => (ChunkServer)MapManager.Instance.map.GetChunkFromWorldPosition(client.Player.Position);
+        private static ChunkServer Chunk(GameClient client) => (ChunkServer)MapManager.Instance.map.GetChunkFromWorldPosition(client.Player.Position);
 
         /// <summary>
         /// World positions of cells of the player's chunk where the asset may be placed, with the cell
         /// below free too when asked.
         /// </summary>
-        private static List<Vector2Int> FreeCells(Client client, TileAsset asset, bool freeBelow = false)
+        private static List<Vector2Int> FreeCells(GameClient client, TileAsset asset, bool freeBelow = false)
         {
             ChunkServer chunk = Chunk(client);
             var cells = new List<Vector2Int>();
@@ -120,23 +92,23 @@ namespace Tests
             return chunk.GetTileAt(local.x, local.y, chunk.GetPlaceableLayerForTileAsset(asset));
         }
 
-        private static void MoveTo(Client client, Vector2 position)
+        private static void MoveTo(GameClient client, Vector2 position)
         {
             client.Send(NeoOpCode.SPAWNER, new PlayerUpdate { guid = client.Player.guid, updateType = PlayerUpdate.UpdateType.Movement, updateX = true, updateY = true, x = position.x, y = position.y });
             EngineLoop.RunUntil(() => client.Player.Position == position, 5);
         }
 
-        private static void Use(Client client, ItemType item, Vector2 position, Vector2 aim)
+        private static void Use(GameClient client, ItemType item, Vector2 position, Vector2 aim)
         {
             client.Send(NeoOpCode.ITEMACTION, new ItemAction { ownerId = client.Id, itemId = (short)item, x = position.x, y = position.y, mx = aim.x, my = aim.y });
         }
 
-        private static InteractData Interaction(Client client, Tile tile, InteractData.InteractionType type, bool start)
+        private static InteractData Interaction(GameClient client, Tile tile, InteractData.InteractionType type, bool start)
         {
             return new InteractData { playerId = client.Id, interactionType = type, start = start, chunkx = (short)tile.chunk.x, chunky = (short)tile.chunk.y, x = tile.x, y = tile.y, z = tile.z };
         }
 
-        private static InventoryUpdate Update(Client client, InventoryUpdate.State state, ItemType item, int count, int index, int newIndex)
+        private static InventoryUpdate Update(GameClient client, InventoryUpdate.State state, ItemType item, int count, int index, int newIndex)
         {
             return new InventoryUpdate { state = state, target = InventoryUpdate.Target.Actor, actorId = client.Id, itemId = (short)item, count = (short)count, index = (short)index, newIndex = (short)newIndex };
         }
@@ -144,7 +116,7 @@ namespace Tests
         /// <summary>
         /// A Move between the player's inventory and a tile's (toTile) or back.
         /// </summary>
-        private static InventoryUpdate Move(Client client, Tile tile, bool toTile, ItemType item, int count, int index, int newIndex)
+        private static InventoryUpdate Move(GameClient client, Tile tile, bool toTile, ItemType item, int count, int index, int newIndex)
         {
             var update = new InventoryUpdate { state = InventoryUpdate.State.Move, target = toTile ? InventoryUpdate.Target.ActorToTile : InventoryUpdate.Target.TileToActor, itemId = (short)item, count = (short)count, index = (short)index, newIndex = (short)newIndex };
             if (toTile)
@@ -154,13 +126,13 @@ namespace Tests
             return update;
         }
 
-        private static void WaitFor(Client client, NeoOpCode opCode, int count)
+        private static void WaitFor(GameClient client, NeoOpCode opCode, int count)
         {
             EngineLoop.RunUntil(() => client.Probe.Got(opCode).Count >= count, 5);
             Assert.Equal(count, client.Probe.Got(opCode).Count);
         }
 
-        private static InventoryData Open(Client client, Tile tile)
+        private static InventoryData Open(GameClient client, Tile tile)
         {
             int opened = client.Probe.Got(NeoOpCode.OpenInventory).Count;
             client.Send(NeoOpCode.Interact, Interaction(client, tile, InteractData.InteractionType.Chest, true));
