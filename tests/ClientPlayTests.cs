@@ -16,6 +16,7 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using MapManager = Glade.Map.Client.MapManager;
 using Player = Glade.Actors.Client.Player;
@@ -33,6 +34,7 @@ namespace Tests
         readonly GameObject canvas;
         Process server;
         int port;
+        string serverData;
 
         public ClientPlayTests()
         {
@@ -76,7 +78,7 @@ namespace Tests
             var info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Server.dll"), "-neoPort", port.ToString(), "-seed", "1234" }.Concat(args))
                 info.ArgumentList.Add(arg);
-            info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "glade-server-" + Guid.NewGuid().ToString("N"));
+            info.Environment["UNITY_PERSISTENT_DATA_PATH"] = serverData ??= Path.Combine(Path.GetTempPath(), "glade-server-" + Guid.NewGuid().ToString("N"));
             server = Process.Start(info);
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
@@ -86,6 +88,36 @@ namespace Tests
                 catch (System.Net.Sockets.SocketException) { return false; }
             });
         }
+
+        /// <summary>
+        /// Saves the server's chunks 0..4 by -4..0 (around the spawn point (25, -14)) as sand with the given tiles on
+        /// layer 1, as a saved world would have them, before the server starts (world seed 1234).
+        /// </summary>
+        void SaveArena(params (int x, int y, TileType type)[] tiles)
+        {
+            serverData = Path.Combine(Path.GetTempPath(), "glade-server-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(serverData, "map");
+            Directory.CreateDirectory(Path.Combine(folder, "1234"));
+            TileData Cell(int x, int y, int z, TileType type) =>
+                new TileData { x = (byte)x, y = (byte)y, z = (byte)z, tileAssetId = (short)type, health = (short)Resources.Load<TileAsset>("Tiles/" + type).health };
+            for (int cx = 0; cx <= 4; cx++)
+                for (int cy = -4; cy <= 0; cy++)
+                {
+                    var data = new ChunkData { x = (short)cx, y = (short)cy, biome = Biome.Type.Desert, tiles = new TileData[10, 10, 10] };
+                    for (int x = 0; x < 10; x++)
+                        for (int y = 0; y < 10; y++)
+                            data.tiles[0, y, x] = Cell(x, y, 0, TileType.DesertSand1);
+                    foreach (var t in tiles.Where(t => Mathf.FloorToInt(t.x / 10f) == cx && Mathf.FloorToInt(t.y / 10f) == cy))
+                        data.tiles[1, t.y - cy * 10, t.x - cx * 10] = Cell(t.x - cx * 10, t.y - cy * 10, 1, t.type);
+                    data.SaveToDisk(folder, "1234");
+                }
+        }
+
+        /// <summary>
+        /// The live objects carrying T (the engine stand-in's registry, which the loop walks).
+        /// </summary>
+        static List<T> Live<T>() where T : class =>
+            (List<T>)typeof(EngineLoop).GetMethod("LiveComponents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).MakeGenericMethod(typeof(T)).Invoke(null, null);
 
         static void Wait(Func<bool> done, float seconds = 15)
         {
@@ -218,6 +250,18 @@ namespace Tests
                 Input.SetAxis("Move Horizontal", Mathf.Abs(d.x) > 1f ? Math.Sign(d.x) : 0);
                 Input.SetAxis("Move Vertical", Mathf.Abs(d.y) > 1f ? Math.Sign(d.y) : 0);
                 return Mathf.Abs(d.x) <= 1f && Mathf.Abs(d.y) <= 1f;
+            });
+            ReleaseInput();
+        }
+
+        static void WalkTowards(Player player, Vector2 target)
+        {
+            Wait(() =>
+            {
+                Vector2 d = target - player.Position;
+                Input.SetAxis("Move Horizontal", Mathf.Abs(d.x) > 0.1f ? Math.Sign(d.x) : 0);
+                Input.SetAxis("Move Vertical", Mathf.Abs(d.y) > 0.1f ? Math.Sign(d.y) : 0);
+                return Mathf.Abs(d.x) <= 0.1f && Mathf.Abs(d.y) <= 0.1f;
             });
             ReleaseInput();
         }
@@ -479,6 +523,86 @@ namespace Tests
             Wait(() => player.inventory.inventorySlots[24].isEmpty);
             Press(Input, "Inventory");
             Assert.False(IngameUIManager.Instance.InventoryPlayer.canvas.enabled);
+        }
+    
+        [Fact]
+        public void ItemsOnTheGroundArePickedUp()
+        {
+            StartServer("-offline");
+            SaveInventory((ItemType.Wood, 3));
+            Player player = Join();
+
+            // Thrown out of the inventory, the wood lands two units away.
+            Press(Input, "Inventory");
+            InventorySlotWorld wood = IngameUIManager.Instance.InventoryPlayer.itemUiDict.Values.Single();
+            var at = new PointerEventData(null) { position = new Vector2(1500, 100) };
+            wood.OnBeginDrag(at);
+            wood.OnEndDrag(at);
+            Wait(() => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Any(i => i.itemWorld != null && i.itemData.state == ItemData.State.World));
+            Press(Input, "Inventory");
+            Assert.False(Holds(player, ItemType.Wood));
+
+            // Walking across it picks it up.
+            Vector2 target = (Vector2)MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Single().itemWorld.transform.position + new Vector2(0.25f, 0.1f);
+            float side = Math.Sign(player.Position.x - target.x);
+            WalkTowards(player, target + new Vector2(side * 2f, 0f));
+            Input.SetAxis("Move Horizontal", -side);
+            Wait(() => Holds(player, ItemType.Wood, 3) || (player.Position.x - target.x) * side < -2f);
+            ReleaseInput();
+            Wait(() => Holds(player, ItemType.Wood, 3));
+        }
+
+        [Fact]
+        public void NpcsAppearMoveFightAndGoWithHealthBarsAndDamageNumbers()
+        {
+            SaveArena((47, -14, TileType.HoleGrass));
+            StartServer("-offline");
+            Player player = Join();
+            Wait(() => GameManager.Instance.npcs.Count == 1);
+            NetPlayer wolf = GameManager.Instance.npcs.Single();
+            Assert.Equal(new Vector2(47.5f, -13.5f), wolf.Position);
+
+            // It roams, and comes for the player once it sees it: the HUD's bar and a damage number follow the bite.
+            Wait(() => wolf.Position != new Vector2(47.5f, -13.5f), 20);
+            WalkTowards(player, wolf.Position + new Vector2(-4f, 0f));
+            Wait(() => wolf.HasState(Glade.Actors.Actor.State.Aggro));
+            Wait(() => player.Health < player.HealthMax, 20);
+            Assert.Equal(player.Health / (float)player.HealthMax, IngameUIManager.Instance.Healthbar.fillAmount, 3);
+            Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (player.HealthMax - player.Health).ToString());
+
+            // The sword hurts it: its own bar shows, and its damage number; it dies and goes.
+            short health = wolf.Health;
+            Input.SetButton("Attack", true);
+            Wait(() => { Aim(wolf.Position); return wolf.Health < health; });
+            Image bar = wolf.model.GetComponentsInChildren<Image>(true).Single(i => i.name == "Bar");
+            Assert.Equal(wolf.Health / (float)wolf.HealthMax, bar.fillAmount, 3);
+            Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (health - wolf.Health).ToString());
+            Wait(() => { if (wolf != null) Aim(wolf.Position); return GameManager.Instance.npcs.Count == 0; }, 20);
+            Input.SetButton("Attack", false);
+            Assert.True(wolf == null);
+        }
+
+        [Fact]
+        public void TheVillagerAndASignAnswerInteract()
+        {
+            SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile));
+            StartServer("-offline");
+            Player player = Join();
+
+            // The sign opens its inventory.
+            Interact(new Vector2Int(22, -15));
+            Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory);
+            Assert.Same(TileAt<CustomizableSignInventoryTile>(new Vector2Int(22, -15)).inventory, IngameUIManager.Instance.ExternalInventory.inventory);
+            Press(Input, "Inventory");
+
+            // The villager beside its bed speaks and gives five bones.
+            Wait(() => GameManager.Instance.npcs.Count == 1);
+            NetPlayer skeleton = GameManager.Instance.npcs.Single();
+            Assert.NotNull(skeleton.GetComponent<VillagerSkeleton>());
+            WalkTowards(player, skeleton.Position + new Vector2(-1f, 0f));
+            Aim(skeleton.Position);
+            Press(Input, "Interact");
+            Wait(() => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone) == 5);
         }
     }
 }

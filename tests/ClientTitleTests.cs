@@ -54,10 +54,15 @@ namespace Tests
 
         static string Text(Transform t) => t.GetComponentInChildren<TMP_Text>().text;
 
-        static void Click(Transform element, string button)
+        static void Click(Component element, string button)
         {
-            element.Find(button).GetComponent<Button>().onClick.Invoke();
+            element.transform.Find(button).GetComponent<Button>().onClick.Invoke();
         }
+
+        /// <summary>
+        /// Clicks a button of the title canvas (its onClick as the scene wires it).
+        /// </summary>
+        void Click(string button) => Click(canvas.transform, button);
 
         /// <summary>
         /// Answers the confirm dialog on top of the UI stack.
@@ -82,29 +87,33 @@ namespace Tests
         [Fact]
         public void WorldsAreCreatedListedSelectedAndDeleted()
         {
-            title.ShowCharSelect(true);
-            title.ShowWorldSelect();
+            Click("PanelMain/Multiplayer");
+            Click("PanelCharSelect/Create");
+            EngineLoop.Step();
+            Click("PanelCharCreate/Create");
+            Click(Listed<CharacterSlot>("PanelCharSelect").Single(), "Select");
+            Click("PanelMulti/Host");
             var create = Find<WorldCreate>("PanelWorldCreate");
             foreach (var (name, seed) in new[] { ("Green Vale", "4242"), ("", "777") })
             {
-                title.ShowWorldCreate();
+                Click("PanelWorldSelect/Create");
                 create.inputName.text = name;
                 create.inputSeed.text = seed;
-                title.CreateWorld(create);
+                Click("PanelWorldCreate/Create");
             }
             string Meta(string seed) => JsonUtility.FromJson<WorldMeta>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "map", seed, "world.meta"))).name;
             Assert.Equal("Green Vale", Meta("4242"));
             Assert.Equal("World 777", Meta("777"));
             Assert.Equal(new[] { "Green Vale", "World 777" }, Listed<WorldSlot>("PanelWorldSelect").Select(s => Text(s.nametag)).OrderBy(n => n));
 
-            Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale").WorldSelected();
+            Click(Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale"), "Select");
             EngineLoop.Step();
             Assert.Equal(4242, MapManager.Seed);
             Assert.True(title.PanelHost.activeSelf);
             Assert.Equal(GameManager.Instance.FriendCode.ToUpper(), Find<HostingMenu>("PanelHost").FriendCodeDisplay.text);
 
-            title.ShowWorldSelect();
-            Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale").DeleteWorld();
+            Click("PanelHost/Back");
+            Click(Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale"), "Delete");
             Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, "map", "4242")));
             Answer(true);
             Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "map", "4242")));
@@ -114,17 +123,16 @@ namespace Tests
         [Fact]
         public void CharactersAreCreatedListedWithTheirLookSelectedAndDeleted()
         {
-            title.ShowCharSelect(false);
+            Click("PanelMain/Singleplayer");
             Assert.Empty(Listed<CharacterSlot>("PanelCharSelect"));
-            title.ShowCharCreate();
+            Click("PanelCharSelect/Create");
             EngineLoop.Step();
             var creation = Find<CharackterCreation>("PanelCharCreate");
             creation.nextHairStyle.onClick.Invoke();
             creation.prevSkinTone.onClick.Invoke();
             var input = Find<TMP_InputField>("PanelCharCreate/Name");
             input.text = "Ayla";
-            creation.SaveCharacterToDisk();
-            title.CreateCharacter(input);
+            Click("PanelCharCreate/Create");
 
             var saved = GameManager.Instance.LoadArmorInventoryFromDisk(creation.GetComponent<MenuActor>());
             Assert.Equal(creation.Hairstyles[1 % creation.Hairstyles.Length], saved.GetSlotForOfArmorType(ArmorSlot.Hair).itemAsset);
@@ -134,12 +142,12 @@ namespace Tests
             Assert.Equal("Ayla", Text(slot.nametag));
             Assert.NotNull(slot.sprite.sprite);
 
-            slot.CharacterSelected();
+            Click(slot, "Select");
             Assert.Equal("Ayla", GameManager.Instance.PlayerName);
             Assert.True(title.PanelWorldSelect.activeSelf);
 
-            title.ShowCharSelect();
-            Listed<CharacterSlot>("PanelCharSelect").Single().DeleteCharacter();
+            Click("PanelWorldSelect/Back");
+            Click(Listed<CharacterSlot>("PanelCharSelect").Single(), "Delete");
             Answer(true);
             Assert.False(PlayerPrefs.HasKey("Player0"));
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, GameManager.armorFileName)));
@@ -182,17 +190,17 @@ namespace Tests
         {
             var game = UIManager.Instance.Open(UIElement.Type.Game).GetComponent<UIElementGame>();
             Cursor.visible = false;
-            game.ShowHelp();
+            Click(game, "PanelMain/Help");
             var help = (UIElementHelp)UIManager.Instance.GetTopElement();
             Assert.True(Cursor.visible);
             help.buttonOk.onClick.Invoke();
             EngineLoop.Step();
             Assert.True(help == null);
             Assert.Equal(UIElement.Type.Game, UIManager.Instance.GetTopElement().type);
-            game.Resume();
+            Click(game, "PanelMain/Resume");
             Assert.Null(UIManager.Instance.GetTopElement());
 
-            canvas.GetComponent<SocialLinks>().OpenDiscord();
+            Click("PanelMain/Discord");
             Assert.Equal(SocialLinks.Discord, Application.lastOpenedURL);
             Assert.Equal("v" + Application.version, Text(canvas.transform.Find("Copyright/Version")));
         }
@@ -200,10 +208,10 @@ namespace Tests
         [Fact]
         public void QuitAsksFirstAndThenQuits()
         {
-            title.QuitGame();
+            Click("PanelMain/Quit");
             Answer(false);
             Assert.False(EngineLoop.QuitRequested);
-            title.QuitGame();
+            Click("PanelMain/Quit");
             Answer(true);
             Assert.True(EngineLoop.QuitRequested);
         }

@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        internal bool awoken, enabledState, started;
+        internal bool awoken, enabledState, started, doomed;
 
         public override string name
         {

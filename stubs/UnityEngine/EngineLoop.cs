@@ -230,7 +230,7 @@ namespace UnityEngine
                 MonoBehaviour[] batch = pendingStart.ToArray();
                 pendingStart.Clear();
                 foreach (MonoBehaviour b in batch)
-                    if (!b.started && !b.destroyed && b.enabledState)
+                    if (!b.started && !b.destroyed && !b.doomed && b.enabledState)
                     {
                         b.started = true;
                         Send(b, "Start");
@@ -244,7 +244,7 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
             {
                 MonoBehaviour b = list[i];
-                if (b.started && b.enabledState && !b.destroyed)
+                if (b.started && b.enabledState && !b.destroyed && !b.doomed)
                     Send(b, message);
             }
         }
@@ -376,6 +376,11 @@ namespace UnityEngine
         internal static void QueueDestroy(Object target, float delay)
         {
             destroyQueue.Add((target, now + Math.Max(0f, delay)));
+            // What is to be destroyed at this frame's end gets no more Start, Update or FixedUpdate calls, as in Unity.
+            if (delay <= 0f)
+                foreach (Component c in (target as GameObject)?.GetComponentsInChildren<Component>(true) ?? new[] { target as Component })
+                    if (!ReferenceEquals(c, null))
+                        c.doomed = true;
         }
 
         internal static void DestroyNow(Object target)

@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using Glade.Audio;
+using Glade.Helper;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs of the components that only a scene places (sounds, on-screen log), through the client's Title scene.
+    /// </summary>
+    [Collection("Engine")]
+    public class JoinedTests : IDisposable
+    {
+        public JoinedTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void SoundEffectsPlayByNameAndQueuedWithVolumesFromPlayerPrefs()
+        {
+            PlayerPrefs.SetFloat("VolumeSFX", 0.5f);
+            PlayerPrefs.SetFloat("VolumeMusic", 0.1f);
+            ClientHost.Program.BuildTitleScene(false);
+            EngineLoop.Step();
+            AudioMixer mixer = Resources.Load<AudioMixerGroup>("Audio/SFX").audioMixer;
+            mixer.GetFloat("VolumeSFX", out float sfx);
+            mixer.GetFloat("VolumeMusic", out float music);
+            Assert.Equal((-6.02, -20.0), (Math.Round(sfx, 2), Math.Round(music, 2)));
+
+            AudioManager audio = AudioManager.Instance;
+            audio.soundEffects.ForEach(s => s.clip.length = 1f);
+            int Busy() => audio.poolInstances.Count(p => !p.IsAvailable);
+            audio.PlaySoundByName("button click");
+            Assert.Equal(1, Busy());
+            for (int i = 0; i < 3; i++)
+                audio.PlaySoundByNameQueue("hit", new Vector2(3, 4), 25f, 1.2f);
+            Assert.Equal(2, Busy());
+            EngineLoop.Step(0.06f);
+            Assert.Equal(3, Busy());
+            EngineLoop.Step(0.06f);
+            Assert.Equal(4, Busy());
+            Assert.Contains(audio.poolInstances, p => !p.IsAvailable && p.audioSource.pitch == 1.2f && p.transform.position == new Vector3(3, 4, 0));
+            for (int i = 0; i < 3; i++)
+                EngineLoop.Step(0.5f);
+            Assert.Equal(0, Busy());
+            PlayerPrefs.DeleteKey("VolumeSFX");
+            PlayerPrefs.DeleteKey("VolumeMusic");
+        }
+
+        [Fact]
+        public void AGhostsTeleportHidesMovesAndShowsItWithItsEffectsOnTheClient()
+        {
+            ClientHost.Program.BuildTitleScene(false);
+            ClientHost.Program.BuildScene("Game");
+            EngineLoop.Step();
+            var ghost = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Client/NPC"), new Vector3(1, 1, 1), Quaternion.identity).GetComponent<Glade.Actors.Client.NetPlayer>();
+            EngineLoop.Step();
+            var teleport = Resources.Load<GhostTeleportItem>("Items/Teleport");
+            teleport.appearAudio.audioClip.length = 1f;
+            SpriteRenderer sprite = ghost.model.GetChild(0).GetComponent<SpriteRenderer>();
+            int Busy() => AudioManager.Instance.poolInstances.Count(p => !p.IsAvailable);
+
+            Assert.True(teleport.OnAction(ghost, Vector2.zero, new Vector3(5, 6, 0)));
+            Assert.Equal(1, Busy());
+            EngineLoop.Step(0.3f);
+            Assert.False(sprite.enabled);
+            EngineLoop.Step(0.6f);
+            Assert.Equal(new Vector3(5, 6, 1), ghost.transform.position);
+            EngineLoop.Step(0.6f);
+            Assert.True(sprite.enabled);
+            Assert.Equal(1, Busy());
+        }
+
+        [Fact]
+        public void TheScreenLogShowsTheLogsMessages()
+        {
+            ClientHost.Program.BuildTitleScene(false);
+            EngineLoop.Step();
+            Neo.Logging.Logger.Info("listening");
+            Log.Warn("slow frame");
+            string shown = ScreenLog.Instance.GetComponentInChildren<Text>().text;
+            Assert.Equal("[Info] listening\n<color=orange>[Log | Warn] slow frame</color>\n", shown);
+        }
+    }
+}
