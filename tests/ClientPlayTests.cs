@@ -599,10 +599,16 @@ namespace Tests
             Wait(() => GameManager.Instance.npcs.Count == 1);
             NetPlayer skeleton = GameManager.Instance.npcs.Single();
             Assert.NotNull(skeleton.GetComponent<VillagerSkeleton>());
-            WalkTowards(player, skeleton.Position + new Vector2(-1f, 0f));
-            Aim(skeleton.Position);
-            Press(Input, "Interact");
-            Wait(() => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone) == 5);
+            // It roams: walk up to where it is now and ask again until it answers.
+            Func<int> stones = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone);
+            Wait(() =>
+            {
+                WalkTowards(player, skeleton.Position + new Vector2(-1f, 0f));
+                Aim(skeleton.Position);
+                Press(Input, "Interact");
+                return EngineLoop.RunUntil(() => stones() > 0, 3);
+            }, 40);
+            Wait(() => stones() == 5);
         }
     }
 }
