@@ -152,7 +152,7 @@ public class EditorTests : IDisposable
         UI.BiomeDropdown.value = (int)Biome.Type.Desert;
         UI.MapTypeDropdown.value = (int)MapMeta.MapType.Dungeon;
         UI.RarityDropdown.value = (int)MapMeta.Rarity.Rare;
-        Editor.Save();
+        UI.transform.Find("ButtonSave").GetComponent<Button>().onClick.Invoke();
 
         string folder = Path.Combine(dir, "Cellar");
         MapMeta meta = new MapMeta();
