@@ -583,6 +583,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AGolemAppearsAsA3DNpcWithItsBossBarAndFacing()
+        {
+            SaveArena((47, -14, TileType.Boss));
+            StartServer("-offline");
+            Player player = Join();
+            Wait(() => GameManager.Instance.npcs.Count == 1);
+            NetPlayer3D golem = Assert.IsType<NetPlayer3D>(GameManager.Instance.npcs.Single());
+            Assert.Equal(80, golem.HealthMax);
+            Assert.Equal(0, golem.turnrate);
+
+            // Near it, the boss bar shows its health out of 80, and the server's facing updates reach it.
+            WalkTowards(player, golem.Position + new Vector2(0f, -3f));
+            Image bar = null;
+            Wait(() => (bar = Live<Image>().FirstOrDefault(i => i.name.StartsWith("BossHealthbar"))) != null);
+            Assert.Equal(golem.Health / 80f, bar.fillAmount, 3);
+            Wait(() => golem.turnrate > 0);
+        }
+
+        [Fact]
         public void TheVillagerAndASignAnswerInteract()
         {
             SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile));
