@@ -96,21 +96,7 @@ namespace Tests
         void SaveArena(params (int x, int y, TileType type)[] tiles)
         {
             serverData = Path.Combine(Path.GetTempPath(), "glade-server-" + Guid.NewGuid().ToString("N"));
-            string folder = Path.Combine(serverData, "map");
-            Directory.CreateDirectory(Path.Combine(folder, "1234"));
-            TileData Cell(int x, int y, int z, TileType type) =>
-                new TileData { x = (byte)x, y = (byte)y, z = (byte)z, tileAssetId = (short)type, health = (short)Resources.Load<TileAsset>("Tiles/" + type).health };
-            for (int cx = 0; cx <= 4; cx++)
-                for (int cy = -4; cy <= 0; cy++)
-                {
-                    var data = new ChunkData { x = (short)cx, y = (short)cy, biome = Biome.Type.Desert, tiles = new TileData[10, 10, 10] };
-                    for (int x = 0; x < 10; x++)
-                        for (int y = 0; y < 10; y++)
-                            data.tiles[0, y, x] = Cell(x, y, 0, TileType.DesertSand1);
-                    foreach (var t in tiles.Where(t => Mathf.FloorToInt(t.x / 10f) == cx && Mathf.FloorToInt(t.y / 10f) == cy))
-                        data.tiles[1, t.y - cy * 10, t.x - cx * 10] = Cell(t.x - cx * 10, t.y - cy * 10, 1, t.type);
-                    data.SaveToDisk(folder, "1234");
-                }
+            Arena.Save(Path.Combine(serverData, "map"), "1234", tiles);
         }
 
         /// <summary>

@@ -52,30 +52,7 @@ namespace Tests
             Neo.Neo.Args.Source = null;
         }
 
-        /// <summary>
-        /// Saves chunks 0..4 by -4..0 as sand (layer 0) with the given tiles on layer 1 (water replaces the
-        /// sand), in world cells.
-        /// </summary>
-        private static void SaveArena(params (int x, int y, TileType type)[] tiles)
-        {
-            for (int cx = 0; cx <= 4; cx++)
-                for (int cy = -4; cy <= 0; cy++)
-                {
-                    var data = new ChunkData { x = (short)cx, y = (short)cy, biome = Biome.Type.Desert, tiles = new TileData[10, 10, 10] };
-                    for (int x = 0; x < 10; x++)
-                        for (int y = 0; y < 10; y++)
-                            data.tiles[0, y, x] = Cell(x, y, 0, TileType.DesertSand1);
-                    foreach (var t in tiles.Where(t => Mathf.FloorToInt(t.x / 10f) == cx && Mathf.FloorToInt(t.y / 10f) == cy))
-                    {
-                        int z = t.type == TileType.SandSeaFish ? 0 : 1;
-                        data.tiles[z, t.y - cy * 10, t.x - cx * 10] = Cell(t.x - cx * 10, t.y - cy * 10, z, t.type);
-                    }
-                    data.SaveToDisk(MapDataServer.mapFolder, MapDataServer.mapName);
-                }
-        }
-
-        private static TileData Cell(int x, int y, int z, TileType type) =>
-            new TileData { x = (byte)x, y = (byte)y, z = (byte)z, tileAssetId = (short)type, health = (short)CatalogHolder.Instance.tileCatalog.GetAssetOfType(type).health };
+        private static void SaveArena(params (int x, int y, TileType type)[] tiles) => Arena.Save(MapDataServer.mapFolder, MapDataServer.mapName, tiles);
 
         private static InventoryItemData Entry(ItemType type, int count, int index) => new InventoryItemData { itemAssetId = (short)type, count = (short)count, index = (byte)index };
 
