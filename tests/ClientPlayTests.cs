@@ -550,8 +550,11 @@ namespace Tests
 
             // It roams, and comes for the player once it sees it: the HUD's bar and a damage number follow the bite.
             Wait(() => wolf.Position != new Vector2(47.5f, -13.5f), 20);
-            WalkTowards(player, wolf.Position + new Vector2(-4f, 0f));
-            Wait(() => wolf.HasState(Glade.Actors.Actor.State.Aggro));
+            Wait(() =>
+            {
+                WalkTowards(player, wolf.Position + new Vector2(-4f, 0f));
+                return EngineLoop.RunUntil(() => wolf.HasState(Glade.Actors.Actor.State.Aggro), 2);
+            }, 40);
             Wait(() => player.Health < player.HealthMax, 20);
             Assert.Equal(player.Health / (float)player.HealthMax, IngameUIManager.Instance.Healthbar.fillAmount, 3);
             Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (player.HealthMax - player.Health).ToString());
