@@ -583,9 +583,12 @@ namespace Tests
             Assert.Equal(0, golem.turnrate);
 
             // Near it, the boss bar shows its health out of 80, and the server's facing updates reach it.
-            WalkTowards(player, golem.Position + new Vector2(0f, -3f));
             Image bar = null;
-            Wait(() => (bar = Live<Image>().FirstOrDefault(i => i.name.StartsWith("BossHealthbar"))) != null);
+            Wait(() =>
+            {
+                WalkTowards(player, golem.Position + new Vector2(0f, -3f));
+                return EngineLoop.RunUntil(() => (bar = Live<Image>().FirstOrDefault(i => i.name.StartsWith("BossHealthbar"))) != null, 2);
+            }, 40);
             Assert.Equal(golem.Health / 80f, bar.fillAmount, 3);
             Wait(() => golem.turnrate > 0);
         }
