@@ -240,6 +240,20 @@ namespace Tests
             ReleaseInput();
         }
 
+        /// <summary>
+        /// A roaming NPC moves on: walks up to where it is now (then does what is asked there) again and
+        /// again, until done.
+        /// </summary>
+        static void Approach(Player player, NetPlayer npc, Vector2 offset, Func<bool> done, Action there = null)
+        {
+            Wait(() =>
+            {
+                WalkTowards(player, npc.Position + offset);
+                there?.Invoke();
+                return EngineLoop.RunUntil(done, 3);
+            }, 40);
+        }
+
         static void WalkTowards(Player player, Vector2 target)
         {
             Wait(() =>
@@ -550,11 +564,7 @@ namespace Tests
 
             // It roams, and comes for the player once it sees it: the HUD's bar and a damage number follow the bite.
             Wait(() => wolf.Position != new Vector2(47.5f, -13.5f), 20);
-            Wait(() =>
-            {
-                WalkTowards(player, wolf.Position + new Vector2(-4f, 0f));
-                return EngineLoop.RunUntil(() => wolf.HasState(Glade.Actors.Actor.State.Aggro), 2);
-            }, 40);
+            Approach(player, wolf, new Vector2(-4f, 0f), () => wolf.HasState(Glade.Actors.Actor.State.Aggro));
             Wait(() => player.Health < player.HealthMax, 20);
             Assert.Equal(player.Health / (float)player.HealthMax, IngameUIManager.Instance.Healthbar.fillAmount, 3);
             Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (player.HealthMax - player.Health).ToString());
@@ -584,11 +594,7 @@ namespace Tests
 
             // Near it, the boss bar shows its health out of 80, and the server's facing updates reach it.
             Image bar = null;
-            Wait(() =>
-            {
-                WalkTowards(player, golem.Position + new Vector2(0f, -3f));
-                return EngineLoop.RunUntil(() => (bar = Live<Image>().FirstOrDefault(i => i.name.StartsWith("BossHealthbar"))) != null, 2);
-            }, 40);
+            Approach(player, golem, new Vector2(0f, -3f), () => (bar = Live<Image>().FirstOrDefault(i => i.name.StartsWith("BossHealthbar"))) != null);
             Assert.Equal(golem.Health / 80f, bar.fillAmount, 3);
             Wait(() => golem.turnrate > 0);
         }
@@ -610,15 +616,8 @@ namespace Tests
             Wait(() => GameManager.Instance.npcs.Count == 1);
             NetPlayer skeleton = GameManager.Instance.npcs.Single();
             Assert.NotNull(skeleton.GetComponent<VillagerSkeleton>());
-            // It roams: walk up to where it is now and ask again until it answers.
             Func<int> stones = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone);
-            Wait(() =>
-            {
-                WalkTowards(player, skeleton.Position + new Vector2(-1f, 0f));
-                Aim(skeleton.Position);
-                Press(Input, "Interact");
-                return EngineLoop.RunUntil(() => stones() > 0, 3);
-            }, 40);
+            Approach(player, skeleton, new Vector2(-1f, 0f), () => stones() > 0, () => { Aim(skeleton.Position); Press(Input, "Interact"); });
             Wait(() => stones() == 5);
         }
     }
