@@ -616,7 +616,9 @@ namespace Tests
             Wait(() => GameManager.Instance.npcs.Count == 1);
             NetPlayer skeleton = GameManager.Instance.npcs.Single();
             Assert.NotNull(skeleton.GetComponent<VillagerSkeleton>());
-            Func<int> stones = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone);
+            // Bones on the ground, and any the player has walked over and picked up.
+            Func<int> stones = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone)
+                + player.inventory.inventorySlots.Where(s => !s.isEmpty && s.itemAsset.type == ItemType.Stone).Sum(s => s.count);
             Approach(player, skeleton, new Vector2(-1f, 0f), () => stones() > 0, () => { Aim(skeleton.Position); Press(Input, "Interact"); });
             Wait(() => stones() == 5);
         }
