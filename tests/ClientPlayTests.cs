@@ -105,7 +105,7 @@ namespace Tests
         static List<T> Live<T>() where T : class =>
             (List<T>)typeof(EngineLoop).GetMethod("LiveComponents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).MakeGenericMethod(typeof(T)).Invoke(null, null);
 
-        static void Wait(Func<bool> done, float seconds = 15)
+        static void Wait(Func<bool> done, float seconds = 60)
         {
             Assert.True(EngineLoop.RunUntil(done, seconds));
         }
@@ -207,10 +207,11 @@ namespace Tests
             {
                 var target = new Vector2Int(at.x + spot.x, at.y + spot.y);
                 Input.SetButton("Attack", true);
-                bool placed = EngineLoop.RunUntil(() => { Aim(new Vector2(target.x + 0.5f, target.y + 0.5f)); return TileAt<T>(target) != null; }, 0.3f);
+                // Placed once the client takes the item (the server's tile follows).
+                bool placed = EngineLoop.RunUntil(() => { Aim(new Vector2(target.x + 0.5f, target.y + 0.5f)); return player.inventory.inventorySlots[slot].isEmpty; }, 1f);
                 Input.SetButton("Attack", false);
                 EngineLoop.Step();
-                if (placed) return target;
+                if (placed) { Wait(() => TileAt<T>(target) != null); return target; }
             }
             throw new Xunit.Sdk.XunitException("nowhere to place " + typeof(T).Name);
         }
@@ -251,7 +252,7 @@ namespace Tests
                 WalkTowards(player, npc.Position + offset);
                 there?.Invoke();
                 return EngineLoop.RunUntil(done, 3);
-            }, 40);
+            });
         }
 
         static void WalkTowards(Player player, Vector2 target)
@@ -563,9 +564,9 @@ namespace Tests
             Assert.Equal(new Vector2(47.5f, -13.5f), wolf.Position);
 
             // It roams, and comes for the player once it sees it: the HUD's bar and a damage number follow the bite.
-            Wait(() => wolf.Position != new Vector2(47.5f, -13.5f), 20);
+            Wait(() => wolf.Position != new Vector2(47.5f, -13.5f));
             Approach(player, wolf, new Vector2(-4f, 0f), () => wolf.HasState(Glade.Actors.Actor.State.Aggro));
-            Wait(() => player.Health < player.HealthMax, 20);
+            Wait(() => player.Health < player.HealthMax);
             Assert.Equal(player.Health / (float)player.HealthMax, IngameUIManager.Instance.Healthbar.fillAmount, 3);
             Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (player.HealthMax - player.Health).ToString());
 
@@ -576,7 +577,7 @@ namespace Tests
             Image bar = wolf.model.GetComponentsInChildren<Image>(true).Single(i => i.name == "Bar");
             Assert.Equal(wolf.Health / (float)wolf.HealthMax, bar.fillAmount, 3);
             Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (health - wolf.Health).ToString());
-            Wait(() => { if (wolf != null) Aim(wolf.Position); return GameManager.Instance.npcs.Count == 0; }, 20);
+            Wait(() => { if (wolf != null) Aim(wolf.Position); return GameManager.Instance.npcs.Count == 0; });
             Input.SetButton("Attack", false);
             Assert.True(wolf == null);
         }

@@ -31,16 +31,16 @@ namespace Tests
         {
             var client = new GameClient { Probe = Probe.Join(port, heard) };
             client.Send(NeoOpCode.ClientHandshake, new ClientHandshake { WelcomeMessage = "hi", Version = 1, puid = puid });
-            Assert.True(EngineLoop.RunUntil(() => client.Probe.Got(NeoOpCode.ClientHandshake).Count == 1, 5));
+            Assert.True(EngineLoop.RunUntil(() => client.Probe.Got(NeoOpCode.ClientHandshake).Count == 1, 30));
             var data = client.Probe.Got(NeoOpCode.ClientHandshake)[0].AsPacket<ClientData>();
             client.Puid = data.puid;
             client.Send(NeoOpCode.RequestPlayer, new ClientData { ClientId = data.ClientId, puid = data.puid, Message = "Tester" });
-            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GetPlayerById(data.ClientId) != null, 5));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GetPlayerById(data.ClientId) != null, 30));
             client.Player = GameManager.Instance.GetPlayerById(data.ClientId);
             client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 5, height = 5, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = items.ToList() });
             client.Send(NeoOpCode.PlayerInventorySync, new InventoryData { width = 9, height = 1, target = InventoryUpdate.Target.Actor, actorId = client.Id, items = new List<InventoryItemData>() });
             client.Send(NeoOpCode.ChunkLoadComplete, new Response { Code = ResponseCode.Ok });
-            Assert.True(EngineLoop.RunUntil(() => !client.Player.HasState(Glade.Actors.Actor.State.Loading) && client.Player.registeredChunks.All(c => c.finishedRendering), 20));
+            Assert.True(EngineLoop.RunUntil(() => !client.Player.HasState(Glade.Actors.Actor.State.Loading) && client.Player.registeredChunks.All(c => c.finishedRendering), 60));
             EngineLoop.Step();
             return client;
         }

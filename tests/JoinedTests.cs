@@ -84,8 +84,12 @@ namespace Tests
         [Fact]
         public void TheScreenLogShowsTheLogsMessages()
         {
-            ClientHost.Program.BuildTitleScene(false);
-            EngineLoop.Step();
+            // The Title scene is built again each time a player leaves a game: one on-screen log stays.
+            for (int i = 0; i < 2; i++)
+            {
+                ClientHost.Program.BuildTitleScene(false);
+                EngineLoop.Step();
+            }
             Neo.Logging.Logger.Info("listening");
             Log.Warn("slow frame");
             string shown = ScreenLog.Instance.GetComponentInChildren<Text>().text;

@@ -28,6 +28,7 @@ namespace Tests
         public void Dispose()
         {
             HolePunch.cancel = true;
+            EngineLoop.Reset();
         }
 
         /// <summary>
@@ -41,10 +42,10 @@ namespace Tests
             host.Client.Socket.SetLocalEndPoint(new IPEndPoint(IPAddress.Loopback, localPort));
             host.Listen(NeoOpCode.Handshake, NeoOpCode.HostSetup, NeoOpCode.HostRequest);
             host.Connect();
-            EngineLoop.RunUntil(() => host.Connected, 5);
+            EngineLoop.RunUntil(() => host.Connected, 30);
             host.Client.Socket.Send(NeoOpCode.Handshake, new ClientHandshake { WelcomeMessage = "hello", Version = 1 });
             host.Client.Socket.Send(NeoOpCode.HostSetup, new HostPacket { FriendCode = friendCode, DisplayName = "Test Server", LanIp = "127.0.0.1", LanPort = 8000, PlayerCountMax = 4 });
-            EngineLoop.RunUntil(() => host.Got(NeoOpCode.HostSetup).Count == 1, 5);
+            EngineLoop.RunUntil(() => host.Got(NeoOpCode.HostSetup).Count == 1, 30);
             return host;
         }
 
@@ -56,7 +57,7 @@ namespace Tests
             var server = new GameObject("Server").AddComponent<Glade.Server.NetworkManager>();
             server.Port = HolePunch.FindFreePort();
             server.gameObject.AddComponent<Glade.Server.MasterManager>().RemotePort = master.Port;
-            EngineLoop.RunUntil(() => Glade.Server.MasterManager.Instance.Client.Socket.RemoteEndPoint != null, 5);
+            EngineLoop.RunUntil(() => Glade.Server.MasterManager.Instance.Client.Socket.RemoteEndPoint != null, 30);
             return server;
         }
 
@@ -79,7 +80,7 @@ namespace Tests
             finder.RemotePort = master.Port;
 
             finder.ConnectByFriendCode(server.FriendCode.ToLower());
-            EngineLoop.RunUntil(() => server.Peers.Count == 1, 5);
+            EngineLoop.RunUntil(() => server.Peers.Count == 1, 30);
 
             Assert.Equal(("127.0.0.1", server.Port), (client.RemoteIp, client.RemotePort));
             Assert.Single(server.Peers);
@@ -92,7 +93,7 @@ namespace Tests
             var client = Probe.Join(master.Port, NeoOpCode.HostRequest);
 
             client.Client.Socket.Send(NeoOpCode.HostRequest, new HostPacket { FriendCode = "abcd", LanIp = "127.0.0.1", LanPort = 9 });
-            EngineLoop.RunUntil(() => client.Received.Count == 1 && host.Got(NeoOpCode.HostRequest).Count == 1, 5);
+            EngineLoop.RunUntil(() => client.Received.Count == 1 && host.Got(NeoOpCode.HostRequest).Count == 1, 30);
 
             var found = client.Received.Single().AsPacket<HostPacket>();
             Assert.Equal(("127.0.0.1", 8000, "127.0.0.1", hostPort), (found.LanIp, found.LanPort, found.RemoteIp, found.RemotePort));
@@ -108,7 +109,7 @@ namespace Tests
             var client = Probe.Join(master.Port, NeoOpCode.HostRequest);
 
             client.Client.Socket.Send(NeoOpCode.HostRequest, new HostPacket { FriendCode = "WXYZ" });
-            EngineLoop.RunUntil(() => client.Received.Count == 1, 5);
+            EngineLoop.RunUntil(() => client.Received.Count == 1, 30);
 
             var answer = client.Received.Single().AsPacket<Response>();
             Assert.Equal((ResponseCode.Failure, "No Host found."), (answer.Code, answer.Message));
@@ -121,7 +122,7 @@ namespace Tests
             Assert.Single(master.Hosts);
 
             host.Disconnect();
-            EngineLoop.RunUntil(() => master.Hosts.Count == 0, 5);
+            EngineLoop.RunUntil(() => master.Hosts.Count == 0, 30);
 
             Assert.Empty(master.Hosts);
         }

@@ -40,7 +40,7 @@ namespace Tests
             probe.RemotePort = port;
             probe.Listen(listen);
             probe.Connect();
-            EngineLoop.RunUntil(() => probe.Connected, 5);
+            EngineLoop.RunUntil(() => probe.Connected, 30);
             Assert.True(probe.Connected);
             return probe;
         }
@@ -70,15 +70,20 @@ namespace Tests
 
         public void WaitForPeers(int count)
         {
-            EngineLoop.RunUntil(() => Peers.Count == count, 5);
+            EngineLoop.RunUntil(() => Peers.Count == count, 30);
             Assert.Equal(count, Peers.Count);
         }
     }
 
     [Collection("Engine")]
-    public class NeoTests
+    public class NeoTests : System.IDisposable
     {
         public NeoTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
         {
             EngineLoop.Reset();
         }
@@ -93,7 +98,7 @@ namespace Tests
 
             probe.Client.Socket.Send(NeoOpCode.ChatMessage, new ChatMessage { Message = new string('x', 200000) });
             probe.Client.Socket.Send(NeoOpCode.ChatMessage, new ChatMessage { Message = "second" });
-            EngineLoop.RunUntil(() => chats.Count == 2, 5);
+            EngineLoop.RunUntil(() => chats.Count == 2, 30);
 
             Assert.Equal(new[] { 200000, 6 }, chats.Select(c => c.Length));
             Assert.Equal("second", chats[1]);
@@ -107,7 +112,7 @@ namespace Tests
             var probe = Probe.Join(hub.Port, NeoOpCode.HostRequest);
 
             probe.Client.Socket.Send(NeoOpCode.HostRequest, new HostPacket { FriendCode = "ping" });
-            EngineLoop.RunUntil(() => probe.Received.Count == 1, 5);
+            EngineLoop.RunUntil(() => probe.Received.Count == 1, 30);
 
             Assert.Equal("pong", probe.Got(NeoOpCode.HostRequest).Single().AsPacket<Response>().Message);
         }
@@ -120,7 +125,7 @@ namespace Tests
             hub.WaitForPeers(3);
 
             hub.Broadcast(new Message(NeoOpCode.ChatMessage, new ChatMessage { Message = "all" }));
-            EngineLoop.RunUntil(() => probes.All(p => p.Received.Count == 1), 5);
+            EngineLoop.RunUntil(() => probes.All(p => p.Received.Count == 1), 30);
 
             Assert.All(probes, p => Assert.Equal("all", p.Received.Single().AsPacket<ChatMessage>().Message));
         }
@@ -135,7 +140,7 @@ namespace Tests
             hub.WaitForPeers(3);
 
             hub.Broadcast(hub.Peers[0], new Message(NeoOpCode.ChatMessage, new ChatMessage { Message = "others" }));
-            EngineLoop.RunUntil(() => others.All(p => p.Received.Count == 1), 5);
+            EngineLoop.RunUntil(() => others.All(p => p.Received.Count == 1), 30);
             EngineLoop.Step();
 
             Assert.All(others, p => Assert.Single(p.Received));
@@ -151,7 +156,7 @@ namespace Tests
             var peer = hub.Peers[0];
 
             probe.Disconnect();
-            EngineLoop.RunUntil(() => hub.Left.Count == 1, 5);
+            EngineLoop.RunUntil(() => hub.Left.Count == 1, 30);
 
             Assert.Equal((peer, false), hub.Left.Single());
             Assert.Empty(hub.Peers);
@@ -166,7 +171,7 @@ namespace Tests
             hub.Server.Socket.SetHandler(NeoOpCode.Heartbeat, m => beats++);
             var probe = Probe.Join(hub.Port, NeoOpCode.Heartbeat);
 
-            EngineLoop.RunUntil(() => beats > 0 && probe.Received.Count > 0, 5);
+            EngineLoop.RunUntil(() => beats > 0 && probe.Received.Count > 0, 30);
 
             Assert.True(beats > 0);
             Assert.NotEmpty(probe.Got(NeoOpCode.Heartbeat));

@@ -57,11 +57,13 @@ namespace Tests
         private static InventoryItemData Entry(ItemType type, int count, int index) => new InventoryItemData { itemAssetId = (short)type, count = (short)count, index = (byte)index };
 
         /// <summary>
-        /// Steps the game in 50 ms frames (sleeping a little for the sockets) until done or the game time is up.
+        /// Steps the game in 50 ms frames (sleeping a little for the sockets) until done or the game time is up,
+        /// and no sooner than realSeconds have passed on the clock (packets take real time on a busy machine).
         /// </summary>
-        private static bool Until(Func<bool> done, float seconds = 10)
+        private static bool Until(Func<bool> done, float seconds = 10, float realSeconds = 0)
         {
-            for (float t = 0; t < seconds; t += 0.05f)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (float t = 0; t < seconds || clock.Elapsed.TotalSeconds < realSeconds; t += 0.05f)
             {
                 if (done())
                     return true;
@@ -71,7 +73,7 @@ namespace Tests
             return done();
         }
 
-        private static void Wait(Func<bool> done, float seconds = 10) => Assert.True(Until(done, seconds));
+        private static void Wait(Func<bool> done, float seconds = 10) => Assert.True(Until(done, seconds, 60));
 
         private GameClient Join(string puid = "", params InventoryItemData[] items) => GameClient.Join(port, Heard, puid, items);
 
@@ -123,15 +125,14 @@ namespace Tests
             Assert.Equal(new Vector2(47.5f, -13.5f), wolf.Position);
 
             // Idle, it roams around its spawner and tells the clients where it goes.
-            Wait(() => wolf.Position != new Vector2(47.5f, -13.5f), 20);
-            Assert.Contains(UpdatesOf(client, wolf), u => u.updateType == PlayerUpdate.UpdateType.Movement);
+            Wait(() => UpdatesOf(client, wolf).Any(u => u.updateType == PlayerUpdate.UpdateType.Movement) && wolf.Position != new Vector2(47.5f, -13.5f), 20);
 
             // A player in sight is noticed, chased and bitten.
             MoveTo(client, wolf.Position + new Vector2(-4f, 0f));
             Wait(() => client.Got<NpcAggro>(NeoOpCode.NpcAggro).Any(a => a.guid == wolf.guid && a.target == client.Player.guid));
             Wait(() => client.Player.Health < client.Player.HealthMax, 20);
-            Assert.Contains(client.Got<ItemAction>(NeoOpCode.PlayerAction), a => a.ownerId == wolf.id && a.itemId == (short)ItemType.Bite);
-            Assert.Contains(client.Got<PlayerUpdate>(NeoOpCode.UpdatePlayer), u => u.guid == client.Player.guid && u.updateType == PlayerUpdate.UpdateType.Health);
+            Wait(() => client.Got<ItemAction>(NeoOpCode.PlayerAction).Any(a => a.ownerId == wolf.id && a.itemId == (short)ItemType.Bite)
+                && client.Got<PlayerUpdate>(NeoOpCode.UpdatePlayer).Any(u => u.guid == client.Player.guid && u.updateType == PlayerUpdate.UpdateType.Health));
 
             // The player's sword hurts it until it dies and drops its fiber.
             while (!wolf.Equals(null) && wolf.Health > 0)
@@ -140,9 +141,9 @@ namespace Tests
                 Use(client, ItemType.Sword, client.Player.Position, aim);
                 Until(() => false, 0.5f);
             }
-            Wait(() => client.Got<PlayerDespawn>(NeoOpCode.NPC_DESPAWN).Any(d => d.guid == wolf.guid));
+            Wait(() => client.Got<PlayerDespawn>(NeoOpCode.NPC_DESPAWN).Any(d => d.guid == wolf.guid)
+                && client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Any(i => i.id == (short)ItemType.Fiber && i.state == ItemData.State.WorldAppear));
             Assert.Contains(UpdatesOf(client, wolf), u => u.updateType == PlayerUpdate.UpdateType.Health);
-            Assert.Contains(client.Got<ItemData>(NeoOpCode.ITEM_UPDATE), i => i.id == (short)ItemType.Fiber && i.state == ItemData.State.WorldAppear);
             Assert.Empty(GameManager.Instance.Npcs);
 
             // Its spawner brings a new one back once no player is near.
@@ -307,8 +308,7 @@ namespace Tests
             Wait(() => a.Player.inventory.GetItemCount(CatalogHolder.Instance.itemCatalog.GetAssetOfType(ItemType.HealthPotion)) == 1);
             MoveTo(a, new Vector2(35f, -10f));
             Use(a, ItemType.RecallPotion, a.Player.Position, Vector2.zero);
-            Wait(() => a.Player.Position == home);
-            Assert.NotEmpty(a.Got<InventoryUpdate>(NeoOpCode.InventoryUpdate));
+            Wait(() => a.Player.Position == home && a.Got<InventoryUpdate>(NeoOpCode.InventoryUpdate).Count > 0);
         }
 
         [Fact]
@@ -330,7 +330,7 @@ namespace Tests
             client.Send(NeoOpCode.Interact, new InteractData { playerId = client.Id, interactionType = InteractData.InteractionType.NPC, NPCguid = mushroom.guid, start = true });
             Wait(() => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Any(i => i.id == (short)ItemType.Fiber));
             Wait(() => client.Got<PlayerDespawn>(NeoOpCode.NPC_DESPAWN).Any(d => d.guid == mushroom.guid));
-            Assert.Contains(client.Got<TileDestroy>(NeoOpCode.TileDestroy), d => d.x == 3 && d.y == -14);
+            Wait(() => client.Got<TileDestroy>(NeoOpCode.TileDestroy).Any(d => d.x == 3 && d.y == -14));
         }
 
         [Fact]

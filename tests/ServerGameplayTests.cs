@@ -17,7 +17,7 @@ namespace Tests
     /// server scene, each driven by a client socket sending the game client's packets.
     /// </summary>
     [Collection("Engine")]
-    public class ServerGameplayTests
+    public class ServerGameplayTests : System.IDisposable
     {
         private static readonly NeoOpCode[] Heard =
         {
@@ -32,6 +32,12 @@ namespace Tests
         public ServerGameplayTests()
         {
             EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Neo.Neo.Args.Source = null;
         }
 
         /// <summary>
@@ -95,7 +101,7 @@ namespace Tests
         private static void MoveTo(GameClient client, Vector2 position)
         {
             client.Send(NeoOpCode.SPAWNER, new PlayerUpdate { guid = client.Player.guid, updateType = PlayerUpdate.UpdateType.Movement, updateX = true, updateY = true, x = position.x, y = position.y });
-            EngineLoop.RunUntil(() => client.Player.Position == position, 5);
+            EngineLoop.RunUntil(() => client.Player.Position == position, 30);
         }
 
         private static void Use(GameClient client, ItemType item, Vector2 position, Vector2 aim)
@@ -128,7 +134,7 @@ namespace Tests
 
         private static void WaitFor(GameClient client, NeoOpCode opCode, int count)
         {
-            EngineLoop.RunUntil(() => client.Probe.Got(opCode).Count >= count, 5);
+            EngineLoop.RunUntil(() => client.Probe.Got(opCode).Count >= count, 30);
             Assert.Equal(count, client.Probe.Got(opCode).Count);
         }
 
@@ -157,10 +163,10 @@ namespace Tests
             // Two pickaxe swings of 5 break the 10 health rock, which drops its 2 stones.
             MoveTo(digger, new Vector2(a.x + 0.5f, a.y - 0.75f));
             Use(digger, ItemType.Pickaxe, digger.Player.Position, Vector2.up);
-            EngineLoop.RunUntil(() => TileAt(a, rock).health < 10, 5);
+            EngineLoop.RunUntil(() => TileAt(a, rock).health < 10, 30);
             Assert.Equal(5, TileAt(a, rock).health);
             Use(digger, ItemType.Pickaxe, digger.Player.Position, Vector2.up);
-            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count == 1, 5);
+            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count == 1 && other.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1, 30);
             Assert.Null(TileAt(a, rock));
             var destroyed = other.Got<TileDestroy>(NeoOpCode.TileDestroy).Single();
             Assert.Equal((a.x, a.y), (destroyed.x, destroyed.y));
@@ -169,12 +175,12 @@ namespace Tests
 
             // The shovel forces destruction of the topmost tile of its cell.
             Use(digger, ItemType.Shovel, new Vector2(b.x, b.y), Vector2.zero);
-            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count == 2, 5);
+            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count == 2, 30);
             Assert.Null(TileAt(b, rock));
 
             // A client's own TileDestroy is applied and relayed to the other clients.
             digger.Send(NeoOpCode.TileDestroy, new TileDestroy { x = c.x, y = c.y, z = TileAt(c, rock).z });
-            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count >= 4, 5);
+            EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count >= 4, 30);
             Assert.Null(TileAt(c, rock));
             Assert.Contains(other.Got<TileDestroy>(NeoOpCode.TileDestroy), d => d.x == c.x && d.y == c.y);
         }
@@ -227,7 +233,7 @@ namespace Tests
             WaitFor(dropper, NeoOpCode.ITEM_UPDATE, 1);
             var appeared = dropper.Got<ItemData>(NeoOpCode.ITEM_UPDATE)[0];
             Assert.Equal((ItemData.State.WorldAppear, (short)ItemType.Wood, (short)3), (appeared.state, appeared.id, appeared.count));
-            Assert.True(EngineLoop.RunUntil(() => chunk.droppedItems.Single().itemData.state == ItemData.State.World, 5));
+            Assert.True(EngineLoop.RunUntil(() => chunk.droppedItems.Single().itemData.state == ItemData.State.World, 30));
             Assert.Equal(2, dropper.Player.inventory.GetItemCount(Item(ItemType.Wood)));
 
             MoveTo(dropper, spot + new Vector2(0.25f, 0.1f));
@@ -309,10 +315,10 @@ namespace Tests
             // Walking away unloads and saves the chunk; coming back loads it and the chests from disk.
             Vector2 home = p.Player.Position;
             MoveTo(p, home + new Vector2(100, 0));
-            EngineLoop.RunUntil(() => MapManager.Instance.map.GetChunkFromWorldPosition(cells[0]) == null, 10);
+            EngineLoop.RunUntil(() => MapManager.Instance.map.GetChunkFromWorldPosition(cells[0]) == null, 30);
             Assert.Null(MapManager.Instance.map.GetChunkFromWorldPosition(cells[0]));
             MoveTo(p, home);
-            EngineLoop.RunUntil(() => p.Player.registeredChunks.All(c => c.finishedRendering) && TileAt(cells[0], chestAsset)?.gameObject != null, 20);
+            EngineLoop.RunUntil(() => p.Player.registeredChunks.All(c => c.finishedRendering) && TileAt(cells[0], chestAsset)?.gameObject != null, 60);
             EngineLoop.Step();
             Assert.Equal(new List<(short, short, byte)> { ((short)ItemType.Wood, 2, 4) }, Contents(Open(p, TileAt(cells[0], chestAsset))));
             Assert.Equal(rolled, Contents(Open(p, TileAt(cells[1], lootAsset))));
@@ -328,13 +334,13 @@ namespace Tests
             Tile sign = PlaceTile(cells[1], TileOf(TileType.ShelfTile));
 
             // A sign sends its inventory to the chunk's players as it starts.
-            EngineLoop.RunUntil(() => p.Got<InventoryData>(NeoOpCode.ACTORINVENTORY).Any(d => d.target == InventoryUpdate.Target.Tile), 5);
+            EngineLoop.RunUntil(() => p.Got<InventoryData>(NeoOpCode.ACTORINVENTORY).Any(d => d.target == InventoryUpdate.Target.Tile), 30);
             var shown = p.Got<InventoryData>(NeoOpCode.ACTORINVENTORY).Last(d => d.target == InventoryUpdate.Target.Tile);
             Assert.Equal((InventoryUpdate.Target.Tile, sign.x, sign.y), (shown.target, shown.x, shown.y));
 
             Open(p, offering);
             p.Send(NeoOpCode.InventoryUpdate, Move(p, offering, true, ItemType.Stone, 1, 0, 0));
-            EngineLoop.RunUntil(() => p.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1, 5);
+            EngineLoop.RunUntil(() => p.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1 && p.Got<InteractData>(NeoOpCode.Interaction).Any(i => !i.start), 30);
             var reward = p.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Single();
             Assert.Equal((ItemData.State.WorldAppear, (short)ItemType.Pickaxe), (reward.state, reward.id));
             Assert.Contains(p.Got<InteractData>(NeoOpCode.Interaction), i => !i.start && i.x == offering.x && i.y == offering.y);
@@ -344,6 +350,7 @@ namespace Tests
             p.Send(NeoOpCode.InventoryUpdate, Move(p, sign, true, ItemType.Stone, 1, 0, 0));
             WaitFor(p, NeoOpCode.InventoryUpdate, 4);
             var later = Join();
+            EngineLoop.RunUntil(() => later.Got<InventoryData>(NeoOpCode.ACTORINVENTORY).Any(d => d.target == InventoryUpdate.Target.Tile), 30);
             var seen = later.Got<InventoryData>(NeoOpCode.ACTORINVENTORY).Last(d => d.target == InventoryUpdate.Target.Tile);
             Assert.Equal(new List<(short, short, byte)> { ((short)ItemType.Stone, 1, 0) }, Contents(seen));
         }

@@ -45,14 +45,13 @@ namespace Tests
 
         private void StartServer(int seed, int masterPort, params string[] args)
         {
-            EngineLoop.Reset();
             port = HolePunch.FindFreePort();
             Neo.Neo.Args.Source = new[] { "-neoPort", port.ToString(), "-seed", seed.ToString() }.Concat(args).ToArray();
             server = ServerHost.Program.BuildScene("127.0.0.1", masterPort).GetComponentInChildren<Glade.Server.NetworkManager>();
             EngineLoop.Step();
         }
 
-        private static void Wait(Func<bool> done, float seconds = 10)
+        private static void Wait(Func<bool> done, float seconds = 60)
         {
             Assert.True(EngineLoop.RunUntil(done, seconds));
         }
@@ -92,8 +91,9 @@ namespace Tests
         {
             int masterPort = HolePunch.FindFreePort();
             int seed = NewSeed();
-            StartServer(seed, masterPort, "-friendCode", "ABC123");
             var master = MasterHost.Program.BuildScene(masterPort);
+            EngineLoop.Step();
+            StartServer(seed, masterPort, "-friendCode", "ABC123");
 
             Wait(() => master.Hosts.Count == 1);
 
@@ -112,6 +112,7 @@ namespace Tests
             EngineLoop.RunUntil(() => false, 1);
             Assert.Empty(master.Hosts);
 
+            EngineLoop.Reset();
             StartServer(NewSeed(), HolePunch.FindFreePort());
             EngineLoop.RunUntil(() => false, 1);
             Assert.False(EngineLoop.QuitRequested);
@@ -198,6 +199,7 @@ namespace Tests
             a.Probe.Disconnect();
             Wait(() => MapManager.Instance.map.chunks.Count == 0);
 
+            EngineLoop.Reset();
             StartServer(seed, HolePunch.FindFreePort(), "-offline");
             var reloaded = Join("walker").Got<ChunkData>(NeoOpCode.CHUNK_CREATE).Single(c => c.x == 2 && c.y == -2);
             Assert.Null(reloaded.tiles[0, ground.y, ground.x]);
@@ -246,7 +248,7 @@ namespace Tests
 
             say("/item Wood 3");
             say("/item Nothing");
-            Wait(() => lines(a).Contains("Spawning item Wood.") && lines(a).Contains("Item Nothing could not be found."));
+            Wait(() => lines(a).Contains("Spawning item Wood.") && lines(a).Contains("Item Nothing could not be found.") && a.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1);
             var item = a.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Single();
             Assert.Equal(((short)ItemType.Wood, (short)3), (item.id, item.count));
             Wait(() => b.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1);

@@ -13,7 +13,7 @@ namespace Glade.Helper
             if (Instance != null && Instance != this) 
             {
                 // Destroy the object if it's already registered
-                Destroy(gameObject); 
+                DestroyImmediate(gameObject); 
                 return;
             }
 
