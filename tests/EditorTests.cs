@@ -77,8 +77,11 @@ public class EditorTests : IDisposable
         List<TileAsset> tiles = Editor.tileCatalog.Tiles.Where(t => t != null).ToList();
         Transform container = UI.TilePalette.Find("Container");
         Assert.Equal(tiles.Count, container.childCount);
-        container.GetChild(tiles.IndexOf(Asset(TileType.WallTile))).GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(TileType.WallTile, Player.CurrentTile.type);
+        for (int i = 0; i < tiles.Count; i++)
+        {
+            container.GetChild(i).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(tiles[i], Player.CurrentTile);
+        }
 
         VirtualizingTreeView tree = scene.GetComponentInChildren<VirtualizingTreeView>(true);
         CategoryData floor = ((List<ListData>)tree.Items).OfType<CategoryData>().First(c => c.Name == "Floor");
