@@ -77,11 +77,18 @@ public class EditorTests : IDisposable
         List<TileAsset> tiles = Editor.tileCatalog.Tiles.Where(t => t != null).ToList();
         Transform container = UI.TilePalette.Find("Container");
         Assert.Equal(tiles.Count, container.childCount);
+        Assert.False(UI.TilePalette.gameObject.activeSelf);
+        UI.TileOverview.Find("ButtonOpen").GetComponent<Button>().onClick.Invoke();
+        Assert.True(UI.TilePalette.gameObject.activeSelf);
         for (int i = 0; i < tiles.Count; i++)
         {
             container.GetChild(i).GetComponent<Button>().onClick.Invoke();
             Assert.Equal(tiles[i], Player.CurrentTile);
         }
+        Transform close = UI.TileOverview.Find("ButtonClose");
+        Assert.True(close.gameObject.activeSelf);
+        close.GetComponent<Button>().onClick.Invoke();
+        Assert.False(UI.TilePalette.gameObject.activeSelf);
 
         VirtualizingTreeView tree = scene.GetComponentInChildren<VirtualizingTreeView>(true);
         CategoryData floor = ((List<ListData>)tree.Items).OfType<CategoryData>().First(c => c.Name == "Floor");
