@@ -158,7 +158,7 @@ public class EditorTests : IDisposable
 
         PlaceAt(TileType.StoneFloor, 12, 3);
         UI.MapNameField.text = "Cellar";
-        UI.UpdateEnteredMapName();
+        UI.MapNameField.DeactivateInputField();
         UI.BiomeDropdown.value = (int)Biome.Type.Desert;
         UI.MapTypeDropdown.value = (int)MapMeta.MapType.Dungeon;
         UI.RarityDropdown.value = (int)MapMeta.Rarity.Rare;

@@ -1,6 +1,7 @@
 // Stand-in for TextMesh Pro (TMPro): text components, input field and dropdown that store what is set; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -29,8 +30,12 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
+        [System.Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
         public string text = "";
         public Graphic placeholder;
+        public SubmitEvent onEndEdit = new SubmitEvent();
 
         public void SetTextWithoutNotify(string input)
         {
@@ -41,8 +46,10 @@ namespace TMPro
         {
         }
 
+        /// <summary>Ends the edit, as the user's Enter or click elsewhere does: raises onEndEdit with the text.</summary>
         public void DeactivateInputField(bool clearSelection = false)
         {
+            onEndEdit.Invoke(text);
         }
     }
 

@@ -59,6 +59,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0>
     {
+        public List<PersistentCall> persistentCalls = new List<PersistentCall>();
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
@@ -67,6 +68,8 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            foreach (PersistentCall call in persistentCalls.ToArray())
+                call.Invoke();
             foreach (UnityAction<T0> call in listeners.ToArray())
                 call(arg0);
         }
