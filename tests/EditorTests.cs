@@ -188,15 +188,22 @@ public class EditorTests : IDisposable
     public void TheSavedMapLoadsInTheServerAsADungeon()
     {
         string title = "EditorTest" + Guid.NewGuid().ToString("N");
+        EngineLoop.Reset();
+        EditorHost.Program.BuildScene();                   // as the host builds it: maps go to the project's src/StreamingAssets
+        EngineLoop.Step();
         PlaceAt(TileType.StoneFloor, 2, 2);
         PlaceAt(TileType.StoneFloor, 2, 3);
         Row(1).GetComponent<Button>().onClick.Invoke();
         PlaceAt(TileType.ExitEntrance, 2, 3);
-        Editor.mapsFolder = Path.Combine(Application.streamingAssetsPath, "CustomMaps");
+        string source = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/StreamingAssets/CustomMaps", title));
+        string built = Path.Combine(Application.streamingAssetsPath, "CustomMaps", title);
         string mapFolder = Glade.Map.Server.MapDataServer.mapFolder;
         try
         {
             Editor.Save(title, Biome.Type.ForestDungeon, MapMeta.MapType.Dungeon, MapMeta.Rarity.Once);
+            Directory.CreateDirectory(built);              // the server's build copies src/StreamingAssets beside it
+            foreach (string file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(built, Path.GetFileName(file)));
             EngineLoop.Reset();
             new GameObject("Catalogs").AddComponent<CatalogHolder>().tileCatalog = Resources.Load<TileCatalog>("Catalogs/TileCatalog");
             Glade.Map.Server.MapDataServer.mapFolder = Path.Combine(dir, "map");
@@ -216,7 +223,9 @@ public class EditorTests : IDisposable
         finally
         {
             Glade.Map.Server.MapDataServer.mapFolder = mapFolder;
-            Directory.Delete(Path.Combine(Application.streamingAssetsPath, "CustomMaps", title), true);
+            foreach (string folder in new[] { source, built })
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
         }
     }
 }
