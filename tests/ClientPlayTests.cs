@@ -571,12 +571,15 @@ namespace Tests
             Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (player.HealthMax - player.Health).ToString());
 
             // The sword hurts it: its own bar shows, and its damage number; it dies and goes.
+            // Seen as the first hit lands: on a busy machine the next hits may come in the same frame and kill it.
             short health = wolf.Health;
+            (float fill, short health, bool number)? hurt = null;
+            wolf.OnHpChange += (actor, now) => hurt ??= (wolf.model.GetComponentsInChildren<Image>(true).Single(i => i.name == "Bar").fillAmount, now,
+                Live<DamageIndicator>().Any(d => d.text.text == (health - now).ToString()));
             Input.SetButton("Attack", true);
-            Wait(() => { Aim(wolf.Position); return wolf.Health < health; });
-            Image bar = wolf.model.GetComponentsInChildren<Image>(true).Single(i => i.name == "Bar");
-            Assert.Equal(wolf.Health / (float)wolf.HealthMax, bar.fillAmount, 3);
-            Assert.Contains(Live<DamageIndicator>(), d => d.text.text == (health - wolf.Health).ToString());
+            Wait(() => { if (wolf != null) Aim(wolf.Position); return hurt != null; });
+            Assert.Equal(hurt.Value.health / (float)wolf.HealthMax, hurt.Value.fill, 3);
+            Assert.True(hurt.Value.number);
             Wait(() => { if (wolf != null) Aim(wolf.Position); return GameManager.Instance.npcs.Count == 0; });
             Input.SetButton("Attack", false);
             Assert.True(wolf == null);
