@@ -133,6 +133,11 @@ public class EditorTests : IDisposable
         Assert.Null(TileAt(3, 3, 1));
         Assert.False(Editor.map.GetBlockingMaskTile(new Vector2Int(3, 3)).HasState(BlockingMaskTile.BlockedState.FloorDeko));
         Assert.NotNull(TileAt(3, 4, 0));                   // layer 0 is untouched
+
+        PlaceAt(TileType.RockTile, 3, 4);
+        Assert.Equal(TileType.RockTile, TileAt(3, 4, 1).type);
+        Press("Remove");                                   // a resource tile goes with its effect
+        Assert.Null(TileAt(3, 4, 1));
     }
 
     [Fact]
