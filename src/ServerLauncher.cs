@@ -104,6 +104,7 @@ public class ServerLauncher : MonoBehaviour
     }
     
     private void OnApplicationQuit() {
+        KillProcess();
     }
 
     public void KillProcess()

@@ -82,11 +82,13 @@ namespace Tests
             server = Process.Start(info);
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
-            Wait(() =>
-            {
-                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
-                catch (System.Net.Sockets.SocketException) { return false; }
-            });
+            Wait(() => Listens(port));
+        }
+
+        static bool Listens(int port)
+        {
+            try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
+            catch (System.Net.Sockets.SocketException) { return false; }
         }
 
         /// <summary>
@@ -338,6 +340,13 @@ namespace Tests
             {
                 Wait(() => GameManager.Instance.player != null && !MapManager.Instance.LoadingChunks);
                 Assert.Equal(Scene.Game, GameManager.CurrentScene);
+
+                // Quitting the client ends the server it started.
+                int serverPort = NetworkManager.Instance.RemotePort;
+                Application.Quit();
+                EngineLoop.Run();
+                EngineLoop.Reset();
+                Wait(() => !Listens(serverPort));
             }
             finally
             {
