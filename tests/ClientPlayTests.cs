@@ -379,19 +379,35 @@ namespace Tests
             Assert.True(MapManager.Instance != null);
         }
 
+        /// <summary>
+        /// By IP to a port where nothing listens, and by a friend code the master doesn't know: the error shows, and
+        /// after OK the title's main panel.
+        /// </summary>
         [Fact]
-        public void AFailedConnectionShowsItsError()
+        public void AFailedConnectionShowsItsErrorAndThenTheTitle()
         {
-            port = HolePunch.FindFreePort();
+            Glade.Master.NetworkManager master = MasterHost.Program.BuildScene(HolePunch.FindFreePort());
+            MasterManager.Instance.RemotePort = master.Port;
+            var title = canvas.GetComponent<UIElementTitle>();
             var menu = canvas.transform.Find("PanelConnect").GetComponent<ConnectionMenu>();
-            menu.gameObject.SetActive(true);
-            EngineLoop.Step();
-            menu.inputIpAddress.text = "127.0.0.1";
-            menu.inputPort.text = port.ToString();
-            menu.Connect();
-            Wait(() => UIManager.Instance.GetTopElement() is UIElementConfirm);
-            Assert.Equal(Scene.Title, GameManager.CurrentScene);
-            Assert.NotEmpty(((UIElementConfirm)UIManager.Instance.GetTopElement()).GetComponentInChildren<TMP_Text>().text);
+            foreach (string button in new[] { "Connect", "ConnectFriendCode" })
+            {
+                title.ShowCharSelect(true);
+                title.ShowMulti();
+                title.ShowConnect();
+                EngineLoop.Step();
+                menu.inputIpAddress.text = "127.0.0.1";
+                menu.inputPort.text = HolePunch.FindFreePort().ToString();
+                menu.inputFriendCode.text = "NOGAME";
+                menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+                Wait(() => UIManager.Instance.GetTopElement() is UIElementConfirm);
+                Assert.Equal(Scene.Title, GameManager.CurrentScene);
+                var dialog = (UIElementConfirm)UIManager.Instance.GetTopElement();
+                Assert.Contains(button == "Connect" ? "Could not connect" : "Couldn't find Game.", dialog.textMessage.text);
+                dialog.buttonOk.onClick.Invoke();
+                EngineLoop.Step();
+                Assert.True(title.PanelMain.activeSelf);
+            }
         }
 
         [Fact]
