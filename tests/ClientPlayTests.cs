@@ -302,11 +302,14 @@ namespace Tests
             Press(Input, "ToggleMiniMap");
             Assert.True(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
 
-            // Walking west into the next chunk: the column left behind goes, a new one comes.
+            // Walking west into the next chunk, the mouse at the screen's centre: the camera follows; the column left
+            // behind goes, a new one comes.
             int column = Mathf.FloorToInt(player.Position.x / 10f);
+            UnityEngine.Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Input.SetAxis("Move Horizontal", -1f);
             Wait(() => Mathf.FloorToInt(player.Position.x / 10f) < column);
             Input.SetAxis("Move Horizontal", 0f);
+            Assert.InRange(Camera.main.transform.position.x - player.Position.x, -2f, 2f);
             Wait(() => MapManager.Instance.map.chunks.Any(c => c.x == column - 3) && MapManager.Instance.map.chunks.All(c => c.x < column + 2));
 
             // The game link drops: back to the title.
