@@ -282,6 +282,7 @@ namespace Tests
             Assert.Equal(Scene.Game, GameManager.CurrentScene);
             Assert.Equal("Ayla", player.displayName);
             Assert.Same(player, IngameUIManager.Instance.owner);
+            Assert.Equal("100/100", IngameUIManager.Instance.HealthbarText.GetComponent<TMP_Text>().text);
             Assert.Same(player.inventory, IngameUIManager.Instance.InventoryPlayer.inventory);
             Assert.Same(player.equipmentInventory, IngameUIManager.Instance.EquipmentInventoryPlayer.inventory);
             Assert.Equal(CatalogHolder.Instance.recipeCatalog.uniqueIds.Count, player.unlockedRecipes.Length);
