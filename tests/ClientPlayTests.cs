@@ -313,6 +313,13 @@ namespace Tests
             Assert.InRange(Camera.main.transform.position.x - player.Position.x, -2f, 2f);
             Wait(() => MapManager.Instance.map.chunks.Any(c => c.x == column - 3) && MapManager.Instance.map.chunks.All(c => c.x < column + 2));
 
+            // Just past each phase's start (9, 15, 21 and 3 o'clock): day and sunrise light as day, sunset and night as night.
+            foreach (int hour in new[] { 9, 15, 21, 3 })
+            {
+                TimeManager.SetTime(hour * 3600 + 1);
+                Assert.Equal(hour is 3 or 9 ? 1f : 0.5f, MapManager.Instance.postEffectLightingIntensityScaler.GetLightIntensity());
+            }
+
             // The game link drops: back to the title.
             server.Kill(true);
             Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");

@@ -40,8 +40,10 @@ namespace Glade.Map.Client
 
         void Apply()
         {
+            // Sunrise and Day are day, Sunset and Night are night.
+            bool day = (TimeManager.DayTime & (TimeManager.TimeOfDay.Sunrise | TimeManager.TimeOfDay.Day)) != 0;
             // A theme already playing, e.g. shared by two biomes, keeps playing.
-            string theme = TimeManager.IsDay ? dayTheme : nightTheme;
+            string theme = day ? dayTheme : nightTheme;
             if (theme != playingTheme)
             {
                 playingTheme = theme;
@@ -49,7 +51,7 @@ namespace Glade.Map.Client
             }
             if (MapManager.Instance.postEffectLightingIntensityScaler != null)
             {
-                MapManager.Instance.postEffectLightingIntensityScaler.SetLightIntensity(TimeManager.IsDay ? lightIntensityDay : lightIntensityNight);
+                MapManager.Instance.postEffectLightingIntensityScaler.SetLightIntensity(day ? lightIntensityDay : lightIntensityNight);
             }
         }
     }
