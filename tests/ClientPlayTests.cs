@@ -313,11 +313,15 @@ namespace Tests
             Assert.InRange(Camera.main.transform.position.x - player.Position.x, -2f, 2f);
             Wait(() => MapManager.Instance.map.chunks.Any(c => c.x == column - 3) && MapManager.Instance.map.chunks.All(c => c.x < column + 2));
 
-            // Just past each phase's start (9, 15, 21 and 3 o'clock): day and sunrise light as day, sunset and night as night.
+            // Just past each phase's start (9, 15, 21 and 3 o'clock): day and sunrise light and play as day, sunset and
+            // night as night (the music from the first change of theme on: an earlier game's theme may still play).
             foreach (int hour in new[] { 9, 15, 21, 3 })
             {
                 TimeManager.SetTime(hour * 3600 + 1);
+                Steps(2);
                 Assert.Equal(hour is 3 or 9 ? 1f : 0.5f, MapManager.Instance.postEffectLightingIntensityScaler.GetLightIntensity());
+                if (hour != 9)
+                    Assert.Equal(hour is 3 ? "DayTheme.ogg" : "NightTheme.ogg", Glade.Audio.AudioManager.Instance.GetComponents<AudioSource>().Last().clip?.name);
             }
 
             // The game link drops: back to the title.
