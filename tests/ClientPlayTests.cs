@@ -294,8 +294,11 @@ namespace Tests
             Assert.Equal(1, IngameUIManager.Instance.MiniMapUI.transform.childCount);
             Assert.NotNull(player.DirectionPointer);
 
-            // The full map opens (closing it here answers false); the minimap hides and the setting is kept.
+            // The full map opens (closing it here answers false) and shows the map's texture, as the minimap does; the
+            // minimap hides and the setting is kept.
             Press(Input, "ToggleMap");
+            Assert.Contains(Live<Image>(), i => i.name.StartsWith("MapOverlay") && i.material?.mainTexture == MapManager.Instance.MiniMapTexture);
+            Assert.Same(MapManager.Instance.MiniMapTexture, IngameUIManager.Instance.MiniMapUI.GetComponent<Image>()?.material?.mainTexture);
             Assert.False(IngameUIManager.Instance.ToggleMap());
             Press(Input, "ToggleMiniMap");
             Assert.False(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);

@@ -8,6 +8,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color = Color.white;
+        public Material material;
 
         public RectTransform rectTransform
         {
