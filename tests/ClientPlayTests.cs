@@ -327,10 +327,22 @@ namespace Tests
                     Assert.Equal(hour is 3 ? "DayTheme.ogg" : "NightTheme.ogg", Glade.Audio.AudioManager.Instance.GetComponents<AudioSource>().Last().clip?.name);
             }
 
-            // The game link drops: back to the title.
-            server.Kill(true);
-            Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");
+            // The game link drops: back to the title, with no exception logged.
+            var errors = new StringWriter();
+            TextWriter stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                server.Kill(true);
+                Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");
+                Steps(2);
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
             Assert.True(MapManager.Instance == null);
+            Assert.DoesNotContain("Exception", errors.ToString());
         }
 
         /// <summary>
