@@ -16,4 +16,6 @@ public enum ItemType
     FaceDefault, NakedChest, HairShort, LeatherHelmet, LeatherArmor, WoodenShield, WingsSlitters,
     // items only NPCs use
     Teleport, IceTornado, Bite, Spit,
+    // armor: character creation's second hairstyle and skin tone
+    HairLong, NakedChestDark, FaceDark,
 }
