@@ -82,11 +82,13 @@ namespace Tests
             server = Process.Start(info);
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
-            Wait(() =>
-            {
-                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
-                catch (System.Net.Sockets.SocketException) { return false; }
-            });
+            Wait(() => Listens(port));
+        }
+
+        static bool Listens(int port)
+        {
+            try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
+            catch (System.Net.Sockets.SocketException) { return false; }
         }
 
         /// <summary>
@@ -281,6 +283,7 @@ namespace Tests
             Assert.Equal(Scene.Game, GameManager.CurrentScene);
             Assert.Equal("Ayla", player.displayName);
             Assert.Same(player, IngameUIManager.Instance.owner);
+            Assert.Equal("100/100", IngameUIManager.Instance.HealthbarText.GetComponent<TMP_Text>().text);
             Assert.Same(player.inventory, IngameUIManager.Instance.InventoryPlayer.inventory);
             Assert.Same(player.equipmentInventory, IngameUIManager.Instance.EquipmentInventoryPlayer.inventory);
             Assert.Equal(CatalogHolder.Instance.recipeCatalog.uniqueIds.Count, player.unlockedRecipes.Length);
@@ -292,8 +295,11 @@ namespace Tests
             Assert.Equal(1, IngameUIManager.Instance.MiniMapUI.transform.childCount);
             Assert.NotNull(player.DirectionPointer);
 
-            // The full map opens (closing it here answers false); the minimap hides and the setting is kept.
+            // The full map opens (closing it here answers false) and shows the map's texture, as the minimap does; the
+            // minimap hides and the setting is kept.
             Press(Input, "ToggleMap");
+            Assert.Contains(Live<Image>(), i => i.name.StartsWith("MapOverlay") && i.material?.mainTexture == MapManager.Instance.MiniMapTexture);
+            Assert.Same(MapManager.Instance.MiniMapTexture, IngameUIManager.Instance.MiniMapUI.GetComponent<Image>()?.material?.mainTexture);
             Assert.False(IngameUIManager.Instance.ToggleMap());
             Press(Input, "ToggleMiniMap");
             Assert.False(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
@@ -301,17 +307,43 @@ namespace Tests
             Press(Input, "ToggleMiniMap");
             Assert.True(IngameUIManager.Instance.MiniMapUI.gameObject.activeSelf);
 
-            // Walking west into the next chunk: the column left behind goes, a new one comes.
+            // Walking west into the next chunk, the mouse at the screen's centre: the camera follows; the column left
+            // behind goes, a new one comes.
             int column = Mathf.FloorToInt(player.Position.x / 10f);
+            UnityEngine.Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Input.SetAxis("Move Horizontal", -1f);
             Wait(() => Mathf.FloorToInt(player.Position.x / 10f) < column);
             Input.SetAxis("Move Horizontal", 0f);
+            Assert.InRange(Camera.main.transform.position.x - player.Position.x, -2f, 2f);
             Wait(() => MapManager.Instance.map.chunks.Any(c => c.x == column - 3) && MapManager.Instance.map.chunks.All(c => c.x < column + 2));
 
-            // The game link drops: back to the title.
-            server.Kill(true);
-            Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");
+            // Just past each phase's start (9, 15, 21 and 3 o'clock): day and sunrise light and play as day, sunset and
+            // night as night (the music from the first change of theme on: an earlier game's theme may still play).
+            foreach (int hour in new[] { 9, 15, 21, 3 })
+            {
+                TimeManager.SetTime(hour * 3600 + 1);
+                Steps(2);
+                Assert.Equal(hour is 3 or 9 ? 1f : 0.5f, MapManager.Instance.postEffectLightingIntensityScaler.GetLightIntensity());
+                if (hour != 9)
+                    Assert.Equal(hour is 3 ? "DayTheme.ogg" : "NightTheme.ogg", Glade.Audio.AudioManager.Instance.GetComponents<AudioSource>().Last().clip?.name);
+            }
+
+            // The game link drops: back to the title, with no exception logged.
+            var errors = new StringWriter();
+            TextWriter stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                server.Kill(true);
+                Wait(() => GameManager.CurrentScene == Scene.Title && UnityEngine.SceneManagement.SceneManager.lastLoadedScene == "Title");
+                Steps(2);
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
             Assert.True(MapManager.Instance == null);
+            Assert.DoesNotContain("Exception", errors.ToString());
         }
 
         /// <summary>
@@ -339,6 +371,13 @@ namespace Tests
             {
                 Wait(() => GameManager.Instance.player != null && !MapManager.Instance.LoadingChunks);
                 Assert.Equal(Scene.Game, GameManager.CurrentScene);
+
+                // Quitting the client ends the server it started.
+                int serverPort = NetworkManager.Instance.RemotePort;
+                Application.Quit();
+                EngineLoop.Run();
+                EngineLoop.Reset();
+                Wait(() => !Listens(serverPort));
             }
             finally
             {
@@ -371,19 +410,35 @@ namespace Tests
             Assert.True(MapManager.Instance != null);
         }
 
+        /// <summary>
+        /// By IP to a port where nothing listens, and by a friend code the master doesn't know: the error shows, and
+        /// after OK the title's main panel.
+        /// </summary>
         [Fact]
-        public void AFailedConnectionShowsItsError()
+        public void AFailedConnectionShowsItsErrorAndThenTheTitle()
         {
-            port = HolePunch.FindFreePort();
+            Glade.Master.NetworkManager master = MasterHost.Program.BuildScene(HolePunch.FindFreePort());
+            MasterManager.Instance.RemotePort = master.Port;
+            var title = canvas.GetComponent<UIElementTitle>();
             var menu = canvas.transform.Find("PanelConnect").GetComponent<ConnectionMenu>();
-            menu.gameObject.SetActive(true);
-            EngineLoop.Step();
-            menu.inputIpAddress.text = "127.0.0.1";
-            menu.inputPort.text = port.ToString();
-            menu.Connect();
-            Wait(() => UIManager.Instance.GetTopElement() is UIElementConfirm);
-            Assert.Equal(Scene.Title, GameManager.CurrentScene);
-            Assert.NotEmpty(((UIElementConfirm)UIManager.Instance.GetTopElement()).GetComponentInChildren<TMP_Text>().text);
+            foreach (string button in new[] { "Connect", "ConnectFriendCode" })
+            {
+                title.ShowCharSelect(true);
+                title.ShowMulti();
+                title.ShowConnect();
+                EngineLoop.Step();
+                menu.inputIpAddress.text = "127.0.0.1";
+                menu.inputPort.text = HolePunch.FindFreePort().ToString();
+                menu.inputFriendCode.text = "NOGAME";
+                menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+                Wait(() => UIManager.Instance.GetTopElement() is UIElementConfirm);
+                Assert.Equal(Scene.Title, GameManager.CurrentScene);
+                var dialog = (UIElementConfirm)UIManager.Instance.GetTopElement();
+                Assert.Contains(button == "Connect" ? "Could not connect" : "Couldn't find Game.", dialog.textMessage.text);
+                dialog.buttonOk.onClick.Invoke();
+                EngineLoop.Step();
+                Assert.True(title.PanelMain.activeSelf);
+            }
         }
 
         [Fact]
