@@ -237,9 +237,10 @@ namespace Tests
             Assert.Equal(5, dropper.Player.inventory.GetItemCount(Item(ItemType.Wood)));
             Assert.Empty(chunk.droppedItems);
 
-            Vector2Int water = FreeCells(dropper, TileOf(TileType.RockTile)).First(c => Vector2.Distance(c, dropper.Player.Position) > 3);
+            // Water in the next chunk's first column; an item landing just left of it rounds into it.
+            Vector2Int water = new Vector2Int(chunk.x * 10 + 10, Mathf.FloorToInt(dropper.Player.Position.y) + 3);
             PlaceTile(water, TileOf(TileType.SandSeaFish));
-            dropper.Send(NeoOpCode.ITEMDROP, new ItemData((short)ItemType.Wood, 1, new Vector2(water.x + 0.2f, water.y + 0.5f) - (Vector2)chunk.container.position, 0, new Vector2Int(chunk.x, chunk.y)) { state = ItemData.State.WorldAppear, ActorId = dropper.Id });
+            dropper.Send(NeoOpCode.ITEMDROP, new ItemData((short)ItemType.Wood, 1, new Vector2(water.x - 0.3f, water.y + 0.5f) - (Vector2)chunk.container.position, 0, new Vector2Int(chunk.x, chunk.y)) { state = ItemData.State.WorldAppear, ActorId = dropper.Id });
             WaitFor(dropper, NeoOpCode.ITEM_UPDATE, 4);
             var drowned = dropper.Got<ItemData>(NeoOpCode.ITEM_UPDATE)[3];
             Assert.Equal((ItemData.State.Kill, ItemData.KillReason.WaterDrown), (drowned.state, drowned.killReason));

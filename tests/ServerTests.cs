@@ -230,7 +230,7 @@ namespace Tests
         public void ChatIsBroadcastAndCommandsWork()
         {
             StartServer(NewSeed(), HolePunch.FindFreePort(), "-offline");
-            var a = Join();
+            var a = Join(loading: true);
             var b = Join();
             Func<Joined, List<string>> lines = j => j.Got<ChatMessage>(NeoOpCode.ChatMessage).Select(m => m.Message).ToList();
             Action<string> say = text => a.Send(NeoOpCode.ChatMessage, new ChatMessage { guid = a.Self.guid, Message = text });
@@ -244,6 +244,8 @@ namespace Tests
             Assert.Equal(ServerPlayer.Role.Developer, PlayerOf(a).PlayerRole);
             Assert.Empty(a.Probe.Got(NeoOpCode.ITEM_UPDATE));
 
+            // Items spawn in the player's chunk, known as soon as it has finished loading.
+            a.Send(NeoOpCode.ChunkLoadComplete, new Response { Code = ResponseCode.Ok });
             say("/item Wood 3");
             say("/item Nothing");
             Wait(() => lines(a).Contains("Spawning item Wood.") && lines(a).Contains("Item Nothing could not be found."));

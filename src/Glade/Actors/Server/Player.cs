@@ -273,6 +273,9 @@ namespace Glade.Actors.Server
 		public void FinishedLoading()
 		{
 			RemoveState(State.Loading);
+			// Known from now on, not only from the first step into another cell.
+			chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(position);
+			tile  = chunk.GetFloorTileAt(chunk.WorldPositionToTilePosition(new Vector2Int(Mathf.FloorToInt(position.x), Mathf.RoundToInt(position.y - .5f))));
 			var update = new PlayerUpdate()
 			{
 				guid = guid,

@@ -98,7 +98,7 @@ namespace Glade.Items.Server
             // lookup is repeated there.
             if (tilePos.x >= 10 || tilePos.x < 0 || tilePos.y >= 10 || tilePos.y < 0)
             {
-                chunkToBlock = MapManager.Instance.map.GetChunkFromWorldPosition(transform.position);
+                chunkToBlock = MapManager.Instance.map.GetChunkFromWorldPosition(Mathf.RoundToInt(startPos.x), Mathf.FloorToInt(startPos.y));
                 tilePos = chunkToBlock.WorldPositionToTilePosition(Mathf.RoundToInt(startPos.x), Mathf.FloorToInt(startPos.y));
             }
 
