@@ -602,7 +602,7 @@ namespace Tests
         [Fact]
         public void TheVillagerAndASignAnswerInteract()
         {
-            SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile));
+            SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile), (22, -12, TileType.ItemLootableChest), (28, -16, TileType.ObeliskEntity));
             StartServer("-offline");
             Player player = Join();
 
@@ -610,6 +610,17 @@ namespace Tests
             Interact(new Vector2Int(22, -15));
             Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory);
             Assert.Same(TileAt<CustomizableSignInventoryTile>(new Vector2Int(22, -15)).inventory, IngameUIManager.Instance.ExternalInventory.inventory);
+            Press(Input, "Inventory");
+
+            // So do a loot chest, with its rolled stone, and an offering.
+            Interact(new Vector2Int(22, -12));
+            Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory
+                && IngameUIManager.Instance.ExternalInventory.inventory.GetItemCount(CatalogHolder.Instance.itemCatalog.GetAssetOfType(ItemType.Stone)) > 0);
+            Assert.Same(TileAt<Glade.Map.RandomLootInventoryTile>(new Vector2Int(22, -12)).inventory, IngameUIManager.Instance.ExternalInventory.inventory);
+            Press(Input, "Inventory");
+            Interact(new Vector2Int(28, -16));
+            Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory);
+            Assert.Same(TileAt<Glade.Map.OfferingInventoryTile>(new Vector2Int(28, -16)).inventory, IngameUIManager.Instance.ExternalInventory.inventory);
             Press(Input, "Inventory");
 
             // The villager beside its bed speaks and gives five bones.
