@@ -550,6 +550,10 @@ namespace Tests
             Wait(() => Holds(player, ItemType.Wood, 3) || (player.Position.x - target.x) * side < -2f);
             ReleaseInput();
             Wait(() => Holds(player, ItemType.Wood, 3));
+
+            // Wood unlocks the workbench recipe, which the crafting list without a station shows.
+            Press(Input, "Inventory");
+            Assert.Contains(IngameUIManager.Instance.uIFactory.ListUIParent.GetComponentsInChildren<CraftingListElement>(), e => e.text.text.Contains("Workbench"));
         }
 
         [Fact]
