@@ -182,13 +182,17 @@ namespace Tests
         public void PlaceablesGoWhereTheBlockingMaskAllowsAndDoorsToggle()
         {
             Start(502);
-            var builder = Join(Entry(ItemType.WoodWall, 2, 0), Entry(ItemType.WoodDoor, 1, 1));
+            var builder = Join(Entry(ItemType.WoodWall, 2, 0), Entry(ItemType.WoodDoor, 1, 1), Entry(ItemType.WoodFloor, 1, 2));
             TileAsset wall = TileOf(TileType.WallTile), door = TileOf(TileType.DoorwayTile);
             Vector2Int at = FreeCells(builder, wall)[0];
 
-            Use(builder, ItemType.WoodWall, at, Vector2.zero);
+            // A wood floor covers the generated ground (flagged Floor) there, and the wall goes on it.
+            Use(builder, ItemType.WoodFloor, at, Vector2.zero);
             WaitFor(builder, NeoOpCode.C2WTileDataChanged, 1);
-            Assert.Equal((short)wall.id, builder.Got<TileDataUpdate>(NeoOpCode.C2WTileDataChanged)[0].tileAssetId);
+            Assert.NotNull(TileAt(at, TileOf(TileType.WoodFloorTile)));
+            Use(builder, ItemType.WoodWall, at, Vector2.zero);
+            WaitFor(builder, NeoOpCode.C2WTileDataChanged, 2);
+            Assert.Equal((short)wall.id, builder.Got<TileDataUpdate>(NeoOpCode.C2WTileDataChanged)[1].tileAssetId);
             Assert.NotNull(TileAt(at, wall));
             Assert.Equal(1, builder.Player.inventory.GetItemCount(Item(ItemType.WoodWall)));
 
@@ -198,11 +202,11 @@ namespace Tests
             var back = builder.Got<InventoryUpdate>(NeoOpCode.InventoryUpdate)[0];
             Assert.Equal((InventoryUpdate.State.Add, (short)ItemType.WoodWall, (short)1), (back.state, back.itemId, back.count));
             Assert.Equal(1, builder.Player.inventory.GetItemCount(Item(ItemType.WoodWall)));
-            Assert.Single(builder.Probe.Got(NeoOpCode.C2WTileDataChanged));
+            Assert.Equal(2, builder.Probe.Got(NeoOpCode.C2WTileDataChanged).Count);
 
             Vector2Int doorCell = FreeCells(builder, door)[0];
             Use(builder, ItemType.WoodDoor, doorCell, Vector2.zero);
-            WaitFor(builder, NeoOpCode.C2WTileDataChanged, 2);
+            WaitFor(builder, NeoOpCode.C2WTileDataChanged, 3);
             Tile doorTile = TileAt(doorCell, door);
             var chunk = (ChunkServer)doorTile.chunk;
             Assert.Contains(doorTile, chunk.navMeshTiles);
