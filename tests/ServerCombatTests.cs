@@ -214,6 +214,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ARodCastAtWaterBaitsAFishWhichTheNextUsePullsIn()
+        {
+            var pond = from x in Enumerable.Range(21, 9) from y in Enumerable.Range(4, 6) select (x, y, TileType.SandSeaFish);
+            SaveArena(pond.Append((25, 7, TileType.Reeds)).Append((30, -14, TileType.SandSeaFish)).ToArray());
+            var client = Join();
+            Wait(() => Npc<Fish>() != null);
+            Fish fish = Npc<Fish>();
+            Func<Vector2, bool> baited = at => Physics2D.RaycastAll(at - Vector2.up, Vector2.up, 2f, 1).Any(h => h.collider.GetComponent<FishingBait>() != null);
+
+            // Cast at water the bait lies there; with no bite the next use only takes it back.
+            Use(client, ItemType.FishingRod, new Vector2(30.5f, -13.5f), Vector2.up);
+            Wait(() => baited(new Vector2(30.5f, -13.5f)));
+            Use(client, ItemType.FishingRod, new Vector2(30.5f, -13.5f), Vector2.up);
+            Wait(() => !baited(new Vector2(30.5f, -13.5f)));
+
+            // Cast at the fish, it bites; pulled in, a fish appears at the owner's feet.
+            Vector2 cast = Vector2.zero;
+            Wait(() =>
+            {
+                cast = fish.Position;
+                Use(client, ItemType.FishingRod, cast, Vector2.up);
+                Until(() => false, 0.3f);
+                Use(client, ItemType.FishingRod, cast, Vector2.up);
+                return Until(() => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Any(), 0.5f);
+            });
+            var caught = client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Single();
+            Assert.Equal((ItemData.State.WorldAppear, (short)ItemType.Fish), (caught.state, caught.id));
+            Assert.False(baited(cast));
+        }
+
+        [Fact]
         public void WeaponsShootTheirProjectilesAndDamageFollowsTheMaterialTier()
         {
             SaveArena((47, -14, TileType.HoleGrass), (28, -14, TileType.RockTile));

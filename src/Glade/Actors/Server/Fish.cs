@@ -173,6 +173,9 @@ namespace Glade.Actors.Server
 
         private void OnTriggerEnter2D(Collider2D collision)
         {
+            FishingBait bait = collision.GetComponent<FishingBait>();
+            if (bait != null)
+                bait.FishBite();
         }
     }
 }
