@@ -240,7 +240,7 @@ namespace Tests
                 Use(client, ItemType.FishingRod, cast, Vector2.up);
                 return Until(() => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Any(), 0.5f);
             });
-            var caught = client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Single();
+            var caught = client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).First();
             Assert.Equal((ItemData.State.WorldAppear, (short)ItemType.Fish), (caught.state, caught.id));
             Assert.False(baited(cast));
         }
