@@ -255,6 +255,14 @@ namespace Tests
             var drowned = dropper.Got<ItemData>(NeoOpCode.ITEM_UPDATE)[3];
             Assert.Equal((ItemData.State.Kill, ItemData.KillReason.WaterDrown), (drowned.state, drowned.killReason));
             Assert.Empty(chunk.droppedItems);
+
+            // A player who has only stood on its spawn steps straight into the water: it loses 5 health and is put back there.
+            var swimmer = Join();
+            Vector2 spawn = swimmer.Player.Position;
+            swimmer.Send(NeoOpCode.SPAWNER, new PlayerUpdate { guid = swimmer.Player.guid, updateType = PlayerUpdate.UpdateType.Movement, updateX = true, updateY = true, x = water.x + 0.5f, y = water.y + 0.5f });
+            Assert.True(EngineLoop.RunUntil(() => swimmer.Player.Health < swimmer.Player.HealthMax, 30));
+            Assert.Equal(swimmer.Player.HealthMax - 5, swimmer.Player.Health);
+            Assert.True(EngineLoop.RunUntil(() => swimmer.Player.Position == new Vector2(Mathf.FloorToInt(spawn.x) + 0.5f, Mathf.RoundToInt(spawn.y - 0.5f) + 0.5f), 30));
         }
 
         [Fact]
