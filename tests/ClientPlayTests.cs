@@ -104,7 +104,7 @@ namespace Tests
         /// <summary>
         /// The live objects carrying T (the engine stand-in's registry, which the loop walks).
         /// </summary>
-        static List<T> Live<T>() where T : class =>
+        internal static List<T> Live<T>() where T : class =>
             (List<T>)typeof(EngineLoop).GetMethod("LiveComponents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).MakeGenericMethod(typeof(T)).Invoke(null, null);
 
         static void Wait(Func<bool> done, float seconds = 60)

@@ -79,6 +79,25 @@ namespace Tests
             EngineLoop.Step(0.6f);
             Assert.True(sprite.enabled);
             Assert.Equal(1, Busy());
+
+            // Then it casts its ice tornado over another actor: the zone grows over it and shrinks away, and goes,
+            // with no exception (its hitbox is the server's).
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Client/NPC"), (Vector3)(ghost.Position + new Vector2(2, 0.75f)), Quaternion.identity);
+            var errors = new System.IO.StringWriter();
+            System.IO.TextWriter stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                Assert.True(Resources.Load<Glade.Items.ItemAsset>("Items/IceTornado").OnAction(ghost, Vector2.up, ghost.transform.position));
+                EngineLoop.Step();
+                Assert.NotNull(ClientPlayTests.Live<Glade.Projectiles.GrowingAOEBoxProjectile>().SingleOrDefault());
+                Assert.True(EngineLoop.RunUntil(() => ClientPlayTests.Live<Glade.Projectiles.GrowingAOEBoxProjectile>().SingleOrDefault() == null, 30));
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.DoesNotContain("Exception", errors.ToString());
         }
 
         [Fact]
