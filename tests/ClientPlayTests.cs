@@ -665,7 +665,7 @@ namespace Tests
         [Fact]
         public void TheVillagerAndASignAnswerInteract()
         {
-            SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile), (22, -12, TileType.ItemLootableChest), (28, -16, TileType.ObeliskEntity));
+            SaveArena((32, -14, TileType.Hay), (22, -15, TileType.ShelfTile), (22, -12, TileType.ItemLootableChest), (28, -16, TileType.ObeliskEntity), (47, -14, TileType.MushroomMature));
             StartServer("-offline");
             Player player = Join();
 
@@ -687,14 +687,19 @@ namespace Tests
             Press(Input, "Inventory");
 
             // The villager beside its bed speaks and gives five bones.
-            Wait(() => GameManager.Instance.npcs.Count == 1);
-            NetPlayer skeleton = GameManager.Instance.npcs.Single();
-            Assert.NotNull(skeleton.GetComponent<VillagerSkeleton>());
+            Wait(() => GameManager.Instance.npcs.Count == 2);
+            NetPlayer skeleton = GameManager.Instance.npcs.Single(npc => npc.GetComponent<VillagerSkeleton>() != null);
+            NetPlayer mushroom = GameManager.Instance.npcs.Single(npc => npc != skeleton);
             // Bones on the ground, and any the player has walked over and picked up.
             Func<int> stones = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Count(i => i.itemData.id == (short)ItemType.Stone)
                 + player.inventory.inventorySlots.Where(s => !s.isEmpty && s.itemAsset.type == ItemType.Stone).Sum(s => s.count);
             Approach(player, skeleton, new Vector2(-1f, 0f), () => stones() > 0, () => { Aim(skeleton.Position); Press(Input, "Interact"); });
             Wait(() => stones() == 5);
+
+            // The mature mushroom speaks, becomes a fiber and goes.
+            Func<bool> fiber = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Any(i => i.itemData.id == (short)ItemType.Fiber) || Holds(player, ItemType.Fiber);
+            Approach(player, mushroom, new Vector2(-1f, 0f), () => mushroom != null && mushroom.GetComponentInChildren<SpeechBubble>() != null, () => { Aim(mushroom.Position); Press(Input, "Interact"); });
+            Wait(() => fiber() && mushroom == null && GameManager.Instance.npcs.Count == 1);
         }
     }
 }
