@@ -615,12 +615,34 @@ namespace Tests
         [Fact]
         public void NpcsAppearMoveFightAndGoWithHealthBarsAndDamageNumbers()
         {
-            SaveArena((47, -14, TileType.HoleGrass));
+            // Each client NPC walks and runs at its server NPC's speeds.
+            foreach (string name in new[] { "Wolf", "Spitter", "Slime", "Golem", "Fish", "Sandworm", "Ghost", "Skeleton", "Mushroom" })
+            {
+                var server = Resources.Load<GameObject>("Prefabs/NPCs/" + name).GetComponent<Glade.Actors.Server.NPC>();
+                var client = GameManager.Instance.ActorPrefabs[server.prefabId].GetComponent<NetPlayer>();
+                Assert.Equal((server.movementSpeedWalk, server.movementSpeedRun), (client.movementSpeedWalk, client.movementSpeedRun));
+            }
+
+            var pond = from x in Enumerable.Range(21, 9) from y in Enumerable.Range(4, 6) select (x, y, TileType.SandSeaFish);
+            SaveArena(pond.Append((25, 7, TileType.Reeds)).Append((47, -14, TileType.HoleGrass)).Append((3, -14, TileType.HoleCactus)).ToArray());
             StartServer("-offline");
             Player player = Join();
-            Wait(() => GameManager.Instance.npcs.Count == 1);
-            NetPlayer wolf = GameManager.Instance.npcs.Single();
+            Wait(() => GameManager.Instance.npcs.Count == 3);
+            var fish = GameManager.Instance.npcs.OfType<Fish>().Single();
+            var worm = GameManager.Instance.npcs.OfType<SandwormClient>().Single();
+            NetPlayer wolf = GameManager.Instance.npcs.Single(npc => npc != fish && npc != worm);
             Assert.Equal(new Vector2(47.5f, -13.5f), wolf.Position);
+
+            // The fish swims where the server keeps it: in its pond.
+            float swum = 0;
+            Wait(() =>
+            {
+                Vector2 from = fish.Position;
+                EngineLoop.Step();
+                Assert.InRange(fish.Position.x, 20.5f, 30.5f);
+                Assert.InRange(fish.Position.y, 3.5f, 10.5f);
+                return (swum += Vector2.Distance(from, fish.Position)) > 2f;
+            });
 
             // It roams, and comes for the player once it sees it: the HUD's bar and a damage number follow the bite.
             Wait(() => wolf.Position != new Vector2(47.5f, -13.5f));
@@ -639,9 +661,17 @@ namespace Tests
             Wait(() => { if (wolf != null) Aim(wolf.Position); return hurt != null; });
             Assert.Equal(hurt.Value.health / (float)wolf.HealthMax, hurt.Value.fill, 3);
             Assert.True(hurt.Value.number);
-            Wait(() => { if (wolf != null) Aim(wolf.Position); return GameManager.Instance.npcs.Count == 0; });
+            Wait(() => { if (wolf != null) Aim(wolf.Position); return wolf == null; });
             Input.SetButton("Attack", false);
-            Assert.True(wolf == null);
+
+            // The sandworm (its chunk left behind, back again) comes at the player under the sand, leaps out with its body
+            // following its head, and burrows again.
+            WalkTowards(player, new Vector2(15f, -14f));
+            Wait(() => (worm = GameManager.Instance.npcs.OfType<SandwormClient>().SingleOrDefault()) != null);
+            SpriteRenderer head = worm.HeadPart.GetComponent<SpriteRenderer>(), tail = worm.SandWormBodyParts.Last().GetComponent<SpriteRenderer>();
+            bool headOut = false, tailOut = false;
+            Approach(player, worm, new Vector2(6f, 0f), () => (headOut |= head.enabled) & (tailOut |= tail.enabled));
+            Wait(() => !head.enabled && worm.BurrowedEffect.activeSelf);
         }
 
         [Fact]
