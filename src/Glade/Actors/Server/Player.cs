@@ -276,7 +276,8 @@ namespace Glade.Actors.Server
 			// Known from now on, not only from the first step into another cell.
 			chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(position);
 			tile  = chunk.GetFloorTileAt(chunk.WorldPositionToTilePosition(new Vector2Int(Mathf.FloorToInt(position.x), Mathf.RoundToInt(position.y - .5f))));
-			lastLandTile = tile;
+			if (!chunk.blockingMask[tile.x, tile.y].HasState(BlockingMaskTile.BlockedState.Water))
+				lastLandTile = tile;
 			var update = new PlayerUpdate()
 			{
 				guid = guid,
