@@ -180,7 +180,10 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, 5).SelectMany(x => Enumerable.Range(-4, 5).Select(y => (x, y))).OrderBy(c => c),
                 chunks.Select(c => ((int)c.x, (int)c.y)).OrderBy(c => c));
             Assert.All(chunks, c => Assert.Contains(c.tiles.Cast<TileData>(), t => t != null));
-            var home = chunks.Single(c => c.x == 2 && c.y == -2);
+            // The spawn's chunk is the middle of the spawn structure (placed from the chunk before the spawn's); around it, the seed's.
+            var structure = ((MapDataServer)MapManager.Instance.map).LoadChunkDataFromDisk(Path.Combine(Application.streamingAssetsPath, "CustomMaps", "Spawn", "1_1.dat"));
+            Assert.Equal(Ids(structure), Ids(chunks.Single(c => c.x == 2 && c.y == -2)));
+            var home = chunks.Single(c => c.x == 0 && c.y == -2);
             var ground = home.tiles.Cast<TileData>().First(t => t != null && t.z == 0);
             Assert.True(ServerData(a).timeScale > 0);
 
@@ -190,18 +193,18 @@ namespace Tests
             Assert.Equal(new[] { 0, 1, 2 }, a.Got<ChunkDestroy>(NeoOpCode.CHUNK_DESTROY).Select(d => (int)d.x).Distinct().OrderBy(x => x));
             Assert.True(File.Exists(Path.Combine(WorldFolder(seed), "0_-2.dat")));
 
-            // A tile destroyed in the saved chunk (2,-2) stays destroyed after a restart.
+            // A tile destroyed in the saved chunk (0,-2) stays destroyed after a restart.
             a.Send(NeoOpCode.PlayerUpdate, MoveTo(a, 25f, -14f));
             Wait(() => a.Probe.Got(NeoOpCode.CHUNK_CREATE).Count == 55);
-            a.Send(NeoOpCode.TileDestroy, new TileDestroy { x = 20 + ground.x, y = -20 + ground.y, z = 0 });
-            Wait(() => MapManager.Instance.map.GetChunkAt(2, -2)?.GetTileAt(ground.x, ground.y, 0)?.tileAsset == null);
-            Assert.NotNull(MapManager.Instance.map.GetChunkAt(2, -2));
+            a.Send(NeoOpCode.TileDestroy, new TileDestroy { x = ground.x, y = -20 + ground.y, z = 0 });
+            Wait(() => MapManager.Instance.map.GetChunkAt(0, -2)?.GetTileAt(ground.x, ground.y, 0)?.tileAsset == null);
+            Assert.NotNull(MapManager.Instance.map.GetChunkAt(0, -2));
             a.Probe.Disconnect();
             Wait(() => MapManager.Instance.map.chunks.Count == 0);
 
             EngineLoop.Reset();
             StartServer(seed, HolePunch.FindFreePort(), "-offline");
-            var reloaded = Join("walker").Got<ChunkData>(NeoOpCode.CHUNK_CREATE).Single(c => c.x == 2 && c.y == -2);
+            var reloaded = Join("walker").Got<ChunkData>(NeoOpCode.CHUNK_CREATE).Single(c => c.x == 0 && c.y == -2);
             Assert.Null(reloaded.tiles[0, ground.y, ground.x]);
             Assert.Equal(Ids(home).Where(t => t.Item1 != (ground.x, ground.y, 0)), Ids(reloaded));
 
@@ -209,7 +212,7 @@ namespace Tests
             EngineLoop.Reset();
             Directory.Delete(WorldFolder(seed), true);
             StartServer(seed, HolePunch.FindFreePort(), "-offline");
-            Assert.Equal(Ids(home), Ids(Join().Got<ChunkData>(NeoOpCode.CHUNK_CREATE).Single(c => c.x == 2 && c.y == -2)));
+            Assert.Equal(Ids(home), Ids(Join().Got<ChunkData>(NeoOpCode.CHUNK_CREATE).Single(c => c.x == 0 && c.y == -2)));
         }
 
         private static ServerData ServerData(Joined joined) => joined.Got<ServerData>(NeoOpCode.ServerData).Single();
