@@ -599,13 +599,16 @@ namespace Tests
             Assert.False(Holds(player, ItemType.Wood));
 
             // Walking across it picks it up.
-            Vector2 target = (Vector2)MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Single().itemWorld.transform.position + new Vector2(0.25f, 0.1f);
+            Glade.Items.SerializedItem dropped = MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Single();
+            Vector2 target = (Vector2)dropped.itemWorld.transform.position + new Vector2(0.25f, 0.1f);
             float side = Math.Sign(player.Position.x - target.x);
             WalkTowards(player, target + new Vector2(side * 2f, 0f));
             Input.SetAxis("Move Horizontal", -side);
             Wait(() => Holds(player, ItemType.Wood, 3) || (player.Position.x - target.x) * side < -2f);
             ReleaseInput();
             Wait(() => Holds(player, ItemType.Wood, 3));
+            // A repeated pickup message finds nothing left to remove.
+            MapManager.Instance.UpdateItems(dropped.itemData);
 
             // Wood unlocks the workbench recipe, which the crafting list without a station shows.
             Press(Input, "Inventory");

@@ -30,10 +30,9 @@ namespace Glade.Map
         public int y { get; set; }
 
         /// <summary>
-        /// Rect takes (x, y, width, height), so the last two arguments grow with the chunk
-        /// coordinate; chunk (2,3) yields a 22 by 33 size, not 10 by 10.
+        /// Rect takes (x, y, width, height): chunk (2,3) covers 20..30 by 30..40.
         /// </summary>
-        public Rect bounds => new Rect(x * 10, y * 10, x * 10 + 10, y * 10 + 10);
+        public Rect bounds => new Rect(x * 10, y * 10, 10, 10);
 
         public Tile[,,] tiles { get; protected set; }
         public int depth => tiles.GetLength(0);
@@ -425,9 +424,11 @@ namespace Glade.Map
 
         public virtual void DeleteItemByItemData(ItemData itemData)
         {
-            // GetItemByInstanceId returns null when the id is unknown, so the next line throws for
-            // an item that is not in this chunk.
+            // GetItemByInstanceId returns null when the id is unknown (an item already removed or
+            // not in this chunk); there is nothing to remove then.
             SerializedItem serilizedItem = GetItemByInstanceId(itemData.instanceId);
+            if (serilizedItem == null)
+                return;
             serilizedItem.itemData = itemData;
             this.droppedItems.Remove(serilizedItem);
             serilizedItem.Kill();
