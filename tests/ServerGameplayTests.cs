@@ -313,7 +313,13 @@ namespace Tests
             Tile chest = TileAt(cells[0], chestAsset);
             Tile loot = PlaceTile(cells[1], lootAsset);
 
+            // A close for a chest that no one has opened yet is ignored.
+            var logged = new List<object>();
+            Neo.Logging.Logger.OnMessage += logged.Add;
+            p.Send(NeoOpCode.Interact, Interaction(p, chest, InteractData.InteractionType.Chest, false));
             var opened = Open(p, chest);
+            Neo.Logging.Logger.OnMessage -= logged.Add;
+            Assert.DoesNotContain(logged, l => l.ToString().Contains("Exception"));
             Assert.Equal((InventoryUpdate.Target.Tile, 10, 0), (opened.target, opened.width * opened.height, opened.items.Count));
             p.Send(NeoOpCode.InventoryUpdate, Move(p, chest, true, ItemType.Wood, 3, 0, 4));
             WaitFor(p, NeoOpCode.InventoryUpdate, 2);

@@ -84,9 +84,9 @@ namespace Glade.Map
                 {
                     interactingActors = new List<Actor>();
                 }
-                // The same actor is added again on each interaction, since there is no duplicate
-                // check.
-                interactingActors.Add(actor);
+                // An actor is listed once, however often it interacts, so one stop removes it.
+                if (!interactingActors.Contains(actor))
+                    interactingActors.Add(actor);
                 // Send Chest Inventory to newly interacting actor
                 InventoryData inventoryData = new InventoryData(inventory);
                 // The tile id goes into the actorId field so that the client can tell this
@@ -136,9 +136,9 @@ namespace Glade.Map
             if (Glade.Server.NetworkManager.Instance != null)
             {
                 Debug.Log("Stopped Interacting " + actor.id);
-                // Guards against stop messages from actors that never opened the chest; on the
-                // server this throws if no one ever interacted, because the list is still null.
-                if (interactingActors.Contains(actor))
+                // Guards against stop messages from actors that never opened the chest, also
+                // before anyone interacted, while the list is still null.
+                if (interactingActors != null && interactingActors.Contains(actor))
                 {
                     interactingActors.Remove(actor);
                     Debug.Log("Succesfully Removed actor");

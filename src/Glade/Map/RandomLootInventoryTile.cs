@@ -65,9 +65,8 @@ namespace Glade.Map
                     // The upper bound is exclusive, hence the +1: with minAmount 2 and maxAmount
                     // 4, the roll gives 2 to 4.
                     int amount = random.Next(currentLoot.minAmount, currentLoot.maxAmount+1);
-                    // The check is a strict greater-than, so an entry that would exactly fill the
-                    // remaining space is skipped.
-                    if (inventory.getMaximumRemainingCapacity(currentLoot.collectable) > amount) // enough space in inventory
+                    // An entry that exactly fills the remaining space still fits.
+                    if (inventory.getMaximumRemainingCapacity(currentLoot.collectable) >= amount) // enough space in inventory
                     {
                         inventory.ApplyInventoryUpdate(InventoryUpdate.AddItem(inventory, currentLoot.collectable, amount));
                     }
