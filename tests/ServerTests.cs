@@ -185,6 +185,11 @@ namespace Tests
             Assert.Equal(Ids(structure), Ids(chunks.Single(c => c.x == 2 && c.y == -2)));
             var home = chunks.Single(c => c.x == 0 && c.y == -2);
             var ground = home.tiles.Cast<TileData>().First(t => t != null && t.z == 0);
+            // A depth search of radius 3 visits every layer of the 25 cells closer than 3 to its centre.
+            var visited = new List<Glade.Map.Tile>();
+            var search = MapManager.Instance.map.DepthSearchCircle(MapManager.Instance.map.GetChunkAt(0, -2).GetTileAt(5, 5, 0), 3, visited.Add);
+            while (search.MoveNext()) { }
+            Assert.Equal(25 * MapManager.Instance.map.GetChunkAt(0, -2).depth, visited.Count);
             Assert.True(ServerData(a).timeScale > 0);
 
             // Walking 3 chunks east drops the western chunks for this client and saves them.

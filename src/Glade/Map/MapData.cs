@@ -661,8 +661,7 @@ namespace Glade.Map
 
         /// <summary>
         /// Coroutine that yields once per tile, so a large radius spreads the work over many
-        /// frames. The test compares the squared distance with radius itself, not radius squared:
-        /// radius 3 only visits offsets with x*x + y*y &lt; 3.
+        /// frames. Visits the offsets with x*x + y*y &lt; radius * radius.
         /// </summary>
         public System.Collections.IEnumerator DepthSearchCircle(Tile tile, int radius, System.Action<Tile> action)
         {
@@ -670,7 +669,7 @@ namespace Glade.Map
             {
                 for (int y = -radius; y <= radius; y++)
                 {
-                    if (new Vector2(x, y).SqrMagnitude() < radius)
+                    if (new Vector2(x, y).SqrMagnitude() < radius * radius)
                     {
                         Vector3 pos = tile.worldPosition + new Vector3(x, y);
                         Chunk chunk = GetChunkFromWorldPosition(pos);
