@@ -234,6 +234,11 @@ namespace Tests
             var second = ServerData(Join());
             Assert.True(second.time > first.time);
             Assert.Equal(Glade.Map.TimeManager.TimeScale, second.timeScale);
+            // Day runs from morning to evening.
+            Glade.Map.TimeManager.SetTime(7 * 3600);
+            Assert.True(Glade.Map.TimeManager.IsDay);
+            Glade.Map.TimeManager.SetTime(19 * 3600);
+            Assert.True(Glade.Map.TimeManager.IsNight);
         }
 
         [Fact]

@@ -66,12 +66,12 @@ namespace Glade.Map
         #region Properties
 
         /// <summary>
-        /// Uses the raw fraction of the day, not the shifted phases, so IsDay can disagree with
-        /// DayTime near the boundaries.
+        /// Day runs from morning (0.25) to evening (0.75) of the raw fraction of the day, not by
+        /// the shifted phases, so IsDay turns in the middle of Sunrise and of Sunset.
         /// </summary>
-        public static bool IsDay => Time01 > 0.5f;
+        public static bool IsDay => Time01 >= 0.25f && Time01 < 0.75f;
 
-        public static bool IsNight => Time01 <= 0.5f;
+        public static bool IsNight => !IsDay;
 
         /// <summary>
         /// Indicates the passed time of the current day.
