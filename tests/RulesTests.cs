@@ -29,5 +29,14 @@ namespace Tests
             Assert.NotEqual(a.Cast<float>(), c.Cast<float>());
             Assert.All(a.Cast<float>(), v => Assert.InRange(v, 0f, 1f));
         }
+
+        [Fact]
+        public void ALayerMapsATileTypeBackToTheMiddleOfItsBand()
+        {
+            var layer = new MapLayer(10f);
+            layer.AddElevation(0f, 0.45f, TileType.SandDesert);
+            layer.AddElevation(0.45f, 1f, TileType.SandCloseToWater);
+            Assert.Equal(0.725f, layer.GetValueForTileType(TileType.SandCloseToWater), 4);
+        }
     }
 }

@@ -37,9 +37,9 @@ namespace Glade.Map
             {
                 if (type == e.type)
                 {
-                    // Returns half the width of the band, not its midpoint: 0.4..0.8 gives 0.2. -2
-                    // means the type is not in this layer.
-                    return (e.max - e.min) / 2;
+                    // Returns the midpoint of the band: 0.4..0.8 gives 0.6. -2 means the type is
+                    // not in this layer.
+                    return (e.max + e.min) / 2;
                 }
             }
             return -2;
