@@ -134,6 +134,10 @@ namespace Tests
             Wait(() => client.Got<ItemAction>(NeoOpCode.PlayerAction).Any(a => a.ownerId == wolf.id && a.itemId == (short)ItemType.Bite)
                 && client.Got<PlayerUpdate>(NeoOpCode.UpdatePlayer).Any(u => u.guid == client.Player.guid && u.updateType == PlayerUpdate.UpdateType.Health));
 
+            // Its spawner now spawns by day only, and it is night.
+            wolf.spawner.spawnDayTime = TimeManager.TimeOfDay.Day;
+            TimeManager.SetTime(21 * 3600 + 1);
+
             // The player's sword hurts it until it dies and drops its fiber.
             while (!wolf.Equals(null) && wolf.Health > 0)
             {
@@ -146,8 +150,10 @@ namespace Tests
             Assert.Contains(UpdatesOf(client, wolf), u => u.updateType == PlayerUpdate.UpdateType.Health);
             Assert.Empty(GameManager.Instance.Npcs);
 
-            // Its spawner brings a new one back once no player is near.
+            // Its spawner brings a new one back once no player is near and day has come.
             MoveTo(client, new Vector2(25f, -14f));
+            Assert.False(Until(() => Npc<NPC>() != null, 15));
+            TimeManager.SetTime(9 * 3600 + 1);
             Wait(() => Npc<NPC>() != null, 30);
             Wait(() => client.Got<PlayerSpawn>(NeoOpCode.NPC_SPAWN).Count(s => s.prefabId == 1) == 2);
         }

@@ -199,7 +199,9 @@ namespace Glade.Map.Server
 
             yield return new WaitForSeconds(respawnTime);
 
-            if (!prioritySpawn)
+            // Outside the spawn phases the next phase change spawns it (Init).
+            respawning = false;
+            if (!prioritySpawn && HasState(TimeManager.DayTime))
             {
                 TrySpawn();
             }
