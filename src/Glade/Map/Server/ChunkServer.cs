@@ -604,14 +604,13 @@ namespace Glade.Map.Server
                                         blockingMask.AddBlockedState(tileAsset.FlaggedBlockedState);
 
                                         // Only one decoration is allowed per origin cell. The flag
-                                        // is set while the footprint is checked, so later deko
+                                        // is set once the decoration is placed, so later deko
                                         // candidates for that cell are refused.
                                         if (tileAsset.isDeko)
                                         {
                                             var dekoMask = this.dekoMask[x, y];
                                             if (dekoMask == false)
                                             {
-                                                this.dekoMask[x, y] = true;
                                                 isPlacementAllowed = true;
                                             }
                                             else
@@ -632,6 +631,7 @@ namespace Glade.Map.Server
                                 {
                                     // Found fitting Placement
                                     tile.SetAsset(tileAsset);
+                                    this.dekoMask[x, y] |= tileAsset.isDeko;
                                     tile.AffectedTiles = new BlockingMaskTile[colliderBlockLength];
 
                                     int j = 0;
