@@ -602,12 +602,14 @@ namespace Glade.Map.Server
             includedTileTypes.Add(TileType.StoneFloorTileBottom);
             includedTileTypes.Add(TileType.StoneFloorTileTop);
 
-            // Only Ocean, Forest and Desert have background entries, and the lookup below expects
-            // the chunk biome to be one of them.
+            // One background entry for each biome that GetBiomeForPosition returns; the lookup
+            // below expects the chunk biome to be one of them.
             Dictionary<Biome.Type, Color[]> overlayColors = new Dictionary<Biome.Type, Color[]>();
             overlayColors.Add(Biome.Type.Ocean, GetPixelsFromTileType(TileType.OreTile));
             overlayColors.Add(Biome.Type.Forest, GetPixelsFromTileType(TileType.GrassTile));
             overlayColors.Add(Biome.Type.Desert, GetPixelsFromTileType(TileType.TableTile));
+            overlayColors.Add(Biome.Type.Ice, GetPixelsFromTileType(TileType.IceGroundClean));
+            overlayColors.Add(Biome.Type.Spacer, GetPixelsFromTileType(TileType.SandDesert));
 
 
             Dictionary<TileType, Color[]> loadedPixels = new Dictionary<TileType, Color[]>();
@@ -777,6 +779,8 @@ namespace Glade.Map.Server
             biomeColors.Add(Biome.Ocean, GetPixelsFromTileType(TileType.OreTile));
             biomeColors.Add(Biome.Forest, GetPixelsFromTileType(TileType.GrassTile));
             biomeColors.Add(Biome.Desert, GetPixelsFromTileType(TileType.TableTile));
+            biomeColors.Add(Biome.Ice, GetPixelsFromTileType(TileType.IceGroundClean));
+            biomeColors.Add(Biome.Spacer, GetPixelsFromTileType(TileType.SandDesert));
 
 
             Dictionary<TileType, Color[]> loadedColors = new Dictionary<TileType, Color[]>();
@@ -828,9 +832,13 @@ namespace Glade.Map.Server
                         }
                     }
 
-                    // This needs at least one included tile in the chunk, because ElementAt(0)
-                    // throws on an empty count. When weights tie, the order of the dictionary
-                    // decides.
+                    // A chunk without any included tile shows its biome background alone.
+                    if (countedTileAssets.Count == 0)
+                    {
+                        map.SetPixels((iwide) * resolution, (ihigh) * resolution, 1 * resolution, 1 * resolution, biomeColors[backgroundTextureColors]);
+                        continue;
+                    }
+                    // When weights tie, the order of the dictionary decides.
                     TileAsset mostFrequentTileAsset = countedTileAssets.OrderByDescending(entry => entry.Value).ElementAt(0).Key;
 
                     if (!loadedColors.ContainsKey(mostFrequentTileAsset.type)) {
