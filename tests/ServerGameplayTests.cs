@@ -183,6 +183,14 @@ namespace Tests
             EngineLoop.RunUntil(() => other.Probe.Got(NeoOpCode.TileDestroy).Count >= 4, 30);
             Assert.Null(TileAt(c, rock));
             Assert.Contains(other.Got<TileDestroy>(NeoOpCode.TileDestroy), d => d.x == c.x && d.y == c.y);
+
+            // A one-cell tile that flags nothing leaves its cell's blocking mask when it goes.
+            TileAsset sand = TileOf(TileType.DesertSand1);
+            Vector2Int e = cells.Skip(3).First(cell => TileAt(cell, sand)?.HasAsset != true);
+            Tile sandTile = PlaceTile(e, sand);
+            digger.Send(NeoOpCode.TileDestroy, new TileDestroy { x = e.x, y = e.y, z = sandTile.z });
+            EngineLoop.RunUntil(() => TileAt(e, sand) == null, 30);
+            Assert.DoesNotContain(sandTile, sandTile.chunk.blockingMask[sandTile.x, sandTile.y].TileMaskMap);
         }
         [Fact]
         public void PlaceablesGoWhereTheBlockingMaskAllowsAndDoorsToggle()

@@ -306,9 +306,10 @@ namespace Glade.Map
                 tileAsset.colliderBlock.x == 1 &&
                 tileAsset.colliderBlock.y == 1)
             {
-                // A single-cell tile with no flag or removal states takes a shortcut: it does not
-                // fill AffectedTiles and registers no wall.
+                // A single-cell tile with no flag or removal states takes a shortcut: its own cell
+                // is its only affected tile, and it registers no wall.
                 this.chunk.blockingMask[x, y].AddBlockingTile(this);
+                AffectedTiles = new BlockingMaskTile[] { this.chunk.blockingMask[x, y] };
                 return null;
             }
 
