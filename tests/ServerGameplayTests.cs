@@ -231,6 +231,22 @@ namespace Tests
             builder.Send(NeoOpCode.Interact, Interaction(builder, doorTile, InteractData.InteractionType.Door, true));
             WaitFor(builder, NeoOpCode.Interaction, 2);
             Assert.Equal((0, true), (doorTile.tileData.memoryA, chunk.navMeshTiles.Contains(doorTile)));
+
+            // A tile that takes the water state out of a dry cell gives none back when it goes.
+            TileAsset drainer = Object.Instantiate(TileOf(TileType.RockTile));
+            drainer.RemovedBlockedStates = BlockingMaskTile.BlockedState.Water;
+            Tile drain = PlaceTile(FreeCells(builder, drainer)[0], drainer);
+            drain.Kill();
+            Assert.False(drain.chunk.blockingMask[drain.x, drain.y].HasState(BlockingMaskTile.BlockedState.Water));
+
+            // A wall reaching into the next chunk leaves that chunk's wall mask when it goes.
+            var wide = ScriptableObject.CreateInstance<TileAssetWall>();
+            (wide.prefab, wide.frames, wide.colliderBlock, wide.HasDirectionPrefabs) = (wall.prefab, wall.frames, new Vector2Int(2, 1), false);
+            Tile wideTile = PlaceTile(FreeCells(builder, wide).First(c => c.x == chunk.x * 10 + 9), wide);
+            WallMaskTile beyond = MapManager.Instance.map.GetChunkAt(chunk.x + 1, chunk.y).wallMask[0, wideTile.y];
+            Assert.Same(wideTile, beyond.wallTile);
+            wideTile.Kill();
+            Assert.Null(beyond.wallTile);
         }
 
         [Fact]

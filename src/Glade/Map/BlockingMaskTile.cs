@@ -100,9 +100,10 @@ namespace Glade.Map
         {
             if (DisabledTileState == 0) // special case, because (x & 0) == 0 is always true
                 return;
-            AddBlockedState(DisabledTileState);
             foreach (var tile in blockerTiles)
             {
+                // Only the bits that a remaining blocker sets come back.
+                AddBlockedState(tile.tileAsset.FlaggedBlockedState & DisabledTileState);
                 if (tile.tileAsset.FlaggedBlockedState == DisabledTileState)
                     tile.SetAffectsWorld(true);
             }
