@@ -49,7 +49,7 @@ namespace Glade.Map
         }
         public short healthMax
         {
-            get { return tileData.health; }
+            get { return (short)tileAsset.health; }
         }
         public short tileAssetId
         {
