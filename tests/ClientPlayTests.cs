@@ -482,6 +482,8 @@ namespace Tests
             StartServer("-offline");
             SaveInventory((ItemType.Chest, 1), (ItemType.WoodDoor, 1), (ItemType.Workbench, 1), (ItemType.Bed, 1), (ItemType.Wood, 2), (ItemType.Stone, 3));
             Player player = Join();
+            JoinOther("Bob");
+            Wait(() => GameManager.Instance.players.Any(p => p.displayName == "Bob"));
             var spots = Enumerable.Range(-3, 7).SelectMany(x => Enumerable.Range(-3, 7).Select(y => new Vector2Int(x, y)))
                 .Where(v => v.x * v.x + v.y * v.y is > 0 and < 10).OrderBy(v => v.x * v.x + v.y * v.y).ToList();
 
@@ -502,6 +504,9 @@ namespace Tests
             Vector2Int bench = Place<Glade.Map.TileCraftingStationWorld>(player, 2, spots);
             Interact(bench);
             Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.Inventory);
+            // Bob stopping at the station leaves Ayla's recipes listed.
+            TileAt<Glade.Map.TileCraftingStationWorld>(bench).StopInteract(GameManager.Instance.players.Single(p => p.displayName == "Bob"), true);
+            EngineLoop.Step();
             CraftingListElement pickaxe = IngameUIManager.Instance.uIFactory.ListUIParent.GetComponentsInChildren<CraftingListElement>().Single(e => e.text.text.Contains("Pickaxe"));
             pickaxe.button.onClick.Invoke();
             CraftingDetailWindow.Instance.craftButton.onClick.Invoke();

@@ -48,9 +48,8 @@ namespace Glade.Map
 
             public void StopInteract(Actor actor, bool packetInduced)
             {
-                // A stop call from any actor clears the recipes whenever a local player session is
-                // active.
-                if(interactingActor != null)
+                // Only the interacting local player's stop call clears the recipes.
+                if(interactingActor != null && actor == interactingActor)
                 {
                     IngameUIManager.Instance.SetCurrentRecipes(null);
                     interactingActor = null;
