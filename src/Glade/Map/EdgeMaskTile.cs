@@ -188,6 +188,11 @@ namespace Glade.Map
         /// </summary>
         public void UpdateFromSoroundedTiles()
         {
+            //clear edges
+            foreach (var ge in edgeGameObjects)
+                Object.Destroy(ge);
+            edgeGameObjects.Clear();
+
             if (TopMostEdgedTile == null)
             {
                 return;
@@ -195,12 +200,6 @@ namespace Glade.Map
 
             //build the current area
             currentArea = BuildOriginalAreaFromSoroundedTiles();
-
-
-            //clear edges
-            foreach (var ge in edgeGameObjects)
-                Object.Destroy(ge);
-            edgeGameObjects.Clear();
 
 
             // Each spawned edge sits slightly in front of the last: with 3 assets the offsets are
@@ -348,7 +347,7 @@ namespace Glade.Map
             }
             //set neighbour Asset
             nAsset = soroundingTiles[top].TopMostEdgedTileAsset;
-            if (nAsset != null)
+            if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //right
@@ -370,7 +369,7 @@ namespace Glade.Map
             }
             //set neighbour Asset
             nAsset = soroundingTiles[right].TopMostEdgedTileAsset;
-            if (nAsset != null)
+            if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //bot
@@ -393,7 +392,7 @@ namespace Glade.Map
 
             //set neighbour Asset
             nAsset = soroundingTiles[bot].TopMostEdgedTileAsset;
-            if (nAsset != null)
+            if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //left
@@ -416,7 +415,7 @@ namespace Glade.Map
 
             //set neighbour Asset
             nAsset = soroundingTiles[left].TopMostEdgedTileAsset;
-            if (nAsset != null)
+            if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
 
