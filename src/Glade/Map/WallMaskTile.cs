@@ -60,7 +60,7 @@ namespace Glade.Map
         }
         /// <summary>
         /// Replaces the wall's GameObject with the directional prefab or the plain prefab. It keeps
-        /// the same offset as Tile.Render and parents the result to this chunk.
+        /// the same offset as Tile.Render and parents the result to the wall tile's chunk.
         /// </summary>
         public void UpdateFromSoroundedTiles()
         {
@@ -71,7 +71,7 @@ namespace Glade.Map
 
             TileAssetWall assetWall = wallTile.tileAsset as TileAssetWall;
 
-            if (!assetWall.HasDirectionPrefabs)
+            if (assetWall == null || !assetWall.HasDirectionPrefabs)
             {
                 return;
             }
@@ -103,8 +103,8 @@ namespace Glade.Map
 
             float assetOffsetX = (this.wallTile.GetCenter().x * 2f - (this.wallTile.tileAsset.colliderBlock.x)) * 0.5f;
             float assetOffsetY = this.wallTile.GetCenter().y- this.wallTile.tileAsset.colliderBlock.y / 2;
-            detectedEdge.transform.position = new Vector3(wallTile.x - (assetOffsetX), y, wallTile.chunk.GetWorldZForLayer(wallTile.z));
-            detectedEdge.transform.SetParent(this.chunk.container, false);
+            detectedEdge.transform.position = new Vector3(wallTile.x - (assetOffsetX), wallTile.y, wallTile.chunk.GetWorldZForLayer(wallTile.z));
+            detectedEdge.transform.SetParent(this.wallTile.chunk.container, false);
             this.wallTile.gameObject = detectedEdge;
         }
 
