@@ -346,6 +346,7 @@ namespace Glade.Map.Client {
 								// samples (0.5, 0.5).
 								pixels[i] = t2d.GetPixelBilinear(xStep * (i % size), yStep * Mathf.Floor(i / size));
 							}
+							Destroy(t2d);
 							
 							// Cached per tile type, so each sprite is read from the texture only
 							// once.
@@ -381,11 +382,12 @@ namespace Glade.Map.Client {
 										(int) chunk.bounds.x * size + xOffset,
 										(int) chunk.bounds.y * size + yOffset);
 			} catch(Exception) {
+				Destroy(tile);
 				RenderTexture.active = oldRT;
 				return;
 			}
 
-
+			Destroy(tile);
 			RenderTexture.active = oldRT;
 		}
 		#endregion
