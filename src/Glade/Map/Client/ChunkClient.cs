@@ -33,7 +33,7 @@ namespace Glade.Map.Client {
 			
 			overlapTasks = new List<ChunkOverlapTask>();
 			// Subscribes to the map-wide event, so every later chunk's data-ready signal reaches
-			// this chunk too; Destroy does not remove this handler.
+			// this chunk too; Chunk.Destroy removes this handler again.
 			map.OnChunkDataReady += QueueOverlapTask;
 			// These three run in subscription order when rendering ends: the grid and blocker
 			// parent must exist before CheckPlacementMode enables them.
