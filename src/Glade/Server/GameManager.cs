@@ -122,7 +122,9 @@ namespace Glade.Server
 
             if (command == "dev" && strings.Length > 0)
             {
-                if (strings[0] == "1")
+                // Only the host, a player on the server's own machine, may take the developer role.
+                System.Net.IPAddress address = player.peer.IpAddress;
+                if (strings[0] == "1" && (System.Net.IPAddress.IsLoopback(address) || address.ToString() == NetworkManager.Instance.Server.Socket.LanIp))
                 {
                     if (player.PlayerRole != Player.Role.Developer)
                     {

@@ -132,6 +132,8 @@ namespace Glade.Server
 
             if(!string.IsNullOrEmpty(chatMessage.Message) && chatMessage.Message[0] == '/')
             {
+                // A command acts for the player who sent it, whatever guid the packet names.
+                chatMessage.guid = message.Peer.Id.ToString();
                 GameManager.Instance.ChatCommandByPacket(chatMessage);
                 return;
             }
