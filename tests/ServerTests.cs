@@ -143,6 +143,14 @@ namespace Tests
             a.Send(NeoOpCode.PlayerUpdate, MoveTo(a, 26f, -13f));
             Wait(() => b.Got<PlayerUpdate>(NeoOpCode.PlayerUpdate).Any(u => u.guid == a.Self.guid && u.x == 26f));
             Wait(() => PlayerOf(a).Position == new Vector2(26f, -13f));
+
+            // A player's no-clip and an item it does not hold are not taken (a move after them shows they were read).
+            a.Send(NeoOpCode.PlayerUpdate, new PlayerUpdate { guid = a.Self.guid, updateType = PlayerUpdate.UpdateType.State, state = Glade.Actors.Actor.State.NoClip });
+            a.Send(NeoOpCode.PlayerUpdate, new PlayerUpdate { guid = a.Self.guid, updateType = PlayerUpdate.UpdateType.ItemEquip, itemAssetId = (short)ItemType.Pickaxe });
+            a.Send(NeoOpCode.PlayerUpdate, MoveTo(a, 27f, -13f));
+            Wait(() => PlayerOf(a).Position == new Vector2(27f, -13f));
+            Assert.False(PlayerOf(a).HasState(Glade.Actors.Actor.State.NoClip));
+            Assert.Equal(PlayerOf(a).defaultMainHand, PlayerOf(a).MainHand);
         }
 
         [Fact]
@@ -267,6 +275,8 @@ namespace Tests
             var item = a.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Single();
             Assert.Equal(((short)ItemType.Wood, (short)3), (item.id, item.count));
             Wait(() => b.Probe.Got(NeoOpCode.ITEM_UPDATE).Count == 1);
+            a.Send(NeoOpCode.PlayerUpdate, new PlayerUpdate { guid = a.Self.guid, updateType = PlayerUpdate.UpdateType.State, state = Glade.Actors.Actor.State.NoClip });
+            Wait(() => PlayerOf(a).HasState(Glade.Actors.Actor.State.NoClip));
 
             say("/dev 0");
             Wait(() => lines(a).Contains("Developer role revoked."));

@@ -90,12 +90,17 @@ namespace Glade.Actors.Server
 				}
 				case PlayerUpdate.UpdateType.ItemEquip:
 				{
-					EquipItem(packet.itemAssetId);
+					// Only an item the player holds, or its default hand, is equipped.
+					ItemAsset asset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(packet.itemAssetId);
+					if (packet.itemAssetId == -1 || (asset != null && (asset == defaultMainHand || inventory.GetItemCount(asset) > 0)))
+						EquipItem(packet.itemAssetId);
 					break;
 				}
 				case PlayerUpdate.UpdateType.State:
 				{
-					SetState(packet.state);
+					// The server keeps every state bit; a client toggles only no-clip, and only as a developer.
+					if (PlayerRole == Role.Developer)
+						SetState((state & ~State.NoClip) | (packet.state & State.NoClip));
 					break;
 				}
 				case PlayerUpdate.UpdateType.Speed:
