@@ -312,6 +312,11 @@ namespace Tests
             WaitFor(p, NeoOpCode.InventoryUpdate, 5);
             Assert.Equal(Item(ItemType.LeatherHelmet), p.Player.equipmentInventory.inventorySlots[3].itemAsset);
             Assert.True(inventory.inventorySlots[2].isEmpty);
+            // Splitting two helmets off the one equipped is refused: a resync is asked for.
+            var split = Update(p, InventoryUpdate.State.SplitStack, ItemType.LeatherHelmet, 2, 3, 3);
+            split.targetInventoryType = Inventory.TargetInventoryType.Equipment;
+            p.Send(NeoOpCode.InventoryUpdate, split);
+            WaitFor(p, NeoOpCode.RequestInventorySync, 1);
             var unequip = new InventoryUpdate { state = InventoryUpdate.State.Move, target = InventoryUpdate.Target.ActorToActor, actorId = p.Id, targetInventoryType = Inventory.TargetInventoryType.Equipment, actorId_2 = p.Id, itemId = (short)ItemType.LeatherHelmet, count = 1, index = 3, newIndex = 7 };
             p.Send(NeoOpCode.InventoryUpdate, unequip);
             WaitFor(p, NeoOpCode.InventoryUpdate, 7);
@@ -320,9 +325,14 @@ namespace Tests
 
             // Moving wood onto the stone's slot is refused: nothing changes and a resync is asked for.
             p.Send(NeoOpCode.InventoryUpdate, Update(p, InventoryUpdate.State.ChangeIndex, ItemType.Wood, 0, 1, 5));
-            WaitFor(p, NeoOpCode.RequestInventorySync, 1);
+            WaitFor(p, NeoOpCode.RequestInventorySync, 2);
             Assert.Equal(7, p.Probe.Got(NeoOpCode.InventoryUpdate).Count);
             Assert.Equal(("Wood", "Stone"), (inventory.inventorySlots[1].itemAsset.name, inventory.inventorySlots[5].itemAsset.name));
+
+            // So is a split naming stone from the wood's slot.
+            p.Send(NeoOpCode.InventoryUpdate, Update(p, InventoryUpdate.State.SplitStack, ItemType.Stone, 2, 1, 8));
+            WaitFor(p, NeoOpCode.RequestInventorySync, 3);
+            Assert.Equal((6, true), (inventory.inventorySlots[1].count, inventory.inventorySlots[8].isEmpty));
         }
 
         [Fact]

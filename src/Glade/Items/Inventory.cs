@@ -1014,7 +1014,7 @@ public class Inventory
                 }
 
                 var slot = inventorySlots[inventoryUpdate.index];
-                if ( slot.count >= inventoryUpdate.count)
+                if (slot.itemAsset == tmp && slot.count >= inventoryUpdate.count)
                 {
                         return inventoryUpdate;
                 }
@@ -1066,7 +1066,8 @@ public class Inventory
                 var slot2 = inventorySlots[inventoryUpdate.newIndex];
                 if (slot1 != null)
                 {
-                    if(slot1.count >= inventoryUpdate.count)
+                    // The source must hold the named asset with enough count.
+                    if(slot1.itemAsset == tmp && slot1.count >= inventoryUpdate.count)
                     {
                         // The destination may be empty or hold the same asset, but the moved count
                         // must not push it past maxStacks.

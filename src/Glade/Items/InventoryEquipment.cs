@@ -250,7 +250,7 @@ namespace Glade.Items
                         if (GetCorrectSlotForItem(targetItemInventorySlot) != targetNewInventorySlot)
                             return null;
 
-                        if (targetItemInventorySlot == null || targetItemInventorySlot.count > inventoryUpdate.count)
+                        if (targetItemInventorySlot == null || targetItemInventorySlot.count < inventoryUpdate.count)
                             return null;
 
                         if (targetNewInventorySlot != null)
