@@ -531,7 +531,7 @@ namespace Tests
         public void ChatRunsCommandsAndTheInventoryUiMovesSplitsEquipsAndDrops()
         {
             StartServer("-offline");
-            SaveInventory((ItemType.Wood, 5), (ItemType.LeatherHelmet, 1));
+            SaveInventory((ItemType.Wood, 5), (ItemType.LeatherHelmet, 1), (ItemType.LeatherHelmet, 1));
             Player player = Join();
             Assert.True(Holds(player, ItemType.Wood, 5) && Holds(player, ItemType.LeatherHelmet));
 
@@ -574,8 +574,17 @@ namespace Tests
             UnityEngine.Input.mouseButtonsHeld[0] = false;
             Wait(() => player.inventory.inventorySlots[0].count == 2 && player.inventory.inventorySlots[24].count == 3);
 
+            // A helmet split onto the other (one fits a slot) goes back to its cell.
+            window.itemUiDict.Values.Single(s => s.inventorySlot.index == 1).OnPointerClick(at);
+            UnityEngine.Input.mousePosition = new Vector3(250, 950);
+            UnityEngine.Input.mouseButtonsHeld[0] = true;
+            EngineLoop.Step();
+            UnityEngine.Input.mouseButtonsHeld[0] = false;
+            Assert.False(IngameUIManager.Instance.splittedItemSlot.IsActive);
+            Assert.Equal((1, 1), (player.inventory.inventorySlots[1].count, player.inventory.inventorySlots[2].count));
+
             // Equip the helmet on the equipment panel.
-            Drag(Item(ItemType.LeatherHelmet), new Vector2(650, 950));
+            Drag(window.itemUiDict.Values.Single(s => s.inventorySlot.index == 1), new Vector2(650, 950));
             Wait(() => !player.equipmentInventory.GetSlotForOfArmorType(Glade.Items.Armor.ArmorSlot.Head).isEmpty);
             Assert.NotEmpty(IngameUIManager.Instance.statsDisplay.text.text);
 

@@ -549,9 +549,10 @@ public class Inventory
      
 
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
-            // The base validator throws on an invalid update instead of returning null. The null
-            // branch only applies to overriding validators.
-            var UpdateValidation = ValidateInventoryUpdate(update);
+            // The base validator throws on an invalid update instead of returning null; both
+            // count as an impossible move here.
+            InventoryUpdate UpdateValidation = null;
+            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
             if (UpdateValidation == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
@@ -591,7 +592,8 @@ public class Inventory
             update = InventoryUpdate.SplitStackSingleInventory(this, first, second, count);
 
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
-            var UpdateValidation = ValidateInventoryUpdate(update);
+            InventoryUpdate UpdateValidation = null;
+            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
             if (UpdateValidation == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
