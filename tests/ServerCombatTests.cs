@@ -368,6 +368,21 @@ namespace Tests
             Wait(() => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Any(i => i.id == (short)ItemType.Fiber));
             Wait(() => client.Got<PlayerDespawn>(NeoOpCode.NPC_DESPAWN).Any(d => d.guid == mushroom.guid));
             Wait(() => client.Got<TileDestroy>(NeoOpCode.TileDestroy).Any(d => d.x == 3 && d.y == -14));
+
+            // An interaction with the gone mushroom does nothing (the move after it shows it was read).
+            var logged = new List<object>();
+            Action<object> log = logged.Add;
+            Neo.Logging.Logger.OnMessage += log;
+            try
+            {
+                client.Send(NeoOpCode.Interact, new InteractData { playerId = client.Id, interactionType = InteractData.InteractionType.NPC, NPCguid = mushroom.guid, start = true });
+                MoveTo(client, new Vector2(26f, -14f));
+            }
+            finally
+            {
+                Neo.Logging.Logger.OnMessage -= log;
+            }
+            Assert.DoesNotContain(logged, line => line.ToString().Contains("Exception"));
         }
 
         [Fact]

@@ -229,7 +229,11 @@ namespace Glade.Server
 
         public void InteractWithActor(InteractData interactData)
         {
-            IInteractable[] intvarible = Npcs.Find(n => n.guid == interactData.NPCguid).gameObject.GetComponents<IInteractable>();
+            // An NPC that is gone (despawned or killed) takes no interaction.
+            NPC npc = Npcs.Find(n => n.guid == interactData.NPCguid);
+            if (npc == null)
+                return;
+            IInteractable[] intvarible = npc.gameObject.GetComponents<IInteractable>();
             NetPlayer player = GetPlayerById(interactData.playerId);
             Debug.Log("piping interaction.. ");
             foreach (IInteractable inth in intvarible)
