@@ -134,6 +134,12 @@ namespace Tests
             Wait(() => client.Got<ItemAction>(NeoOpCode.PlayerAction).Any(a => a.ownerId == wolf.id && a.itemId == (short)ItemType.Bite)
                 && client.Got<PlayerUpdate>(NeoOpCode.UpdatePlayer).Any(u => u.guid == client.Player.guid && u.updateType == PlayerUpdate.UpdateType.Health));
 
+            // A player who runs off during a wind-up leaves it: the wind-up ends with the chase.
+            Wait(() => wolf.HasState(Actor.State.Anticipation));
+            MoveTo(client, new Vector2(25f, -14f));
+            Wait(() => wolf.HateList.Count == 0 && !wolf.HasState(Actor.State.Anticipation));
+            MoveTo(client, wolf.Position + new Vector2(-1f, 0f));
+
             // Its spawner now spawns by day only, and it is night.
             wolf.spawner.spawnDayTime = TimeManager.TimeOfDay.Day;
             TimeManager.SetTime(21 * 3600 + 1);

@@ -274,8 +274,17 @@ namespace Glade.Actors.Server
 		{
 			HateList.Remove(hate);
 
+			// A wind-up aimed at the removed target is called off.
+			if (anticipation)
+			{
+				anticipation = false;
+				anticipationTimer = 0f;
+				RemoveState(Actor.State.Anticipation);
+				BroadcastState();
+			}
+
 			// Emptying the list ends aggro and walks the NPC home. Otherwise the path is cleared,
-			// so the next hate update paths toward the new top entry.
+			// so the next hate update paths toward the new top entry, which clients are told of.
 			if (HateList.Count == 0)
 			{
 				RemoveState(Actor.State.Aggro);
@@ -284,6 +293,7 @@ namespace Glade.Actors.Server
 			else
 			{
 				ClearDestination();
+				BroadcastAggro(Target);
 			}
 		}
 
