@@ -45,7 +45,8 @@ namespace Glade.Items.Consumables
             {
                 if (!buffElement.buff.ApplyBuff(owner, buffElement.amount))
                 {
-                    success = false;
+                    // Only a failing first buff keeps the item; once a buff applied, it is used up.
+                    success = buffElement != buffs[0];
                     break;
                 }
             }
