@@ -18,6 +18,7 @@ public class ServerLauncher : MonoBehaviour
     public static ServerLauncher Instance;
 
     private Process process;
+    private int processPort;
 
     ProcessStartInfo startInfo;
     /// <summary>
@@ -45,6 +46,7 @@ public class ServerLauncher : MonoBehaviour
             process = new Process();
             process.StartInfo = startInfo;
             process.Start();
+            processPort = options.port;
             // Blocks the calling thread for 3 seconds to give the server time to open its port
             // before Connect. There is no readiness check.
             Thread.Sleep(3000);
@@ -84,9 +86,9 @@ public class ServerLauncher : MonoBehaviour
     public void PrepareProcess(ServerLaunchOptions options)
     {
         // A port of 0 means "pick one": a free port is found and written back into options, so
-        // Connect uses the same port.
+        // Connect uses the same port. A server started here and still running keeps its port.
         if (options.port == 0)
-            options.port = Neo.Networking.HolePunch.FindFreePort();
+            options.port = process != null && !process.HasExited ? processPort : Neo.Networking.HolePunch.FindFreePort();
 
         // This matches any process named TinkertownServer, including one not started here. In that
         // case process stays null and KillProcess will not stop it.
