@@ -83,7 +83,7 @@ namespace Glade.Items
 
         public override string ToString()
         {
-            return $"Slot at: {index} Item: {itemAsset.name} count: {count}";
+            return $"Slot at: {index} Item: {itemAsset?.name} count: {count}";
         }
     }
 }
