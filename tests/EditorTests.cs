@@ -95,9 +95,19 @@ public class EditorTests : IDisposable
         CategoryData wood = tree.Expand(floor).OfType<CategoryData>().Single(c => c.Name == "Wood");
         TileAssetData woodFloor = tree.Expand(wood).OfType<TileAssetData>().Single();
         GameObject presenter = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Editor/TreeItem"));
+        Image icon = presenter.GetComponentsInChildren<Image>()[4];
+        Toggle toggle = presenter.GetComponent<Toggle>();
+        tree.Bind(woodFloor, presenter);
+        tree.Bind(wood, presenter);                        // the presenter is reused for a category
+        Assert.Equal(0f, icon.color.a);
+        Player.SetCurrentTile(Asset(TileType.WallTile));
+        toggle.isOn = true;
+        Assert.Equal(TileType.WallTile, Player.CurrentTile.type);
+        toggle.isOn = false;
         Assert.False(tree.Bind(woodFloor, presenter).HasChildren);
         Assert.Equal("WoodFloorTile", presenter.GetComponentInChildren<Text>().text);
-        presenter.GetComponent<Toggle>().isOn = true;
+        Assert.Equal(1f, icon.color.a);
+        toggle.isOn = true;
         Assert.Equal(TileType.WoodFloorTile, Player.CurrentTile.type);
     }
 

@@ -135,6 +135,8 @@ namespace Glade.Editor.UI {
 		}
 
         private void OnItemDataBinding(object sender, VirtualizingTreeViewItemDataBindingArgs e) {
+            // A presenter is reused for other items, so the listener of the item it showed before goes.
+            e.ItemPresenter.GetComponent<Toggle>().onValueChanged.RemoveAllListeners();
             if(e.Item is TileAssetData) {
                 TileAssetData data = (TileAssetData)e.Item;
                 
@@ -143,6 +145,7 @@ namespace Glade.Editor.UI {
 
                 Image img = e.ItemPresenter.GetComponentsInChildren<Image>()[4];
                 img.sprite = data.asset.GetSprite();
+                img.color = Color.white;
 
                 e.ItemPresenter.GetComponent<Toggle>().onValueChanged.AddListener(data.SelectItemAsset);
 
