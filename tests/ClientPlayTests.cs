@@ -439,6 +439,14 @@ namespace Tests
                 EngineLoop.Step();
                 Assert.True(title.PanelMain.activeSelf);
             }
+            // A port that is no number connects nowhere: back on the title's main panel.
+            title.ShowCharSelect(true);
+            title.ShowMulti();
+            title.ShowConnect();
+            menu.inputPort.text = "";
+            menu.transform.Find("Connect").GetComponent<Button>().onClick.Invoke();
+            Assert.True(title.PanelMain.activeSelf);
+            Assert.Null(UIManager.Instance.GetTopElement());
         }
 
         [Fact]

@@ -92,9 +92,10 @@ namespace Tests
             EngineLoop.Step();
             Click("PanelCharCreate/Create");
             Click(Listed<CharacterSlot>("PanelCharSelect").Single(), "Select");
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "map", "notes"));   // no world
             Click("PanelMulti/Host");
             var create = Find<WorldCreate>("PanelWorldCreate");
-            foreach (var (name, seed) in new[] { ("Green Vale", "4242"), ("", "777") })
+            foreach (var (name, seed) in new[] { ("Green Vale", "4242"), ("", "777"), ("Stony", "abc") })
             {
                 Click("PanelWorldSelect/Create");
                 create.inputName.text = name;
@@ -104,6 +105,7 @@ namespace Tests
             string Meta(string seed) => JsonUtility.FromJson<WorldMeta>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "map", seed, "world.meta"))).name;
             Assert.Equal("Green Vale", Meta("4242"));
             Assert.Equal("World 777", Meta("777"));
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "map", "abc")));
             Assert.Equal(new[] { "Green Vale", "World 777" }, Listed<WorldSlot>("PanelWorldSelect").Select(s => Text(s.nametag)).OrderBy(n => n));
 
             Click(Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale"), "Select");
@@ -111,6 +113,9 @@ namespace Tests
             Assert.Equal(4242, MapManager.Seed);
             Assert.True(title.PanelHost.activeSelf);
             Assert.Equal(GameManager.Instance.FriendCode.ToUpper(), Find<HostingMenu>("PanelHost").FriendCodeDisplay.text);
+            Find<HostingMenu>("PanelHost").inputPort.text = "80a";
+            Click("PanelHost/Host");                      // a port that is no number: the panel stays
+            Assert.True(title.PanelHost.activeSelf);
 
             Click("PanelHost/Back");
             Click(Listed<WorldSlot>("PanelWorldSelect").Single(s => Text(s.nametag) == "Green Vale"), "Delete");
@@ -163,10 +168,15 @@ namespace Tests
             system.SetButton("Menu", false);
             Transform options = ((UIElementOptions)UIManager.Instance.GetTopElement()).transform;
 
-            options.Find("VolumeSFX").GetComponent<Slider>().value = 0.5f;
+            Slider volume = options.Find("VolumeSFX").GetComponent<Slider>();
+            volume.value = 0.5f;
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("VolumeSFX"));
             Resources.Load<AudioMixerGroup>("Audio/SFX").audioMixer.GetFloat("VolumeSFX", out float decibels);
             Assert.Equal(-6.02, decibels, 2);
+            Click(options, "VolumeSFX/Decrease");            // the buttons move the slider, too
+            Assert.Equal((volume.minValue, volume.minValue), (volume.value, PlayerPrefs.GetFloat("VolumeSFX")));
+            Click(options, "VolumeSFX/Increase");
+            Assert.Equal((1f, 1f), (volume.value, PlayerPrefs.GetFloat("VolumeSFX")));
 
             Click(options, "Resolution/Decrease");
             Click(options, "Fullscreen/Increase");

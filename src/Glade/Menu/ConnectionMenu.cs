@@ -31,11 +31,11 @@ namespace Glade.Menu
 
         public void Connect()
         {
-
+            // A port that is no number connects nowhere.
+            if (!int.TryParse(inputPort.text, out port)) { return; }
             gameObject.SetActive(false);
             Audio.AudioManager.Instance.PlaySoundByName("start game", 25, 1);
             ipAddress = inputIpAddress.text;
-            port = int.Parse(inputPort.text);
         
             PlayerPrefs.SetString(UnityPlayerPrefs.ServerIpAddress.ToString(), ipAddress);
             PlayerPrefs.SetInt(UnityPlayerPrefs.ServerPort.ToString(), port);

@@ -25,9 +25,10 @@ namespace Glade.Menu
 
         public void Host()
         {
+            // A port that is no number hosts nothing, and the panel stays.
+            if (!int.TryParse(inputPort.text, out port)) { return; }
             gameObject.SetActive(false);
             Audio.AudioManager.Instance.PlaySoundByName("start game", 25, 1);
-            port = int.Parse(inputPort.text);
              seed =Map.Client.MapManager.Seed ;
             PlayerPrefs.SetInt(UnityPlayerPrefs.ServerPort.ToString(), port);
 

@@ -55,16 +55,16 @@ namespace Glade.UI
         public override void Increase()
         {
             base.Increase();
-            // Steps by 1 and clamps to the slider range; the slider itself is not moved by these
-            // buttons.
+            // Steps by 1 and clamps to the slider range; moving the slider applies it through
+            // SetVolume, so the next press starts from here.
             float newVolume = Mathf.Min(volumeSlider.value + step, volumeMax);
-            SetVolume(newVolume);
+            volumeSlider.value = newVolume;
         }
         public override void Decrease()
         {
             base.Decrease();
             float newVolume = Mathf.Max(volumeSlider.value - step, volumeMin);
-            SetVolume(newVolume);
+            volumeSlider.value = newVolume;
         }
 
         void SetVolume(float volume)

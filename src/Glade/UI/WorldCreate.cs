@@ -23,14 +23,14 @@ namespace Glade.UI
         }
 
         /// <summary>
-        /// The seed text becomes the folder name and is parsed as an int, so non-numeric input
-        /// throws after the folder has already been created. An existing world.meta is never
-        /// overwritten.
+        /// The seed text must be a whole number; it becomes the folder name as the number reads
+        /// back, and other text creates no world. An existing world.meta is never overwritten.
         /// </summary>
         public void Create()
         {
             string name = inputName.text;
-            string seed = inputSeed.text;
+            if (!int.TryParse(inputSeed.text, out int seedNumber)) { return; }
+            string seed = seedNumber.ToString();
 
             if(string.IsNullOrWhiteSpace(name))
             {
@@ -43,7 +43,7 @@ namespace Glade.UI
             string json = JsonUtility.ToJson(new WorldMeta()
             {
                 name = name,
-                seed = int.Parse(seed)
+                seed = seedNumber
             });
 
             string metaPath = Path.Combine(mapPath, "world.meta");

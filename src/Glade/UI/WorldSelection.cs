@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Glade.Map;
 using TMPro;
 using UnityEngine;
@@ -62,7 +63,8 @@ namespace Glade.UI
                 Directory.CreateDirectory(mapPath);
             }
 
-            string[] worldDirs = Directory.GetDirectories(mapPath, "*", SearchOption.TopDirectoryOnly);
+            // Only folders named by a seed are worlds.
+            string[] worldDirs = Directory.GetDirectories(mapPath, "*", SearchOption.TopDirectoryOnly).Where(dir => int.TryParse(Path.GetFileNameWithoutExtension(dir), out _)).ToArray();
 
             int worldCount = worldDirs.Length;
 
@@ -86,8 +88,7 @@ namespace Glade.UI
                 if(!disabled)
                 {
                     string worldPath = worldDirs[i];
-                    // The folder name is the seed, so a folder with a non-numeric name makes
-                    // int.Parse throw.
+                    // The folder name is the seed.
                     string seedStr = Path.GetFileNameWithoutExtension(worldPath);
                     WorldSlot slot = slotGameObject.GetComponent<WorldSlot>();
                     slot.SetMenu(menu);
