@@ -13,10 +13,12 @@ public class SpeechBubble : MonoBehaviour
     
     private string text;
     private SpriteRenderer bubble;
+    private float height;
 
     private void Awake()
     {
         bubble = GetComponent<SpriteRenderer>();
+        height = bubble.size.y;
     }
 
     public void SetText(string text)
@@ -35,9 +37,9 @@ public class SpeechBubble : MonoBehaviour
         yield return null;
         Vector2 newSize = bubble.size;
         newSize.x = textComponent.rectTransform.sizeDelta.x + padding.x;
-        // Width is recomputed from the text on each call, but the height grows by padding.y every
-        // time.
-        newSize.y += padding.y;
+        // Width is recomputed from the text on each call, and the height is the bubble's own plus
+        // padding.y, so repeated calls never add up.
+        newSize.y = height + padding.y;
         bubble.size = newSize;
         animatorPlayer.StartShowingText();
         yield return null;

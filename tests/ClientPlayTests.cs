@@ -466,6 +466,30 @@ namespace Tests
             other.Client.Socket.Send(NeoOpCode.ChatMessage, new ChatMessage { guid = bob.guid, Message = "hello Ayla" });
             Wait(() => Logged("Bob: hello Ayla"));
 
+            // The log merges a pickup only into the pickup line right before it.
+            Chatlog chat = IngameUIManager.Instance.ChatlogUI;
+            var wood = CatalogHolder.Instance.itemCatalog.GetAssetOfType(ItemType.Wood);
+            chat.Log(player, wood, 2, LogEntry.Type.PICKED_UP);
+            chat.Log("a plain line");
+            chat.Log(player, wood, 3, LogEntry.Type.PICKED_UP);
+            EngineLoop.Step();
+            Assert.True(Logged("a plain line") && Logged("picked up 2x") && Logged("picked up 3x"));
+
+            // Ayla speaking again keeps Bob's bubble timed; her bubble keeps its size on a new text.
+            chat.SpeechBubble("hey", bob);
+            chat.SpeechBubble("one", player);
+            chat.SpeechBubble("two", player);
+            EngineLoop.Step();
+            SpeechBubble bubble = player.GetComponentInChildren<SpeechBubble>();
+            bubble.padding = new Vector2(0.5f, 0.5f);
+            bubble.SetText("three");
+            Steps(2);
+            float height = bubble.GetComponent<SpriteRenderer>().size.y;
+            bubble.SetText("four");
+            Steps(2);
+            Assert.Equal(height, bubble.GetComponent<SpriteRenderer>().size.y);
+            Wait(() => bob.GetComponentInChildren<SpeechBubble>() == null && player.GetComponentInChildren<SpeechBubble>() == null, 10);
+
             // Ayla walks, jumps, attacks and talks; Bob gets each.
             Input.SetAxis("Move Vertical", 1f);
             Wait(() => other.Got(NeoOpCode.PlayerUpdate).Select(m => m.AsPacket<PlayerUpdate>()).Any(u => u.guid == player.guid && u.my == 1));

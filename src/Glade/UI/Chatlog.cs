@@ -34,16 +34,21 @@ namespace Glade.UI {
         /// At most one bubble per actor; the key is removed when its bubble is destroyed.
         /// </summary>
         private Dictionary<Actor, SpeechBubble> ActorSpeechBubbles;
+        /// <summary>
+        /// The timed removal of each actor's bubble.
+        /// </summary>
+        private Dictionary<Actor, Coroutine> SpeechBubbleRemovals = new Dictionary<Actor, Coroutine>();
 
         // for compressing log messages
         private Actor lastActor;
         /// <summary>
-        /// Merge state: a new item log replaces the previous line only if actor, item and type all
-        /// match it.
+        /// Merge state: a new item log replaces the previous line only if that line is the item
+        /// log written last and actor, item and type all match it.
         /// </summary>
         private ItemAsset lastItemAsset;
         private int lastItemCount;
         private LogEntry.Type lastLogType;
+        private LogEntry lastItemLog;
 
         /// <summary>
         /// Only these two types can be logged through the item overload; any other type throws on
@@ -68,10 +73,9 @@ namespace Glade.UI {
         /// <param name="actor"></param>
         /// <param name="duration"></param>
         public void SpeechBubble(string message, Actor actor, float duration=1.5f) {
-            // StopAllCoroutines also cancels pending timed removals for other actors' bubbles,
-            // which then stay until that actor speaks again.
+            // Only this actor's timed removal is cancelled; other actors' bubbles keep theirs.
             if (ActorSpeechBubbles.ContainsKey(actor)) {
-                StopAllCoroutines();
+                StopCoroutine(SpeechBubbleRemovals[actor]);
                 // Passing 0 skips the wait, so the old entry is removed this frame, before the new
                 // one is added below.
                 StartCoroutine(DestroySpeechBubble(actor, 0));
@@ -90,7 +94,7 @@ namespace Glade.UI {
             var bubble = temp.GetComponent<SpeechBubble>();
             bubble.SetText(message);
             ActorSpeechBubbles.Add(actor, bubble);
-            StartCoroutine(DestroySpeechBubble(actor, duration));
+            SpeechBubbleRemovals[actor] = StartCoroutine(DestroySpeechBubble(actor, duration));
         }
 
         private IEnumerator DestroySpeechBubble(Actor actor, float t) {
@@ -113,6 +117,7 @@ namespace Glade.UI {
             // Only merges while the last line is still visible; once it has faded the count starts
             // fresh.
             if (Logs.Count > 0 &&
+                Logs[Logs.Count - 1] == lastItemLog &&
                 Logs[Logs.Count - 1].chatlogEntry.Visible &&
                 lastActor == actor &&
                 lastItemAsset == itemAsset &&
@@ -134,6 +139,7 @@ namespace Glade.UI {
                 lastItemCount,
                 itemAsset.displayName);
             Log(message);
+            lastItemLog = Logs[Logs.Count - 1];
         }
 
         /// <summary>
