@@ -512,7 +512,7 @@ namespace Tests
         public void PlacedTilesAnswerInteractAndTheStationCrafts()
         {
             StartServer("-offline");
-            SaveInventory((ItemType.Chest, 1), (ItemType.WoodDoor, 1), (ItemType.Workbench, 1), (ItemType.Bed, 1), (ItemType.Wood, 2), (ItemType.Stone, 3));
+            SaveInventory((ItemType.Chest, 1), (ItemType.WoodDoor, 1), (ItemType.Workbench, 1), (ItemType.Bed, 1), (ItemType.Wood, 6), (ItemType.Stone, 3));
             Player player = Join();
             JoinOther("Bob");
             Wait(() => GameManager.Instance.players.Any(p => p.displayName == "Bob"));
@@ -525,6 +525,18 @@ namespace Tests
             Interact(chest);
             Wait(() => IngameUIManager.Instance.state == IngameUIManager.InventoryState.ExternalInventory);
             Assert.True(IngameUIManager.Instance.ExternalInventory.canvas.enabled);
+            // The whole stone stack, split off and released on the chest window's edge (no cell), goes back.
+            InventorySlotWorld stone = IngameUIManager.Instance.InventoryPlayer.itemUiDict.Values.Single(s => s.inventorySlot.itemAsset.type == ItemType.Stone);
+            for (int i = 0; i < 3; i++)
+                stone.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right });
+            var corners = new Vector3[4];
+            IngameUIManager.Instance.ExternalInventory.InventoryRect.GetWorldCorners(corners);
+            UnityEngine.Input.mousePosition = corners[2];
+            UnityEngine.Input.mouseButtonsHeld[0] = true;
+            EngineLoop.Step();
+            UnityEngine.Input.mouseButtonsHeld[0] = false;
+            Assert.False(IngameUIManager.Instance.splittedItemSlot.IsActive);
+            Assert.True(stone.gameObject.activeSelf && Holds(player, ItemType.Stone, 3));
             Press(Input, "Inventory");
 
             // A door opens.
@@ -539,6 +551,19 @@ namespace Tests
             // Bob stopping at the station leaves Ayla's recipes listed.
             TileAt<Glade.Map.TileCraftingStationWorld>(bench).StopInteract(GameManager.Instance.players.Single(p => p.displayName == "Bob"), true);
             EngineLoop.Step();
+            // Held, the more button stops at the most walls the wood affords: three; two walls take four wood.
+            CraftingDetailWindow detail = CraftingDetailWindow.Instance;
+            var press = new PointerEventData(null);
+            IngameUIManager.Instance.uIFactory.ListUIParent.GetComponentsInChildren<CraftingListElement>().Single(e => e.text.text.Contains("Wood Wall")).button.onClick.Invoke();
+            detail.moreButton.OnPointerDown(press);
+            Steps(120);
+            Assert.Equal(3, detail.targetCraftCount);
+            detail.moreButton.OnPointerUp(press);
+            detail.lessButton.OnPointerDown(press);
+            detail.lessButton.OnPointerUp(press);
+            detail.craftButton.onClick.Invoke();
+            Wait(() => Holds(player, ItemType.WoodWall, 2) && !Holds(player, ItemType.Wood, 3));
+            EngineLoop.Step();                                  // the recipe list, rebuilt on the change, starts
             CraftingListElement pickaxe = IngameUIManager.Instance.uIFactory.ListUIParent.GetComponentsInChildren<CraftingListElement>().Single(e => e.text.text.Contains("Pickaxe"));
             pickaxe.button.onClick.Invoke();
             CraftingDetailWindow.Instance.craftButton.onClick.Invoke();
@@ -623,6 +648,16 @@ namespace Tests
             // Drop the three wood into the world.
             Drag(window.itemUiDict.Values.Single(s => s.inventorySlot.index == 24), new Vector2(1500, 100));
             Wait(() => player.inventory.inventorySlots[24].isEmpty);
+
+            // While a move in the inventory waits for the server, the helmet dropped on it goes back to its cell.
+            at.position = new Vector2(450, 550);
+            Item(ItemType.Wood).OnBeginDrag(at);
+            Item(ItemType.Wood).OnEndDrag(at);
+            InventorySlotWorld helmet = IngameUIManager.Instance.EquipmentInventoryPlayer.itemUiDict.Values.Single();
+            helmet.OnBeginDrag(at);
+            helmet.OnEndDrag(at);
+            Assert.Equal(helmet.inventoryWorld.GetParentForIndex(helmet.inventorySlot.index), helmet.transform.parent);
+            Wait(() => player.inventory.inventorySlots[24].count == 2);
             Press(Input, "Inventory");
             Assert.False(IngameUIManager.Instance.InventoryPlayer.canvas.enabled);
         }

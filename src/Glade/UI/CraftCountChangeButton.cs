@@ -56,10 +56,12 @@ namespace Glade.UI
         }
 
         /// <summary>
-        /// Resets the hold time, so the repeat rate starts again from the start of the curve.
+        /// Stops repeating while still held and resets the hold time, so a new press starts again
+        /// from the start of the curve.
         /// </summary>
         public void MiniStop()
         {
+            holding = false;
             holdTimeStamp = Time.time;
         }
 

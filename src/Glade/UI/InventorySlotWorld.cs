@@ -142,7 +142,8 @@ namespace Glade.UI
                     catch (InvalidOperationException)
                     {
                         Reparent();
-                        playDropSound();
+                        playForbiddenSound();
+                        return;
                     }
                     playDropSound();
                 }
@@ -198,6 +199,10 @@ namespace Glade.UI
                         Reparent();
                         playForbiddenSound();
                     }
+                }
+                else
+                {
+                    Reparent();
                 }
 
             }

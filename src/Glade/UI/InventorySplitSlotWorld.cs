@@ -70,6 +70,11 @@ namespace Glade.UI {
                     if(otherInventory.interactable) {
                         int endIndex = otherInventory.GetGridCellAtPosition(position);
                         Debug.Log("IS INSIDE OTHER INVENTORY"+ endIndex);
+                        // A release on no cell only resets.
+                        if (endIndex < 0) {
+                            this.Reset();
+                            return;
+                        }
                         // Use InvenotryClient for a authorative setup
                         if (OriginalSlot.splittedCount == OriginalSlot.inventorySlot.count) {
                             InventorySlot i = otherInventory.inventory.GetSlotByIndex(endIndex);
