@@ -10,6 +10,10 @@ namespace Glade.Helper
         public static void Info(object message, Output output)
         {
             message = "[Log | Info] " + message;
+            if (output == Output.Console || output == Output.All)
+            {
+                UnityEngine.Debug.Log(message);
+            }
 
             if (output == Output.Screen || output == Output.All)
             {
@@ -28,6 +32,10 @@ namespace Glade.Helper
         public static void Warn(object message, Output output)
         {
             message = "[Log | Warn] " + message;
+            if (output == Output.Console || output == Output.All)
+            {
+                UnityEngine.Debug.LogWarning(message);
+            }
             if (output == Output.Screen || output == Output.All)
             {
                 if (ScreenLog.Instance != null)
@@ -45,6 +53,10 @@ namespace Glade.Helper
         public static void Error(object message, Output output)
         {
             message = "[Log | Error] " + message;
+            if (output == Output.Console || output == Output.All)
+            {
+                UnityEngine.Debug.LogError(message);
+            }
             if (output == Output.Screen || output == Output.All)
             {
                 if (ScreenLog.Instance != null)

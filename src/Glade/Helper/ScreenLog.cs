@@ -45,13 +45,9 @@ namespace Glade.Helper
         {
             log = "";
             
+            // Each message ends with its own newline, as Log keeps them.
             for (int i = 0; i < messages.Count; i++)
             {
-                if (i > 0)
-                {
-                    log += "\n";
-                }
-            
                 log += messages[i];
             }
             

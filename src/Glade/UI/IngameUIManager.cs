@@ -461,15 +461,17 @@ namespace Glade.UI
 
 		public void ShowBossHealthBar(Actor boss)
 		{
+			if (CurrentBoss != null)
+				CurrentBoss.OnHpChange -= UpdateBossHealthbar;
 			CurrentBoss = boss;
 			CurrentBoss.OnHpChange += UpdateBossHealthbar;
 
 			if (BossHelathBarInstance == null)
 			{
 				BossHelathBarInstance = Instantiate(BossHealthbarPrefab, HpBarCanvas.transform);
-				// The health argument is ignored. The fill is read from the boss itself.
-				UpdateBossHealthbar(boss, 0);
 			}
+			// The health argument is ignored. The fill is read from the boss itself.
+			UpdateBossHealthbar(boss, 0);
 		}
 
 		public void HideBossHealthBar()

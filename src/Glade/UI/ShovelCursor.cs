@@ -41,7 +41,7 @@ namespace Glade.UI
             {
                 // Fluctuate the offset of the cursor to the center over time
 
-                float deltaOffset = (Mathf.Sin(Time.time * speed) + 0.5f) * (maxOffset - minOffset);
+                float deltaOffset = (Mathf.Sin(Time.time * speed) * 0.5f + 0.5f) * (maxOffset - minOffset);
                 Vector2 _offset = new Vector2(minOffset + deltaOffset, minOffset + deltaOffset);
                 // Corners are placed on a unit square here while SetShovelAsset uses ShovelSize.
                 BottomLeftCursor.localPosition = Vector2.zero + new Vector2(-1, -1) * _offset;
