@@ -53,6 +53,11 @@ namespace Tests
             for (int i = 0; i < 3; i++)
                 EngineLoop.Step(0.5f);
             Assert.Equal(0, Busy());
+
+            // A name not in the list queues nothing: the queue plays on.
+            audio.PlaySoundByNameQueue("no such sound", new Vector2(3, 4));
+            audio.PlaySoundByNameQueue("hit", new Vector2(3, 4));
+            Assert.Equal(1, Busy());
             PlayerPrefs.DeleteKey("VolumeSFX");
             PlayerPrefs.DeleteKey("VolumeMusic");
         }

@@ -174,13 +174,13 @@ namespace Glade.Audio
         public void PlaySoundByName(string name, Vector2 position, float maxDistance = 25f, float pitch = 1f)
         {
             SFX sfx = GetSFXByName(name);
-            PlayOneShot(sfx.clip, sfx.volumeScale, position, 25, 1f, AudioType.Sfx);
+            PlayOneShot(sfx.clip, sfx.volumeScale, position, maxDistance, pitch, AudioType.Sfx);
         }
 
         public void PlaySoundByName(string name, float maxRange = 25f, float pitch = 1f)
         {
             SFX sfx = GetSFXByName(name);
-            PlayOneShot(sfx.clip, sfx.volumeScale, 1f, AudioType.Sfx);
+            PlayOneShot(sfx.clip, sfx.volumeScale, pitch, AudioType.Sfx);
         }
 
         public void PlaySoundByNameQueue(string name, Vector2 position, float maxRange = 25f, float pitch = 1f)
@@ -195,7 +195,7 @@ namespace Glade.Audio
                 maxDistance = maxRange
             };
 
-            if (sfxQueue.Count < maxQueue)
+            if (sfx != null && sfxQueue.Count < maxQueue)
             {
                 sfxQueue.Add(sfxElement);
 
