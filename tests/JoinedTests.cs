@@ -103,6 +103,16 @@ namespace Tests
                 Console.SetError(stderr);
             }
             Assert.DoesNotContain("Exception", errors.ToString());
+
+            // It dies with no local player: its poof plays, and it stays hidden as another state goes.
+            AudioManager.Instance.soundEffects.ForEach(s => s.clip.length = 1f);
+            int busy = Busy();
+            ghost.AddState(Glade.Actors.Actor.State.Busy);
+            ghost.AddState(Glade.Actors.Actor.State.Death);
+            Assert.Equal(busy + 1, Busy());
+            ghost.RemoveState(Glade.Actors.Actor.State.Busy);
+            Assert.False(ghost.model.gameObject.activeSelf);
+        }
         }
 
         [Fact]

@@ -298,6 +298,11 @@ namespace Tests
                 Use(client, ItemType.Pickaxe, client.Player.Position, Vector2.up);
                 return Until(() => rock.health == 5, 0.5f);
             });
+
+            // Knocked back into the rock, the player stops at it.
+            client.Player.KnockBack(new Vector2(28.5f, -12f));
+            Wait(() => !client.Player.HasState(Actor.State.KnockBack));
+            Assert.True(client.Player.Position.y < -14f);
         }
 
         [Fact]

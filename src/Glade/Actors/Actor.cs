@@ -504,7 +504,7 @@ namespace Glade.Actors
 		{
 			if (HasState(State.KnockBack))
 			{
-				var knockBackActor = other.rigidbody.GetComponent<Server.NPC>();
+				var knockBackActor = other.rigidbody?.GetComponent<Server.NPC>();
 				
 				EndKnockBack();
 
@@ -718,20 +718,20 @@ namespace Glade.Actors
 				Debug.LogError("Actor with GUID "+guid +" didnt have state "+state +". canceling remove");
 				return;
 			}
-			// Restores model and collider by current state, before the bits are cleared.
-			if (HasState(State.Loading)) {
+			// Restores model and collider for the states being removed, before the bits are cleared.
+			if (HasState(state & State.Loading)) {
 				if (model != null)
 					model.gameObject.SetActive(true);
 				collider.enabled = true;
 			}
 			
-			if (HasState(State.Death)) {
+			if (HasState(state & State.Death)) {
 				if (model != null)
 					model.gameObject.SetActive(true);
 				collider.enabled = true;
 			}
 			
-			if (HasState(State.NoClip)) {
+			if (HasState(state & State.NoClip)) {
 				collider.enabled = true;
 			}
 			

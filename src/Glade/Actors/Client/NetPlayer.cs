@@ -790,7 +790,7 @@ namespace Glade.Actors.Client
             Vector3 offset = new Vector3(0f, 0f, 0f);
             GameObject effect = GameObject.Instantiate(deathFX, position + offset, Quaternion.identity);
 
-            if (this.GetDistanceTo(GameManager.Instance.player) < 12f)
+            if (GameManager.Instance.player == null || this.GetDistanceTo(GameManager.Instance.player) < 12f)
             {
                 AudioManager.Instance.PlaySoundByName("poof", position, 8f);
             }
