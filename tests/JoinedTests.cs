@@ -113,6 +113,21 @@ namespace Tests
             ghost.RemoveState(Glade.Actors.Actor.State.Busy);
             Assert.False(ghost.model.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void ACameraFollowsItsTargetAcrossThePlaneAtItsOwnDepth()
+        {
+            Transform target = new GameObject("Target").transform;
+            var camera = new GameObject("Camera");
+            camera.transform.position = new Vector3(0, 0, -10);
+            camera.AddComponent<Glade.Cameras.FollowTransform>().SetTarget(target);
+            target.position = new Vector3(3, 4, 0);
+
+            // At speed 10 the 5 units take half a second.
+            for (int i = 0; i < 40; i++)
+                EngineLoop.Step();
+            Assert.InRange(Vector2.Distance(camera.transform.position, target.position), 0f, 0.1f);
+            Assert.Equal(-10f, camera.transform.position.z);
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace Glade.Cameras
             }
 
 
+            _target.z = cameraZ;
             Vector3 moveTowards = Vector3.MoveTowards(transform.position, _target, speed * Time.deltaTime);
 
             // A remaining gap beyond distanceTeleport jumps the camera onto the player rather than
@@ -145,7 +146,7 @@ namespace Glade.Cameras
                 moveTowards = target.transform.position + offset;
             }
 
-            // Z is restored because MoveTowards also moves along depth.
+            // Z is restored because the teleport jump takes the player's depth.
             moveTowards.z = cameraZ;
             transform.position = moveTowards;
         }

@@ -52,6 +52,7 @@ namespace Glade.Cameras
         void FollowTarget()
         {
             Vector3 _target = target.position + offset;
+            _target.z = cameraZ;
 
             // Snap skips easing and the distance threshold and follows exactly every frame.
             if (snap)
