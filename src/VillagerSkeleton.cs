@@ -43,9 +43,9 @@ public class VillagerSkeleton : MonoBehaviour, IInteractable
             IngameUIManager.Instance.ChatlogUI.SpeechBubble("Want ma' bones?", this.actor);
         }
 
-        // Server side: only server Player actors start the drop. The broadcast passes the player
-        // so it can be treated separately from the other recipients.
-        if (Glade.Server.NetworkManager.Instance != null && actor is Glade.Actors.Server.Player)
+        // Server side: only server Player actors start the drop, and not while one is in progress.
+        // The broadcast passes the player so it can be treated separately from the other recipients.
+        if (Glade.Server.NetworkManager.Instance != null && actor is Glade.Actors.Server.Player && !isBusy)
         {
             StartCoroutine(DropBones());
 

@@ -369,9 +369,13 @@ namespace Tests
             NPC mushroom = GameManager.Instance.Npcs.Single(n => n.GetComponent<CollectableNPC>() != null);
             Assert.True(Vector2.Distance(skeleton.Position, new Vector2(28f, -14f)) < 2f);
 
-            // The villager beside its bed answers an interaction with five bones.
-            client.Send(NeoOpCode.Interact, new InteractData { playerId = client.Id, interactionType = InteractData.InteractionType.NPC, NPCguid = skeleton.guid, start = true });
-            Wait(() => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Count(i => i.id == (short)ItemType.Stone) == 5);
+            // The villager beside its bed answers an interaction with five bones, and one during the drop with none.
+            var interact = new InteractData { playerId = client.Id, interactionType = InteractData.InteractionType.NPC, NPCguid = skeleton.guid, start = true };
+            client.Send(NeoOpCode.Interact, interact);
+            client.Send(NeoOpCode.Interact, interact);
+            Func<int> bones = () => client.Got<ItemData>(NeoOpCode.ITEM_UPDATE).Count(i => i.id == (short)ItemType.Stone);
+            Wait(() => bones() >= 5);
+            Assert.False(Until(() => bones() > 5, 3));
 
             // The collectable leaves its trinket, its spawner tile and the world.
             MoveTo(client, mushroom.Position + new Vector2(1.5f, 0f));
