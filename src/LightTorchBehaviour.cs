@@ -14,6 +14,6 @@ public class LightTorchBehaviour : MonoBehaviour
     private void FixedUpdate()
     {
         // Each offset is re-rolled every physics step within ±0.025, which gives the flicker.
-        transform.localPosition = new Vector3(defaultPosition.x + Random.Range(-0.025f, 0.025f), z, defaultPosition.y + Random.Range(-0.025f, 0.025f));
+        transform.localPosition = new Vector3(defaultPosition.x + Random.Range(-0.025f, 0.025f), defaultPosition.y + Random.Range(-0.025f, 0.025f), z);
     }
 }

@@ -496,6 +496,10 @@ namespace Tests
             Input.SetAxis("Move Vertical", 0f);
             Press(Input, "Jump");
             Wait(() => other.Got(NeoOpCode.PlayerUpdate).Select(m => m.AsPacket<PlayerUpdate>()).Any(u => u.guid == player.guid && u.updateType == PlayerUpdate.UpdateType.Jump));
+            // Her flashlight flickers about its place.
+            Press(Input, "Flashlight");
+            Steps(2);
+            Assert.InRange(player.transform.Find("Point Light").localPosition.y, -0.025f, 0.025f);
             Input.SetButton("Attack", true);
             Wait(() => other.Got(NeoOpCode.ITEMACTION).Count > 0);
             Input.SetButton("Attack", false);

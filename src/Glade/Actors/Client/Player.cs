@@ -617,7 +617,7 @@ namespace Glade.Actors.Client
                 
                 InventorySlot shieldSlot = equipmentInventory.GetSlotForOfArmorType(Items.Armor.ArmorSlot.Shield);
                 if (!shieldSlot.isEmpty && !equipmentInventory.IsSlotDisabled(shieldSlot)) {
-                    position = GetMouseAim(); 
+                    Vector2 position = GetMouseAim(); 
                     if (shieldSlot.itemAsset.OnAction(this, aimDirection, position)) {
                         SendAction(shieldSlot.itemAsset, position, aimDirection, true);
                     }
