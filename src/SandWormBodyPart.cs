@@ -114,13 +114,13 @@ public class SandWormBodyPart : MonoBehaviour
 			{
 				Vector3 vector2 = new Vector3(this.showPoint.x, this.showPoint.y, this.lastPos.z) + this.offset;
 				float num2 = Vector3.Distance(vector2, this.lastPos);
-				vector = this.lastPos + (vector2 - this.lastPos).normalized * (this.speed * Time.deltaTime) * (num2 - this.distance);
+				vector = this.lastPos + (vector2 - this.lastPos).normalized * (this.speed * Time.deltaTime) * num2;
 			}
 			else if (this.willHide)
 			{
 				Vector3 vector3 = new Vector3(this.hidePoint.x, this.hidePoint.y, this.lastPos.z) + this.offset;
 				float num3 = Vector3.Distance(vector3, this.lastPos);
-				vector = this.lastPos + (vector3 - this.lastPos).normalized * (this.speed * Time.deltaTime) * (num3 - this.distance);
+				vector = this.lastPos + (vector3 - this.lastPos).normalized * (this.speed * Time.deltaTime) * num3;
 			}
 			transform.position = vector;
 			this.lastPos = vector;
