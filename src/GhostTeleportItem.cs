@@ -57,11 +57,11 @@ public class GhostTeleportItem : ItemAsset
         Transform transform = owner.transform;
         owner.SetBusy(castTime + teleportRecover);
         Instantiate(DisappearEffect, transform.position + particleOffset, Quaternion.identity);
-        // With the default values, the sprite hides at 0.5 s and the client moves at 1.5 s
-        // (castTime - hideSpriteDelay + castTime).
+        // With the default values, the sprite hides at 0.5 s and the client moves at 1 s
+        // (castTime, as on the server).
         yield return new WaitForSeconds(castTime - hideSpriteDelay);
         sprite.enabled = false;
-        yield return new WaitForSeconds(castTime);
+        yield return new WaitForSeconds(hideSpriteDelay);
         transform.position = position;
         if (appearAudio != null) appearAudio.PlayOneShot(owner.gameObject);
         owner.StartCoroutine(owner.OnTileOnChanged());

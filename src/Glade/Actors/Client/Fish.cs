@@ -9,6 +9,8 @@ namespace Glade.Actors.Client
     /// </summary>
     public class Fish : NetPlayer
     {
+        private Coroutine fade;
+
         /// <summary>
         /// Movement runs every frame instead of in the physics step, setting transform.position
         /// directly.
@@ -28,12 +30,13 @@ namespace Glade.Actors.Client
             base.AddState(state);
 
             // Stops any fade already running so a dive and a surface never fight over the alpha.
-            // This also stops every other coroutine, including tile-change ones.
-            this.StopAllCoroutines();
+            // Only a dive or a surface starts a new one, and other coroutines run on.
+            if (fade != null && (state == State.Silenced || state == State.Stunned))
+                StopCoroutine(fade);
 
             if (state == State.Silenced)
             {
-                StartCoroutine(UnDive());
+                fade = StartCoroutine(UnDive());
 
                 // Removed right away, so the same signal can be sent again later.
                 RemoveState(State.Silenced);
@@ -41,7 +44,7 @@ namespace Glade.Actors.Client
 
             if (state == State.Stunned)
             {
-                StartCoroutine(Dive());
+                fade = StartCoroutine(Dive());
 
                 RemoveState(State.Stunned);
             }

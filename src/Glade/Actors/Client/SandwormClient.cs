@@ -59,8 +59,8 @@ namespace Glade.Actors.Client
 
                 // Fraction of the jump done, taken from the distance left: with a start-to-target
                 // distance of 4 and 1 left, curveT is 1 - 1/4 = 0.75. If start and target are the
-                // same point, distance is 0 and the division gives NaN or infinity.
-                float curveT = 1 - Vector2.Distance(transform.position, jumpTarget) / distance;
+                // same point, distance is 0 and the jump counts as done.
+                float curveT = distance > 0 ? 1 - Vector2.Distance(transform.position, jumpTarget) / distance : 1;
 
                 float CurvePoint = jumpCurve.Evaluate(curveT);
 
@@ -155,7 +155,7 @@ namespace Glade.Actors.Client
 
 
             //Play it outside of the for as it doesnt need to be multi-played. Two or more, the sound will be overwished and will be playing twice
-            if (this.GetDistanceTo(GameManager.Instance.player) < 12f)
+            if (GameManager.Instance.player == null || this.GetDistanceTo(GameManager.Instance.player) < 12f)
             {
                 AudioManager.Instance.PlaySoundByName("poof", position, 8f);
             }
@@ -235,7 +235,7 @@ namespace Glade.Actors.Client
         /// <summary>
         /// Picks one of eight 45-degree sectors from the signed angle between up and the target,
         /// with positive angles turning counterclockwise toward the left. Angles exactly on a
-        /// boundary, or exactly 0, match no branch and keep the Down default.
+        /// boundary match no branch and keep the Down default.
         /// </summary>
         private void JumpOut()
         {
@@ -244,7 +244,7 @@ namespace Glade.Actors.Client
             SandWormBodyPart.JumpingDirection direction = SandWormBodyPart.JumpingDirection.Down;
             float angleDifference = Vector2.SignedAngle(Vector2.up, jumpTarget - transform.position);
 
-            if ((angleDifference > -22.5 && angleDifference < 0)
+            if ((angleDifference > -22.5 && angleDifference <= 0)
                 || (angleDifference > 0 && angleDifference < 22.5))
             {
                 direction = SandWormBodyPart.JumpingDirection.Up;
