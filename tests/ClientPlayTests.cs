@@ -814,10 +814,10 @@ namespace Tests
             Approach(player, skeleton, new Vector2(-1f, 0f), () => stones() > 0, () => { Aim(skeleton.Position); Press(Input, "Interact"); });
             Wait(() => stones() == 5);
 
-            // The mature mushroom speaks, becomes a fiber and goes.
+            // The mature mushroom speaks, becomes a fiber and goes; the villager stays listed while it is in view.
             Func<bool> fiber = () => MapManager.Instance.map.chunks.SelectMany(c => c.droppedItems).Any(i => i.itemData.id == (short)ItemType.Fiber) || Holds(player, ItemType.Fiber);
             Approach(player, mushroom, new Vector2(-1f, 0f), () => mushroom != null && mushroom.GetComponentInChildren<SpeechBubble>() != null, () => { Aim(mushroom.Position); Press(Input, "Interact"); });
-            Wait(() => fiber() && mushroom == null && GameManager.Instance.npcs.Count == 1);
+            Wait(() => fiber() && mushroom == null && GameManager.Instance.npcs.Count == (skeleton == null ? 0 : 1));
         }
     }
 }
