@@ -103,6 +103,7 @@ namespace Glade.UI {
             }
             Destroy(ActorSpeechBubbles[actor].gameObject);
             ActorSpeechBubbles.Remove(actor);
+            SpeechBubbleRemovals.Remove(actor);
             yield return null;
         }
 
