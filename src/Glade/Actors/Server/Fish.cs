@@ -1,7 +1,5 @@
 using Neo.Networking;
 using Neo.Packets;
-using VectorMath = UnityEngine.Vector2;
-using Vector3 = UnityEngine.Vector3;
 using UnityEngine;
 
 namespace Glade.Actors.Server
@@ -50,7 +48,7 @@ namespace Glade.Actors.Server
             UpdateMovement(RollNextTarget());
             // The state check runs only when DiveInterval has passed and the fish is moving. Each
             // attempt succeeds with a 40% or 30% chance.
-            if (DiveTick >= DiveInterval&& movementDirection != VectorMath.zero)
+            if (DiveTick >= DiveInterval&& movementDirection != Vector2.zero)
             {
                 if (HasState(State.Aggro))
                 {
@@ -113,20 +111,20 @@ namespace Glade.Actors.Server
         /// Picks an offset of up to ±1.5 per axis and moves at 0.3 of it, and only when the end
         /// tile is water. Otherwise it returns zero and the fish idles.
         /// </summary>
-        public VectorMath RollNextTarget()
+        public Vector2 RollNextTarget()
         {
-            VectorMath dir= new VectorMath(Random.value-0.5f,Random.value-0.5f);
+            Vector2 dir= new Vector2(Random.value-0.5f,Random.value-0.5f);
             dir *= Swimrange;
-            VectorMath target = (VectorMath)transform.position + dir;
+            Vector2 target = (Vector2)transform.position + dir;
             if (checkWaterTile(target))
             {
                 return dir * 0.3f;
             }
-            return VectorMath.zero;
+            return Vector2.zero;
         }
         
         
-        public bool checkWaterTile(VectorMath Worldpos)
+        public bool checkWaterTile(Vector2 Worldpos)
         {
             Glade.Map.Chunk chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(Worldpos);
             if (chunk == null)

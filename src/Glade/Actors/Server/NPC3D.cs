@@ -4,7 +4,6 @@ using Neo;
 using Neo.Networking;
 using UnityEngine;
 using Glade.Projectiles;
-using VectorMath = UnityEngine.Vector2;
 using Neo.Packets;
 using Glade.Server;
 namespace Glade.Actors.Server
@@ -198,7 +197,7 @@ namespace Glade.Actors.Server
             Actor actor = hate.actor;
                 
             float distance = 0;
-            VectorMath dir = VectorMath.zero;
+            Vector2 dir = Vector2.zero;
                 
             // check if target is still valid
             if (actor == null || actor.HasState(State.Death))
@@ -217,7 +216,7 @@ namespace Glade.Actors.Server
                 distance = GetDistanceTo(actor);
                 if (distance > 50)
                 {
-                    dir = VectorMath.zero;
+                    dir = Vector2.zero;
                     polyNavAgent.Stop();
                     HateList.Remove(hate);
                 }
@@ -225,7 +224,7 @@ namespace Glade.Actors.Server
                 {
                     if (distance < attackRange)
                     {
-                        dir = VectorMath.zero;
+                        dir = Vector2.zero;
                         polyNavAgent.Stop();
                     }
                     else

@@ -1,7 +1,6 @@
 using Neo.Networking;
 using Neo.Packets;
 using UnityEngine;
-using VectorMath = UnityEngine.Vector2;
 
 namespace Glade.Actors.Server
 {
@@ -13,7 +12,7 @@ namespace Glade.Actors.Server
     {
         private float lastDist;
         private float Swimrange = 4f;
-        private VectorMath jumpTarget;
+        private Vector2 jumpTarget;
         private bool burrowed = true;
         public AnimationCurve jumpCurve;
         public SandWormBodyPart[] SandWormBodyParts;
@@ -103,7 +102,7 @@ namespace Glade.Actors.Server
             float progress = Vector2.Distance(transform.position, jumpTarget);
             // A rising distance means the worm passed jumpTarget, so it re-rolls without waiting
             // to hit the 0.1 radius.
-            if (progress < 0.1f || lastDist < progress ||  movementDirection == VectorMath.zero)
+            if (progress < 0.1f || lastDist < progress ||  movementDirection == Vector2.zero)
             {
                 lastDist = float.MaxValue;
                 UpdateMovement(RollNextTarget());
@@ -113,7 +112,7 @@ namespace Glade.Actors.Server
                 lastDist = progress;
                 return;
             }
-            if (canJump && burrowed && movementDirection != VectorMath.zero && Target != null)
+            if (canJump && burrowed && movementDirection != Vector2.zero && Target != null)
             {
                 burrowed = false;
                 PlayerUpdate update = new PlayerUpdate()
@@ -156,23 +155,23 @@ namespace Glade.Actors.Server
         /// Heads straight at a target within Swimrange and adds up to ±0.1 jitter further out, or
         /// else wanders randomly. It returns zero if the step would land off sand.
         /// </summary>
-        public VectorMath RollNextTarget()
+        public Vector2 RollNextTarget()
         {
-            VectorMath dir;
+            Vector2 dir;
             if (Target != null)
             {
-                if (VectorMath.Distance(Position, Target.Position) < Swimrange)
+                if (Vector2.Distance(Position, Target.Position) < Swimrange)
                 {
                     dir = Target.Position - Position;
                 }
                 else
                 {
-                    dir = Target.Position - Position+ (new VectorMath(Random.value*0.2f-0.1f, Random.value*0.2f-0.1f));
+                    dir = Target.Position - Position+ (new Vector2(Random.value*0.2f-0.1f, Random.value*0.2f-0.1f));
                 }
             }
             else
             {
-                dir = new VectorMath(Random.value-0.5f,Random.value-0.5f);
+                dir = new Vector2(Random.value-0.5f,Random.value-0.5f);
             }
             dir = dir.normalized;
             jumpTarget = transform.position + (Vector3)dir * Swimrange;
@@ -180,11 +179,11 @@ namespace Glade.Actors.Server
             {
                 return dir.normalized;
             }
-            return VectorMath.zero;
+            return Vector2.zero;
         }
 
 
-        public bool checCheckSandTile(VectorMath Worldpos)
+        public bool checCheckSandTile(Vector2 Worldpos)
         {
             Glade.Map.Chunk chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(Worldpos);
             if (chunk == null)
