@@ -137,8 +137,7 @@ namespace Glade.Actors.Server
             {
                 return false;
             }
-            // Water here means bit 1 of blockedState is set.
-            return (((int) bmt.blockedState & (int) 1) == 1);
+            return ((bmt.blockedState & Glade.Map.BlockingMaskTile.BlockedState.Water) == Glade.Map.BlockingMaskTile.BlockedState.Water);
         }
         protected override void Move()
         {

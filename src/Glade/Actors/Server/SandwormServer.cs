@@ -200,11 +200,11 @@ namespace Glade.Actors.Server
             {
                 return false;
             }
-            // A tile counts as sand only when bits 1, 2 and 16 of blockedState are all clear.
-            bool block = (((int)bmt.blockedState & (int)1) != 1);
-            bool water = (((int)bmt.blockedState & (int)2) != 2);
-            bool dirt = (((int)bmt.blockedState & (int)16) != 16);
-            return block && water && dirt;
+            // A tile counts as sand only when its Water, Floor and Wall bits are all clear.
+            bool noWater = ((bmt.blockedState & Glade.Map.BlockingMaskTile.BlockedState.Water) != Glade.Map.BlockingMaskTile.BlockedState.Water);
+            bool noFloor = ((bmt.blockedState & Glade.Map.BlockingMaskTile.BlockedState.Floor) != Glade.Map.BlockingMaskTile.BlockedState.Floor);
+            bool noWall = ((bmt.blockedState & Glade.Map.BlockingMaskTile.BlockedState.Wall) != Glade.Map.BlockingMaskTile.BlockedState.Wall);
+            return noWater && noFloor && noWall;
         }
 
         protected override void Move()
