@@ -175,7 +175,7 @@ namespace Glade.Actors.Server
             }
             dir = dir.normalized;
             jumpTarget = transform.position + (Vector3)dir * Swimrange;
-            if (checCheckSandTile(jumpTarget))
+            if (checkSandTile(jumpTarget))
             {
                 return dir.normalized;
             }
@@ -183,7 +183,7 @@ namespace Glade.Actors.Server
         }
 
 
-        public bool checCheckSandTile(Vector2 Worldpos)
+        public bool checkSandTile(Vector2 Worldpos)
         {
             Glade.Map.Chunk chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(Worldpos);
             if (chunk == null)
@@ -191,9 +191,9 @@ namespace Glade.Actors.Server
                 return false;
             }
             Vector2Int tilepos = chunk.WorldPositionToTilePosition(new Vector2Int(Mathf.FloorToInt(Worldpos.x),Mathf.FloorToInt(Worldpos.y)));
-            return checCheckSandTile(chunk, tilepos);
+            return checkSandTile(chunk, tilepos);
         }
-        public bool checCheckSandTile(Glade.Map.Chunk _chunk, Vector2Int _tilepos)
+        public bool checkSandTile(Glade.Map.Chunk _chunk, Vector2Int _tilepos)
         {
             Glade.Map.BlockingMaskTile bmt = _chunk.blockingMask[_tilepos.x, _tilepos.y];
             if (bmt==null)
