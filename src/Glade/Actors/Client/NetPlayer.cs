@@ -439,11 +439,11 @@ namespace Glade.Actors.Client
 
         protected void JumpProgress()
         {
-            float duration = Time.time - jumpStart;
+            float elapsed = Time.time - jumpStart;
 
             // Progress is the elapsed time over jumpDuration, 0 to 1; at 0.2 s of a 0.4 s jump it
             // is 0.5. It goes past 1 on the last frame.
-            float progress = (1f / jumpDuration) * duration;
+            float progress = (1f / jumpDuration) * elapsed;
 
             float yOffset = jumpHeightCurve.Evaluate(progress) * jumpHeightMax;
 
@@ -662,9 +662,9 @@ namespace Glade.Actors.Client
             positionLast = position;
             // Moves toward the knockback target at 15 units per second, using the physics step
             // time.
-            Vector2 diff = Vector2.MoveTowards(position, knockBackTarget, 15f * Time.fixedDeltaTime);
+            Vector2 newPosition = Vector2.MoveTowards(position, knockBackTarget, 15f * Time.fixedDeltaTime);
 
-            rigidBody.MovePosition(diff);
+            rigidBody.MovePosition(newPosition);
             position = rigidBody.position;
 
             if (position != positionLast)

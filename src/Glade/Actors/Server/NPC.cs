@@ -725,11 +725,10 @@ namespace Glade.Actors.Server
 				return;
 			}
 
-			// Despite the name, this is a plain distance, not a squared one.
-			float sqrMagnitude = Vector2.Distance(Position, spawnPoint);
+			float distanceFromSpawn = Vector2.Distance(Position, spawnPoint);
             float distanceBetweenTarget = GetDistanceTo(target);
 
-			if (sqrMagnitude > 2 * resetRange)
+			if (distanceFromSpawn > 2 * resetRange)
 			{
 				RemoveHate(hate);
 				return;

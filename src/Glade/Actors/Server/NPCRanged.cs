@@ -101,10 +101,10 @@ namespace Glade.Actors.Server
                 return;
             }
 
-            float sqrMagnitude = Vector2.Distance(Position, spawnPoint);
+            float distanceFromSpawn = Vector2.Distance(Position, spawnPoint);
             float distanceBetweenTarget = GetDistanceTo(target);
 
-            if (sqrMagnitude > 2 * resetRange)
+            if (distanceFromSpawn > 2 * resetRange)
             {
                 RemoveHate(hate);
                 return;

@@ -79,8 +79,8 @@ namespace Glade.Actors.Server
 
 		private void JumpProgress()
 		{
-			float position = (Time.time - jumpStart);
-			if (1f / jumpDuration * position >= 1f)
+			float elapsed = (Time.time - jumpStart);
+			if (1f / jumpDuration * elapsed >= 1f)
 			{
 				isJumping = false;
 				OnJumpFinish?.Invoke();

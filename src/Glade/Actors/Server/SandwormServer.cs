@@ -99,17 +99,17 @@ namespace Glade.Actors.Server
                 return;
             }
             
-            float progress = Vector2.Distance(transform.position, jumpTarget);
+            float distance = Vector2.Distance(transform.position, jumpTarget);
             // A rising distance means the worm passed jumpTarget, so it re-rolls without waiting
             // to hit the 0.1 radius.
-            if (progress < 0.1f || lastDist < progress ||  movementDirection == Vector2.zero)
+            if (distance < 0.1f || lastDist < distance ||  movementDirection == Vector2.zero)
             {
                 lastDist = float.MaxValue;
                 UpdateMovement(RollNextTarget());
             }
             else
             {
-                lastDist = progress;
+                lastDist = distance;
                 return;
             }
             if (canJump && burrowed && movementDirection != Vector2.zero && Target != null)
