@@ -662,7 +662,7 @@ namespace Glade.Actors.Client
             positionLast = position;
             // Moves toward the knockback target at 15 units per second, using the physics step
             // time.
-            Vector2 newPosition = Vector2.MoveTowards(position, knockBackTarget, 15f * Time.fixedDeltaTime);
+            Vector2 newPosition = Vector2.MoveTowards(position, knockBackTarget, KnockBackSpeed * Time.fixedDeltaTime);
 
             rigidBody.MovePosition(newPosition);
             position = rigidBody.position;
