@@ -652,7 +652,7 @@ namespace Glade.Actors
 			// run once per change.
 			while (stateCounter < StateLength)
 			{
-				var bit = (State)(short)stateValue;
+				var bit = (State)stateValue;
 				if (syncedState.HasFlag(bit))
 				{
 					if (!state.HasFlag(bit))

@@ -109,7 +109,7 @@ namespace Glade.Projectiles
                 {
                     // Pulls the owner to half a unit short of the hit point, so it stops before
                     // the tile instead of inside it.
-                    Vector2 knockbackpos = (Vector2)(transform.position - transform.up * 0.5f);
+                    Vector2 knockbackpos = transform.position - transform.up * 0.5f;
                     Owner.KnockBack(knockbackpos);
                 }
             }

@@ -126,7 +126,7 @@ namespace Glade.Actors.Server
 			Vector2 dir = GetDirectionTo(player).normalized;
 			// Rays start just outside this NPC's own collider (radius plus 0.2) so they cannot hit
 			// itself first.
-			Vector2 origin = Position + ((Collider2D)collider).offset + (collider.radius + 0.2f) * dir;
+			Vector2 origin = Position + collider.offset + (collider.radius + 0.2f) * dir;
 
 			// Two parallel rays, one from each side edge of the collider; sight holds only if both
 			// reach a Player first. A wall covering either side blocks it, so an attack needs a

@@ -130,7 +130,7 @@ namespace Glade.Actors.Server
 			chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(position);
 			if (chunk != null)
 			{
-				var tilePos = new Vector2Int((int) Mathf.FloorToInt(position.x), (int) Mathf.RoundToInt(position.y - .5f));
+				var tilePos = new Vector2Int(Mathf.FloorToInt(position.x), Mathf.RoundToInt(position.y - .5f));
 				tilePos = chunk.WorldPositionToTilePosition(tilePos);
 				var t = chunk.GetFloorTileAt(tilePos);
 				if (t != null && t != tile)
@@ -164,7 +164,7 @@ namespace Glade.Actors.Server
 				chunk = Glade.Map.Server.MapManager.Instance.map.GetChunkFromWorldPosition(position);
 				if (chunk != null)
 				{
-					var tilePos = new Vector2Int((int) Mathf.FloorToInt(position.x), (int) Mathf.RoundToInt(position.y - .5f));
+					var tilePos = new Vector2Int(Mathf.FloorToInt(position.x), Mathf.RoundToInt(position.y - .5f));
 					tilePos = chunk.WorldPositionToTilePosition(tilePos);
 					var t = chunk.GetFloorTileAt(tilePos);
 					if (t != null && t != tile)
