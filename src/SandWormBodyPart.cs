@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -13,11 +12,7 @@ public class SandWormBodyPart : MonoBehaviour
 	{
 		this.showPoint = pos;
 		this.willShow = true;
-		UnityAction<Vector2> onAppear = this.OnAppear;
-		if (onAppear != null)
-		{
-			onAppear(pos);
-		}
+		this.OnAppear?.Invoke(pos);
 		if (this.master)
 		{
 			this.spriteRenderer.enabled = true;
@@ -33,11 +28,7 @@ public class SandWormBodyPart : MonoBehaviour
 	{
 		this.hidePoint = pos;
 		this.willHide = true;
-		UnityAction<Vector2> onDisappear = this.OnDisappear;
-		if (onDisappear != null)
-		{
-			onDisappear(pos);
-		}
+		this.OnDisappear?.Invoke(pos);
 		if (this.master)
 		{
 			this.spriteRenderer.enabled = false;
@@ -56,13 +47,11 @@ public class SandWormBodyPart : MonoBehaviour
 			// distance also serves as the refresh interval in seconds, so the target is only
 			// resampled periodically and the segment lags behind the one ahead.
 			base.InvokeRepeating("CacheFollowTransformPosition", 0f, this.distance);
-			SandWormBodyPart sandWormBodyPart = this.followTransform;
 			// Each follower re-raises its own events from Show and hide, so a surface or burrow on
 			// the master travels down the whole chain. A non-master needs followTransform set
 			// before Start.
-			sandWormBodyPart.OnAppear = (UnityAction<Vector2>)Delegate.Combine(sandWormBodyPart.OnAppear, new UnityAction<Vector2>(this.Show));
-			SandWormBodyPart sandWormBodyPart2 = this.followTransform;
-			sandWormBodyPart2.OnDisappear = (UnityAction<Vector2>)Delegate.Combine(sandWormBodyPart2.OnDisappear, new UnityAction<Vector2>(this.hide));
+			this.followTransform.OnAppear += this.Show;
+			this.followTransform.OnDisappear += this.hide;
 		}
 		this.setDirection(SandWormBodyPart.JumpingDirection.Right);
 		this.lastPos = base.transform.position;
