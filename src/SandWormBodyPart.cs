@@ -87,35 +87,35 @@ public class SandWormBodyPart : MonoBehaviour
 	private void Update()
 	{
 		Transform transform = base.transform;
-		Vector3 vector = transform.position;
+		Vector3 newPosition = transform.position;
 		if (!this.master)
 		{
 			if (!this.willHide && !this.willShow)
 			{
-				float num = Vector3.Distance(this.target, this.lastPos);
+				float gap = Vector3.Distance(this.target, this.lastPos);
 				// Step is scaled by the gap minus distance, so a segment closes in fast when far
 				// behind and backs away when nearer than distance. With speed 2, deltaTime 0.02,
 				// distance 1 and a gap of 3 it moves 0.08 toward the target; with a gap of 0.5 it
 				// moves 0.02 away.
-				vector = this.lastPos + (this.target - this.lastPos).normalized * (this.speed * Time.deltaTime) * (num - this.distance);
+				newPosition = this.lastPos + (this.target - this.lastPos).normalized * (this.speed * Time.deltaTime) * (gap - this.distance);
 			}
 			else if (this.willShow)
 			{
-				Vector3 vector2 = new Vector3(this.showPoint.x, this.showPoint.y, this.lastPos.z) + this.offset;
-				float num2 = Vector3.Distance(vector2, this.lastPos);
-				vector = this.lastPos + (vector2 - this.lastPos).normalized * (this.speed * Time.deltaTime) * num2;
+				Vector3 showTarget = new Vector3(this.showPoint.x, this.showPoint.y, this.lastPos.z) + this.offset;
+				float showGap = Vector3.Distance(showTarget, this.lastPos);
+				newPosition = this.lastPos + (showTarget - this.lastPos).normalized * (this.speed * Time.deltaTime) * showGap;
 			}
 			else if (this.willHide)
 			{
-				Vector3 vector3 = new Vector3(this.hidePoint.x, this.hidePoint.y, this.lastPos.z) + this.offset;
-				float num3 = Vector3.Distance(vector3, this.lastPos);
-				vector = this.lastPos + (vector3 - this.lastPos).normalized * (this.speed * Time.deltaTime) * num3;
+				Vector3 hideTarget = new Vector3(this.hidePoint.x, this.hidePoint.y, this.lastPos.z) + this.offset;
+				float hideGap = Vector3.Distance(hideTarget, this.lastPos);
+				newPosition = this.lastPos + (hideTarget - this.lastPos).normalized * (this.speed * Time.deltaTime) * hideGap;
 			}
-			transform.position = vector;
-			this.lastPos = vector;
+			transform.position = newPosition;
+			this.lastPos = newPosition;
 			// Visuals and the hit area only switch once the segment is within 0.1 of the point in
 			// x and y.
-			if (this.willHide && Vector2.Distance(vector, this.hidePoint) < 0.1f)
+			if (this.willHide && Vector2.Distance(newPosition, this.hidePoint) < 0.1f)
 			{
 				this.willHide = false;
 				this.spriteRenderer.enabled = false;
@@ -129,7 +129,7 @@ public class SandWormBodyPart : MonoBehaviour
 				this.damagableTrigger.enabled = false;
 				return;
 			}
-			else if (this.willShow && Vector2.Distance(vector, this.showPoint) < 0.1f)
+			else if (this.willShow && Vector2.Distance(newPosition, this.showPoint) < 0.1f)
 			{
 				this.willShow = false;
 				this.spriteRenderer.enabled = true;
