@@ -24,7 +24,7 @@ public class SandWormBodyPart : MonoBehaviour
 		}
 	}
 
-	public void hide(Vector2 pos)
+	public void Hide(Vector2 pos)
 	{
 		this.hidePoint = pos;
 		this.willHide = true;
@@ -47,11 +47,11 @@ public class SandWormBodyPart : MonoBehaviour
 			// distance also serves as the refresh interval in seconds, so the target is only
 			// resampled periodically and the segment lags behind the one ahead.
 			base.InvokeRepeating("CacheFollowTransformPosition", 0f, this.distance);
-			// Each follower re-raises its own events from Show and hide, so a surface or burrow on
+			// Each follower re-raises its own events from Show and Hide, so a surface or burrow on
 			// the master travels down the whole chain. A non-master needs followTransform set
 			// before Start.
 			this.followTransform.OnAppear += this.Show;
-			this.followTransform.OnDisappear += this.hide;
+			this.followTransform.OnDisappear += this.Hide;
 		}
 		this.setDirection(SandWormBodyPart.JumpingDirection.Right);
 		this.lastPos = base.transform.position;

@@ -226,7 +226,7 @@ namespace Glade.Actors.Client
 
         private void Burrow()
         {
-            HeadPart.hide(HeadTransform.position);
+            HeadPart.Hide(HeadTransform.position);
             BurrowedEffect.SetActive(true);
             burrowed = true;
             movementSpeedCurrent = movementSpeedWalk;

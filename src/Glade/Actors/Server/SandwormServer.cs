@@ -60,7 +60,7 @@ namespace Glade.Actors.Server
         private void Burrow()
         {
             damagableTrigger.enabled = false;
-            HeadPart.hide(HeadTransform.position);
+            HeadPart.Hide(HeadTransform.position);
             burrowed = true;
             canJump = false;
             movementSpeedCurrent = movementSpeedWalk;
