@@ -53,11 +53,11 @@ public class SandWormBodyPart : MonoBehaviour
 			this.followTransform.OnAppear += this.Show;
 			this.followTransform.OnDisappear += this.Hide;
 		}
-		this.setDirection(SandWormBodyPart.JumpingDirection.Right);
+		this.SetDirection(SandWormBodyPart.JumpingDirection.Right);
 		this.lastPos = base.transform.position;
 	}
 
-	public void setDirection(SandWormBodyPart.JumpingDirection direction)
+	public void SetDirection(SandWormBodyPart.JumpingDirection direction)
 	{
 		// directionSprites needs one sprite per JumpingDirection, in enum order.
 		this.spriteRenderer.sprite = this.directionSprites[(int)direction];

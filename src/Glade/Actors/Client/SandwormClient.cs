@@ -283,7 +283,7 @@ namespace Glade.Actors.Client
 
             foreach (SandWormBodyPart bodyPart in SandWormBodyParts)
             {
-                bodyPart.setDirection(direction);
+                bodyPart.SetDirection(direction);
             }
 
             // The start has to be recorded before burrowed is cleared, or the first Update would
