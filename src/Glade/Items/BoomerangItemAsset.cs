@@ -38,7 +38,7 @@ namespace Glade.Items
 			Boomerang projectile = go.GetComponent<Boomerang>();
 			projectile.SetAsset(projectileAsset);
 			projectile.SetOwner(owner);
-			projectile.setTurningPoint(position);
+			projectile.SetTurningPoint(position);
             projectile.SetItemAsset(this);
             projectile.isPlayerProjectile = isPlayer;
 
@@ -67,7 +67,7 @@ namespace Glade.Items
 			Boomerang projectile = go.GetComponent<Boomerang>();
 			projectile.SetAsset(projectileAsset);
 			projectile.SetOwner(owner);
-			projectile.setTurningPoint(position);
+			projectile.SetTurningPoint(position);
             projectile.SetItemAsset(this);
 
             owner.SetBusy(BusyTime);

@@ -14,7 +14,7 @@ namespace Glade.Projectiles
         private Vector2 turningPoint;
         private bool returning;
 
-        public void setTurningPoint(Vector3 position)
+        public void SetTurningPoint(Vector3 position)
         {
             turningPoint = position;
         }
