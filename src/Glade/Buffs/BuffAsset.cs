@@ -8,7 +8,7 @@ namespace Glade.Buffs
     /// </summary>
     public class BuffAsset : ScriptableObject
     {
-        public virtual bool ApplyBuff(IBuffable damageable, float amount)
+        public virtual bool ApplyBuff(IBuffable buffable, float amount)
         {
             return true;
         }
