@@ -762,7 +762,7 @@ namespace Glade.Actors
 		public virtual void SetAnimationTrigger(int AnimationTriggerID, bool reset){
 		}
 
-		public virtual void SetRotation(float Anlge, float turnRate){
+		public virtual void SetRotation(float angle, float turnRate){
 		}
 		
 		public short getHealthMax(){
