@@ -57,8 +57,6 @@ public class VillagerSpawner : NpcSpawner
         // started.
         respawning = false;
 
-        var anchorOffset = new Vector3(0.5f, 0.5f, 0);
-
         if (!FindEmptySpaceAroundBed())
         {
             respawning = true;

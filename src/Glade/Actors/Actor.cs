@@ -504,8 +504,6 @@ namespace Glade.Actors
 		{
 			if (HasState(State.KnockBack))
 			{
-				var knockBackActor = other.rigidbody?.GetComponent<Server.NPC>();
-				
 				EndKnockBack();
 
 			}
