@@ -208,8 +208,8 @@ namespace Glade.Audio
 
         public void SetVolume(AudioMixerGroup mixer, string parameter, float volume)
         {
-            float _volume = Mathf.Log10(volume) * 20;
-            mixer.audioMixer.SetFloat(parameter, _volume);
+            float decibels = Mathf.Log10(volume) * 20;
+            mixer.audioMixer.SetFloat(parameter, decibels);
         }
 
         private bool IsCurrentlyPlaying(AudioType type, AudioClip clip)

@@ -20,7 +20,7 @@ namespace Glade.Cameras
 		private void Update()
 		{
 			// Viewport space is shifted so the screen centre is 0, then scaled per axis.
-			Vector3 pivotViewportOffsetplacementOffset =
+			Vector3 pivotOffset =
 				(Vector3) Vector2.Scale(
 					Camera.WorldToViewportPoint(PivotTransform.position) - new Vector3(0.5f, 0.5f, 0.5f) + OffsetVector,
 					ViewportTransfformVector);
@@ -33,7 +33,7 @@ namespace Glade.Cameras
 						Camera.WorldToViewportPoint(Originals[i].position) -
 						new Vector3(0.5f, 0.5f, 0.5f), ViewportTransfformVector);
 
-				elementViewportPoint += pivotViewportOffsetplacementOffset;
+				elementViewportPoint += pivotOffset;
 
 				float currentY = Projections[i].localPosition.y;
 				// Viewport x and y map to local x and z; local y keeps its own height.

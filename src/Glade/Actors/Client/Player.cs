@@ -944,8 +944,8 @@ namespace Glade.Actors.Client
                 return;
             }
 
-            float a = stats.Agility / 100f;
-            float delay = Mathf.Max(0.1f, MainHand.delay - a);
+            float agilityBonus = stats.Agility / 100f;
+            float delay = Mathf.Max(0.1f, MainHand.delay - agilityBonus);
 
             if (lastAction >= Time.time - delay)
             {
