@@ -10,6 +10,5 @@ namespace Glade.Projectiles
     /// </summary>
     public class Melee : Projectile
     {
-        public Melee() : base() { }
     }
 }
