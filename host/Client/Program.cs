@@ -26,7 +26,7 @@ namespace ClientHost
             SceneManager.sceneLoadRequested += OnSceneLoad;
             GameObject canvas = BuildScene("Title").Find(root => root.name == "Canvas");
             Glade.Client.MasterManager.Instance.RemoteIp = Neo.Neo.Args.Value("-masterIp") ?? DefaultMasterIp;
-            Glade.Client.MasterManager.Instance.RemotePort = Neo.Neo.Args.IsProvied("-masterPort") ? int.Parse(Neo.Neo.Args.Value("-masterPort")) : DefaultMasterPort;
+            Glade.Client.MasterManager.Instance.RemotePort = Neo.Neo.Args.IsProvided("-masterPort") ? int.Parse(Neo.Neo.Args.Value("-masterPort")) : DefaultMasterPort;
             return canvas;
         }
 

@@ -19,7 +19,7 @@ namespace MasterHost
 
         public static void Main(string[] args)
         {
-            BuildScene(Neo.Neo.Args.IsProvied("-neoPort") ? Neo.Neo.Args.Port : DefaultPort);
+            BuildScene(Neo.Neo.Args.IsProvided("-neoPort") ? Neo.Neo.Args.Port : DefaultPort);
             EngineLoop.Run();
         }
     }

@@ -16,7 +16,7 @@ namespace Neo
 
             private static string[] All { get { return Source ?? Environment.GetCommandLineArgs(); } }
 
-            public static bool IsProvied(string flag)
+            public static bool IsProvided(string flag)
             {
                 return Array.IndexOf(All, flag) >= 0;
             }

@@ -40,7 +40,7 @@ namespace Glade.Server
 
             base.Awake();
 
-            OfflineMode = Neo.Neo.Args.IsProvied("-offline");
+            OfflineMode = Neo.Neo.Args.IsProvided("-offline");
 
             // In offline mode the client never connects, so the handshake and registration never
             // happen.

@@ -31,9 +31,9 @@ namespace Glade.Server
             Instance = this;
             base.Awake();
 
-            SteamId = Neo.Neo.Args.IsProvied("-steamId") ? Neo.Neo.Args.SteamId : string.Empty;
-            FriendCode = Neo.Neo.Args.IsProvied("-friendCode") ? Neo.Neo.Args.FriendCode : Helper.FriendCodeGenerator.Generate();
-            DisplayName = Neo.Neo.Args.IsProvied("-displayName") ? Neo.Neo.Args.DisplayName + "'s Tinkertown Server" : "Tinkertown Server";
+            SteamId = Neo.Neo.Args.IsProvided("-steamId") ? Neo.Neo.Args.SteamId : string.Empty;
+            FriendCode = Neo.Neo.Args.IsProvided("-friendCode") ? Neo.Neo.Args.FriendCode : Helper.FriendCodeGenerator.Generate();
+            DisplayName = Neo.Neo.Args.IsProvided("-displayName") ? Neo.Neo.Args.DisplayName + "'s Tinkertown Server" : "Tinkertown Server";
 
             Server.Socket.SetHandler(NeoOpCode.ClientHandshake, HandleClientHandshake);
             Server.Socket.SetHandler(NeoOpCode.RequestPlayer, HandleRequestPlayer);

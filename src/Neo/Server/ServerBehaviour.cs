@@ -110,7 +110,7 @@ namespace Neo.Server
 
         protected virtual void Awake()
         {
-            if (global::Neo.Neo.Args.IsProvied("-neoPort"))
+            if (global::Neo.Neo.Args.IsProvided("-neoPort"))
                 Port = global::Neo.Neo.Args.Port;
             Server = new NeoServer { Socket = new ServerSocket(OnConnect, OnDisconnect) };
         }
