@@ -62,7 +62,7 @@ public class NetworkManager : ClientBehaviour
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.ItemUpdate, HandleItemUpdate);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.ItemAction, HandleItemAction);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.TileCreate, HandleTileCreate);
-        Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryPacket, HandleExternalInventoryRecieved);
+        Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryPacket, HandleExternalInventoryReceived);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryUpdate, HandleInventoryUpdate);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.Interaction, HandleInteraction);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.DungeonInteraction, HandleDungeonEnterExit);
@@ -247,7 +247,7 @@ public class NetworkManager : ClientBehaviour
         }
     }
 
-    protected virtual void HandleExternalInventoryRecieved(IMessage message)
+    protected virtual void HandleExternalInventoryReceived(IMessage message)
     {
         InventoryData iData = message.AsPacket<InventoryData>();
 
