@@ -228,7 +228,7 @@ public class NetworkManager : ClientBehaviour
     protected virtual void HandleTileCreate(IMessage message)
     {
         TileDataUpdate tdu = message.AsPacket<TileDataUpdate>();
-        MapManager.Instance.map.CreateTileAtChunk(tdu.chunkX,tdu.chunkY,tdu.x,tdu.y,tdu.z,tdu.tileAssetId, (TileRotation)tdu.rotation);
+        MapManager.Instance.map.CreateTileAtChunk(tdu.chunkX,tdu.chunkY,tdu.x,tdu.y,tdu.z,tdu.tileAssetId, tdu.rotation);
     }
     
     protected virtual void HandleItemUpdate(IMessage message)
