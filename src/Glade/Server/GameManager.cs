@@ -233,20 +233,20 @@ namespace Glade.Server
             NPC npc = Npcs.Find(n => n.guid == interactData.NPCguid);
             if (npc == null)
                 return;
-            IInteractable[] intvarible = npc.gameObject.GetComponents<IInteractable>();
+            IInteractable[] interactables = npc.gameObject.GetComponents<IInteractable>();
             NetPlayer player = GetPlayerById(interactData.playerId);
             Debug.Log("piping interaction.. ");
-            foreach (IInteractable inth in intvarible)
+            foreach (IInteractable interactable in interactables)
             {
                 Debug.Log("\t\t" + interactData.start);
                 if (interactData.start)
                 {
-                    inth.Interact(player, true);
+                    interactable.Interact(player, true);
 
                 }
                 else
                 {
-                    inth.StopInteract(player, true);
+                    interactable.StopInteract(player, true);
                 }
             }
         }
