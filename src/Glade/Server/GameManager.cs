@@ -114,17 +114,17 @@ namespace Glade.Server
                 return;
             }
 
-            string[] strings = packet.Message.Split(' ');
-            string command = strings[0].Substring(1);
-            strings = strings.Skip(1).ToArray();
+            string[] words = packet.Message.Split(' ');
+            string command = words[0].Substring(1);
+            words = words.Skip(1).ToArray();
 
             ChatMessage message = new ChatMessage();
 
-            if (command == "dev" && strings.Length > 0)
+            if (command == "dev" && words.Length > 0)
             {
                 // Only the host, a player on the server's own machine, may take the developer role.
                 System.Net.IPAddress address = player.peer.IpAddress;
-                if (strings[0] == "1" && (System.Net.IPAddress.IsLoopback(address) || address.ToString() == NetworkManager.Instance.Server.Socket.LanIp))
+                if (words[0] == "1" && (System.Net.IPAddress.IsLoopback(address) || address.ToString() == NetworkManager.Instance.Server.Socket.LanIp))
                 {
                     if (player.PlayerRole != Player.Role.Developer)
                     {
@@ -140,7 +140,7 @@ namespace Glade.Server
                     player.Send(chatMessageResponse);
                 }
 
-                if (strings[0] == "0")
+                if (words[0] == "0")
                 {
                     if (player.PlayerRole == Player.Role.Developer)
                     {
@@ -163,32 +163,32 @@ namespace Glade.Server
                 return;
             }
 
-            if (command == "item" && strings.Length > 0)
+            if (command == "item" && words.Length > 0)
             {
-                if (Enum.IsDefined(typeof(ItemType), strings[0]))
+                if (Enum.IsDefined(typeof(ItemType), words[0]))
                 {
-                    ItemType type = (ItemType)Enum.Parse(typeof(ItemType), strings[0], false);
+                    ItemType type = (ItemType)Enum.Parse(typeof(ItemType), words[0], false);
 
                     ItemAsset asset = CatalogHolder.Instance.itemCatalog.GetAssetOfType(type);
                     if (asset == null)
                     {
-                        message.Message = $"Item {strings[0]} could not be found in catalog.";
+                        message.Message = $"Item {words[0]} could not be found in catalog.";
                         Message chatMessageResponse = new Message(NeoOpCode.ChatMessage, message);
                         player.Send(chatMessageResponse);
                         return;
                     }
 
-                    int amount = strings.Length == 1 ? 1 : int.Parse(strings[1]);
+                    int amount = words.Length == 1 ? 1 : int.Parse(words[1]);
 
                     ((ChunkServer)player.chunk).SpawnItem(asset, amount, new UnityEngine.Vector3(player.Position.x, player.Position.y));
 
-                    message.Message = $"Spawning item {strings[0]}.";
+                    message.Message = $"Spawning item {words[0]}.";
                     Message chatMessageResponse2 = new Message(NeoOpCode.ChatMessage, message);
                     player.Send(chatMessageResponse2);
                 }
                 else
                 {
-                    message.Message = $"Item {strings[0]} could not be found.";
+                    message.Message = $"Item {words[0]} could not be found.";
                     Message chatMessageResponse = new Message(NeoOpCode.ChatMessage, message);
                     player.Send(chatMessageResponse);
                 }
