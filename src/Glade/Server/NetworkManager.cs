@@ -94,13 +94,13 @@ namespace Glade.Server
             Broadcast(message.Peer, spawnMessage);
             foreach (var pl in GameManager.Instance.Players)
             {
-                var packetx = new PlayerSpawn(pl);
-                var messagex = new Message(NeoOpCode.SpawnPlayer, packetx);
-                message.Peer.Send(messagex);
+                var otherSpawnPacket = new PlayerSpawn(pl);
+                var otherSpawnMessage = new Message(NeoOpCode.SpawnPlayer, otherSpawnPacket);
+                message.Peer.Send(otherSpawnMessage);
 
                 //equipmentsync
-                var iMessage = new Message(NeoOpCode.PlayerInventorySync, new InventoryData(pl.equipmentInventory));
-                message.Peer.Send(iMessage);
+                var otherEquipmentMessage = new Message(NeoOpCode.PlayerInventorySync, new InventoryData(pl.equipmentInventory));
+                message.Peer.Send(otherEquipmentMessage);
             }
 
             var player = GameManager.Instance.SpawnPlayerFromPacket(spawnPacket, playerSave);
