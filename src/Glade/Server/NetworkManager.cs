@@ -263,10 +263,10 @@ namespace Glade.Server
                     }
                 }
 
-                InventoryUpdate[] splitinv = null;
+                InventoryUpdate[] splitUpdates = null;
                 try
                 {
-                    splitinv = InventoryUpdate.SplitInventoryUpdate(packet, firstInventory, secondInventory);
+                    splitUpdates = InventoryUpdate.SplitInventoryUpdate(packet, firstInventory, secondInventory);
                 
                 } catch (InvalidOperationException ex)
                 {
@@ -295,25 +295,25 @@ namespace Glade.Server
                     Analytics.CustomEvent("INVENTORY DESYNC DETECTED");
                 }
 
-                if (splitinv == null || splitinv[0] == null || splitinv[1] == null)
+                if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
                 {
                     return;
                 }
 
-                foreach (var packetLoop in splitinv)
+                foreach (var splitUpdate in splitUpdates)
                 {
-                    if (packetLoop.target == InventoryUpdate.Target.Tile)
+                    if (splitUpdate.target == InventoryUpdate.Target.Tile)
                     {
-                        MapManager.Instance.ForwardInventoryUpdateToInventoryTile(packetLoop);
+                        MapManager.Instance.ForwardInventoryUpdateToInventoryTile(splitUpdate);
                     }
-                    else if (packetLoop.target == InventoryUpdate.Target.Actor)
+                    else if (splitUpdate.target == InventoryUpdate.Target.Actor)
                     {
-                        GameManager.Instance.ForwardInventoryUpdateToActor(packetLoop, true);
+                        GameManager.Instance.ForwardInventoryUpdateToActor(splitUpdate, true);
 
-                        if (packetLoop.targetInventoryType == Inventory.TargetInventoryType.Equipment)
+                        if (splitUpdate.targetInventoryType == Inventory.TargetInventoryType.Equipment)
                         {
                             Debug.Log("broadcasting eqquipmentinventory change");
-                            Broadcast(message.Peer, new Message(NeoOpCode.InventoryUpdate, packetLoop));
+                            Broadcast(message.Peer, new Message(NeoOpCode.InventoryUpdate, splitUpdate));
                         }
                     }
                 }
