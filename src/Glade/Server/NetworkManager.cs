@@ -355,7 +355,7 @@ namespace Glade.Server
                 
             }else if(inventoryUpdate.target == InventoryUpdate.Target.Tile)
             {
-                var tilceInventroy = MapManager.Instance.GetTileInventory(inventoryUpdate.chunkx, inventoryUpdate.chunky, inventoryUpdate.x, inventoryUpdate.y, inventoryUpdate.z);
+                var tileInventory = MapManager.Instance.GetTileInventory(inventoryUpdate.chunkx, inventoryUpdate.chunky, inventoryUpdate.x, inventoryUpdate.y, inventoryUpdate.z);
             }
 
              return true;
