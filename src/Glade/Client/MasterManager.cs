@@ -28,8 +28,8 @@ namespace Glade.Client
         }
         private IPEndPoint localEndPoint;
         private IPEndPoint remoteEndPoint;
-        private IPEndPoint clientEndPoint;
-        private IPEndPoint clientEndPointLAN;
+        private IPEndPoint hostEndPoint;
+        private IPEndPoint hostLanEndPoint;
         public System.Action DisconnectEvents;
         protected override void Awake()
         {
@@ -122,8 +122,8 @@ namespace Glade.Client
                 Neo.Logging.Logger.Net("Received Host information.");
                 // Both endpoints are parsed before anything else runs, so a missing or malformed
                 // address throws into the catch and is reported as a game not found.
-                clientEndPoint = new IPEndPoint(IPAddress.Parse(packet.RemoteIp), packet.RemotePort);
-                clientEndPointLAN = new IPEndPoint(IPAddress.Parse(packet.LanIp), packet.LanPort);
+                hostEndPoint = new IPEndPoint(IPAddress.Parse(packet.RemoteIp), packet.RemotePort);
+                hostLanEndPoint = new IPEndPoint(IPAddress.Parse(packet.LanIp), packet.LanPort);
                 NetworkManager.Instance.RemoteIp = packet.LanIp;
                 NetworkManager.Instance.RemotePort = packet.LanPort;
                 Neo.Logging.Logger.Net("Trying to connect to LAN EndPoint...");
@@ -156,7 +156,7 @@ namespace Glade.Client
         {
             HolePunch.Punch(
                 localEndPoint,
-                clientEndPoint,
+                hostEndPoint,
                 socket =>
                 {
                     // The coordination connection is dropped first, and the punched socket is
