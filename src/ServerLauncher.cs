@@ -92,9 +92,9 @@ public class ServerLauncher : MonoBehaviour
 
         // This matches any process named TinkertownServer, including one not started here. In that
         // case process stays null and KillProcess will not stop it.
-        Process[] processAlreadyExists = Process.GetProcessesByName("TinkertownServer");
+        Process[] runningServers = Process.GetProcessesByName("TinkertownServer");
         
-        if (processAlreadyExists.Length == 0)
+        if (runningServers.Length == 0)
         {
             StartProcess(options);
         }
