@@ -251,9 +251,9 @@ public class InventoryUpdate : SerializablePacket
     }
 
     /// <summary>
-    /// preferedIndex is sent as index. The casts to short wrap: a count of 40000 becomes -25536.
+    /// preferredIndex is sent as index. The casts to short wrap: a count of 40000 becomes -25536.
     /// </summary>
-    public static InventoryUpdate RemoveItem(Inventory inventory, ItemAsset itemAsset, int count, int preferedIndex)
+    public static InventoryUpdate RemoveItem(Inventory inventory, ItemAsset itemAsset, int count, int preferredIndex)
     {
         InventoryUpdate inventoryUpdate = new InventoryUpdate();
         if (inventory.actor != null)
@@ -277,7 +277,7 @@ public class InventoryUpdate : SerializablePacket
         inventoryUpdate.itemId = (short)itemAsset.uniqueId;
         inventoryUpdate.count = (short)count;
 
-        inventoryUpdate.index = (short)preferedIndex;
+        inventoryUpdate.index = (short)preferredIndex;
 
         inventoryUpdate.state = State.Remove;
 
