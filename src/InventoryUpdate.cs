@@ -294,7 +294,7 @@ public class InventoryUpdate : SerializablePacket
         setupTargetValues(inventoryUpdate, first, null);
 
         inventoryUpdate.itemId = (short)first.itemAsset.uniqueId;
-        inventoryUpdate.count = (short)(count);
+        inventoryUpdate.count = (short)count;
 
         inventoryUpdate.index = (short)first.index;
 
@@ -354,7 +354,7 @@ public class InventoryUpdate : SerializablePacket
 
         inventoryUpdate.itemId = (short)first.itemAsset.uniqueId;
         inventoryUpdate.index = (short)first.index;
-        inventoryUpdate.newIndex = (short)-1;
+        inventoryUpdate.newIndex = -1;
         inventoryUpdate.count = (short)first.count;
 
         inventoryUpdate.state = State.Move;
