@@ -166,7 +166,7 @@ public class InventoryUpdate : SerializablePacket
     /// of the two slots. SplitInventoryUpdate later clamps both counts to what each inventory
     /// holds.
     /// </summary>
-    public static InventoryUpdate SwapItemsBetweenInventorys(InventorySlot first, InventorySlot second)
+    public static InventoryUpdate SwapItemsBetweenInventories(InventorySlot first, InventorySlot second)
     {
         InventoryUpdate inventoryUpdate = new InventoryUpdate();
 

@@ -678,7 +678,7 @@ public class Inventory
     public void SwapItemsBetweenThisAndOtherInventoryClient(InventorySlot this_first, InventorySlot external_second)
     {
 
-        InventoryUpdate update = InventoryUpdate.SwapItemsBetweenInventorys(this_first, external_second);
+        InventoryUpdate update = InventoryUpdate.SwapItemsBetweenInventories(this_first, external_second);
         InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
         if (eh == null || eh[0] == null || eh[1] == null)
         {
