@@ -108,7 +108,7 @@ namespace Glade.UI
 
         public void SaveCharacterToDisk()
         {
-            GameManager.Instance.SaveCharackterToDisk(equipmentInventory);
+            GameManager.Instance.SaveCharacterToDisk(equipmentInventory);
         }
 
         /// <summary>
