@@ -93,13 +93,12 @@ namespace Glade.Server
 
         private PlayerSave CreatePlayerSave(string puid)
         {
-            Vector2 spawnPos = PlayerSpawnPosition;
             PlayerSave ps = new PlayerSave
             {
                 puid = puid
             };
 
-            ps.SetSpawnPoint(spawnPos);
+            ps.SetSpawnPoint(PlayerSpawnPosition);
             ps.SetPosition(ps.spawnPoint);
 
             return ps;

@@ -64,9 +64,7 @@ namespace Glade.Server
             if (File.Exists(path))
             {
                 var jsonString = File.ReadAllText(path);
-                var save = JsonUtility.FromJson<PlayerSave>(jsonString);
-
-                return save;
+                return JsonUtility.FromJson<PlayerSave>(jsonString);
             }
 
             return null;
