@@ -99,14 +99,14 @@ public class NetworkManager : ClientBehaviour
 	        puid = string.Empty;
 	    }
         // send client handshake
-        ClientHandshake c = new ClientHandshake()
+        ClientHandshake handshake = new ClientHandshake()
         {
             WelcomeMessage = "Hello Server !!",
             Version = 1,
             puid = puid,
         };
         // The host answers on the same Handshake opcode, which HandleHandshake processes.
-        Client.Socket.Send((NeoOpCode)NeoOpCodeExt.Handshake, c);
+        Client.Socket.Send((NeoOpCode)NeoOpCodeExt.Handshake, handshake);
 
         // Once connected, hole punching is stopped.
         HolePunch.cancel = true;
