@@ -166,7 +166,7 @@ public class InventoryUpdate : SerializablePacket
     /// of the two slots. SplitInventoryUpdate later clamps both counts to what each inventory
     /// holds.
     /// </summary>
-    public static InventoryUpdate SwapItemsBetweenInventorys(InventorySlot first, InventorySlot second)
+    public static InventoryUpdate SwapItemsBetweenInventories(InventorySlot first, InventorySlot second)
     {
         InventoryUpdate inventoryUpdate = new InventoryUpdate();
 
@@ -251,9 +251,9 @@ public class InventoryUpdate : SerializablePacket
     }
 
     /// <summary>
-    /// preferedIndex is sent as index. The casts to short wrap: a count of 40000 becomes -25536.
+    /// preferredIndex is sent as index. The casts to short wrap: a count of 40000 becomes -25536.
     /// </summary>
-    public static InventoryUpdate RemoveItem(Inventory inventory, ItemAsset itemAsset, int count, int preferedIndex)
+    public static InventoryUpdate RemoveItem(Inventory inventory, ItemAsset itemAsset, int count, int preferredIndex)
     {
         InventoryUpdate inventoryUpdate = new InventoryUpdate();
         if (inventory.actor != null)
@@ -277,7 +277,7 @@ public class InventoryUpdate : SerializablePacket
         inventoryUpdate.itemId = (short)itemAsset.uniqueId;
         inventoryUpdate.count = (short)count;
 
-        inventoryUpdate.index = (short)preferedIndex;
+        inventoryUpdate.index = (short)preferredIndex;
 
         inventoryUpdate.state = State.Remove;
 
@@ -294,7 +294,7 @@ public class InventoryUpdate : SerializablePacket
         setupTargetValues(inventoryUpdate, first, null);
 
         inventoryUpdate.itemId = (short)first.itemAsset.uniqueId;
-        inventoryUpdate.count = (short)(count);
+        inventoryUpdate.count = (short)count;
 
         inventoryUpdate.index = (short)first.index;
 
@@ -354,7 +354,7 @@ public class InventoryUpdate : SerializablePacket
 
         inventoryUpdate.itemId = (short)first.itemAsset.uniqueId;
         inventoryUpdate.index = (short)first.index;
-        inventoryUpdate.newIndex = (short)-1;
+        inventoryUpdate.newIndex = -1;
         inventoryUpdate.count = (short)first.count;
 
         inventoryUpdate.state = State.Move;

@@ -62,7 +62,7 @@ public class NetworkManager : ClientBehaviour
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.ItemUpdate, HandleItemUpdate);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.ItemAction, HandleItemAction);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.TileCreate, HandleTileCreate);
-        Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryPacket, HandleExternalInventoryRecieved);
+        Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryPacket, HandleExternalInventoryReceived);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.InventoryUpdate, HandleInventoryUpdate);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.Interaction, HandleInteraction);
         Client.Socket.SetHandler((NeoOpCode)NeoOpCodeExt.DungeonInteraction, HandleDungeonEnterExit);
@@ -99,14 +99,14 @@ public class NetworkManager : ClientBehaviour
 	        puid = string.Empty;
 	    }
         // send client handshake
-        ClientHandshake c = new ClientHandshake()
+        ClientHandshake handshake = new ClientHandshake()
         {
             WelcomeMessage = "Hello Server !!",
             Version = 1,
             puid = puid,
         };
         // The host answers on the same Handshake opcode, which HandleHandshake processes.
-        Client.Socket.Send((NeoOpCode)NeoOpCodeExt.Handshake, c);
+        Client.Socket.Send((NeoOpCode)NeoOpCodeExt.Handshake, handshake);
 
         // Once connected, hole punching is stopped.
         HolePunch.cancel = true;
@@ -228,7 +228,7 @@ public class NetworkManager : ClientBehaviour
     protected virtual void HandleTileCreate(IMessage message)
     {
         TileDataUpdate tdu = message.AsPacket<TileDataUpdate>();
-        MapManager.Instance.map.CreateTileAtChunk(tdu.chunkX,tdu.chunkY,tdu.x,tdu.y,tdu.z,tdu.tileAssetId, (TileRotation)tdu.rotation);
+        MapManager.Instance.map.CreateTileAtChunk(tdu.chunkX,tdu.chunkY,tdu.x,tdu.y,tdu.z,tdu.tileAssetId, tdu.rotation);
     }
     
     protected virtual void HandleItemUpdate(IMessage message)
@@ -247,7 +247,7 @@ public class NetworkManager : ClientBehaviour
         }
     }
 
-    protected virtual void HandleExternalInventoryRecieved(IMessage message)
+    protected virtual void HandleExternalInventoryReceived(IMessage message)
     {
         InventoryData iData = message.AsPacket<InventoryData>();
 

@@ -93,13 +93,12 @@ namespace Glade.Server
 
         private PlayerSave CreatePlayerSave(string puid)
         {
-            Vector2 spawnPos = PlayerSpawnPosition;
             PlayerSave ps = new PlayerSave
             {
                 puid = puid
             };
 
-            ps.SetSpawnPoint(spawnPos);
+            ps.SetSpawnPoint(PlayerSpawnPosition);
             ps.SetPosition(ps.spawnPoint);
 
             return ps;
@@ -114,17 +113,17 @@ namespace Glade.Server
                 return;
             }
 
-            string[] strings = packet.Message.Split(' ');
-            string command = strings[0].Substring(1);
-            strings = strings.Skip(1).ToArray();
+            string[] words = packet.Message.Split(' ');
+            string command = words[0].Substring(1);
+            words = words.Skip(1).ToArray();
 
             ChatMessage message = new ChatMessage();
 
-            if (command == "dev" && strings.Length > 0)
+            if (command == "dev" && words.Length > 0)
             {
                 // Only the host, a player on the server's own machine, may take the developer role.
                 System.Net.IPAddress address = player.peer.IpAddress;
-                if (strings[0] == "1" && (System.Net.IPAddress.IsLoopback(address) || address.ToString() == NetworkManager.Instance.Server.Socket.LanIp))
+                if (words[0] == "1" && (System.Net.IPAddress.IsLoopback(address) || address.ToString() == NetworkManager.Instance.Server.Socket.LanIp))
                 {
                     if (player.PlayerRole != Player.Role.Developer)
                     {
@@ -140,7 +139,7 @@ namespace Glade.Server
                     player.Send(chatMessageResponse);
                 }
 
-                if (strings[0] == "0")
+                if (words[0] == "0")
                 {
                     if (player.PlayerRole == Player.Role.Developer)
                     {
@@ -163,32 +162,32 @@ namespace Glade.Server
                 return;
             }
 
-            if (command == "item" && strings.Length > 0)
+            if (command == "item" && words.Length > 0)
             {
-                if (Enum.IsDefined(typeof(ItemType), strings[0]))
+                if (Enum.IsDefined(typeof(ItemType), words[0]))
                 {
-                    ItemType type = (ItemType)Enum.Parse(typeof(ItemType), strings[0], false);
+                    ItemType type = (ItemType)Enum.Parse(typeof(ItemType), words[0], false);
 
                     ItemAsset asset = CatalogHolder.Instance.itemCatalog.GetAssetOfType(type);
                     if (asset == null)
                     {
-                        message.Message = $"Item {strings[0]} could not be found in catalog.";
+                        message.Message = $"Item {words[0]} could not be found in catalog.";
                         Message chatMessageResponse = new Message(NeoOpCode.ChatMessage, message);
                         player.Send(chatMessageResponse);
                         return;
                     }
 
-                    int amount = strings.Length == 1 ? 1 : int.Parse(strings[1]);
+                    int amount = words.Length == 1 ? 1 : int.Parse(words[1]);
 
                     ((ChunkServer)player.chunk).SpawnItem(asset, amount, new UnityEngine.Vector3(player.Position.x, player.Position.y));
 
-                    message.Message = $"Spawning item {strings[0]}.";
+                    message.Message = $"Spawning item {words[0]}.";
                     Message chatMessageResponse2 = new Message(NeoOpCode.ChatMessage, message);
                     player.Send(chatMessageResponse2);
                 }
                 else
                 {
-                    message.Message = $"Item {strings[0]} could not be found.";
+                    message.Message = $"Item {words[0]} could not be found.";
                     Message chatMessageResponse = new Message(NeoOpCode.ChatMessage, message);
                     player.Send(chatMessageResponse);
                 }
@@ -233,20 +232,20 @@ namespace Glade.Server
             NPC npc = Npcs.Find(n => n.guid == interactData.NPCguid);
             if (npc == null)
                 return;
-            IInteractable[] intvarible = npc.gameObject.GetComponents<IInteractable>();
+            IInteractable[] interactables = npc.gameObject.GetComponents<IInteractable>();
             NetPlayer player = GetPlayerById(interactData.playerId);
             Debug.Log("piping interaction.. ");
-            foreach (IInteractable inth in intvarible)
+            foreach (IInteractable interactable in interactables)
             {
                 Debug.Log("\t\t" + interactData.start);
                 if (interactData.start)
                 {
-                    inth.Interact(player, true);
+                    interactable.Interact(player, true);
 
                 }
                 else
                 {
-                    inth.StopInteract(player, true);
+                    interactable.StopInteract(player, true);
                 }
             }
         }

@@ -31,9 +31,9 @@ namespace Glade.Server
             Instance = this;
             base.Awake();
 
-            SteamId = Neo.Neo.Args.IsProvied("-steamId") ? Neo.Neo.Args.SteamId : string.Empty;
-            FriendCode = Neo.Neo.Args.IsProvied("-friendCode") ? Neo.Neo.Args.FriendCode : Helper.FriendCodeGenerator.Generate();
-            DisplayName = Neo.Neo.Args.IsProvied("-displayName") ? Neo.Neo.Args.DisplayName + "'s Tinkertown Server" : "Tinkertown Server";
+            SteamId = Neo.Neo.Args.IsProvided("-steamId") ? Neo.Neo.Args.SteamId : string.Empty;
+            FriendCode = Neo.Neo.Args.IsProvided("-friendCode") ? Neo.Neo.Args.FriendCode : Helper.FriendCodeGenerator.Generate();
+            DisplayName = Neo.Neo.Args.IsProvided("-displayName") ? Neo.Neo.Args.DisplayName + "'s Tinkertown Server" : "Tinkertown Server";
 
             Server.Socket.SetHandler(NeoOpCode.ClientHandshake, HandleClientHandshake);
             Server.Socket.SetHandler(NeoOpCode.RequestPlayer, HandleRequestPlayer);
@@ -94,13 +94,13 @@ namespace Glade.Server
             Broadcast(message.Peer, spawnMessage);
             foreach (var pl in GameManager.Instance.Players)
             {
-                var packetx = new PlayerSpawn(pl);
-                var messagex = new Message(NeoOpCode.SpawnPlayer, packetx);
-                message.Peer.Send(messagex);
+                var otherSpawnPacket = new PlayerSpawn(pl);
+                var otherSpawnMessage = new Message(NeoOpCode.SpawnPlayer, otherSpawnPacket);
+                message.Peer.Send(otherSpawnMessage);
 
                 //equipmentsync
-                var iMessage = new Message(NeoOpCode.PlayerInventorySync, new InventoryData(pl.equipmentInventory));
-                message.Peer.Send(iMessage);
+                var otherEquipmentMessage = new Message(NeoOpCode.PlayerInventorySync, new InventoryData(pl.equipmentInventory));
+                message.Peer.Send(otherEquipmentMessage);
             }
 
             var player = GameManager.Instance.SpawnPlayerFromPacket(spawnPacket, playerSave);
@@ -263,10 +263,10 @@ namespace Glade.Server
                     }
                 }
 
-                InventoryUpdate[] splitinv = null;
+                InventoryUpdate[] splitUpdates = null;
                 try
                 {
-                    splitinv = InventoryUpdate.SplitInventoryUpdate(packet, firstInventory, secondInventory);
+                    splitUpdates = InventoryUpdate.SplitInventoryUpdate(packet, firstInventory, secondInventory);
                 
                 } catch (InvalidOperationException ex)
                 {
@@ -295,25 +295,25 @@ namespace Glade.Server
                     Analytics.CustomEvent("INVENTORY DESYNC DETECTED");
                 }
 
-                if (splitinv == null || splitinv[0] == null || splitinv[1] == null)
+                if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
                 {
                     return;
                 }
 
-                foreach (var packetLoop in splitinv)
+                foreach (var splitUpdate in splitUpdates)
                 {
-                    if (packetLoop.target == InventoryUpdate.Target.Tile)
+                    if (splitUpdate.target == InventoryUpdate.Target.Tile)
                     {
-                        MapManager.Instance.ForwardInventoryUpdateToInventoryTile(packetLoop);
+                        MapManager.Instance.ForwardInventoryUpdateToInventoryTile(splitUpdate);
                     }
-                    else if (packetLoop.target == InventoryUpdate.Target.Actor)
+                    else if (splitUpdate.target == InventoryUpdate.Target.Actor)
                     {
-                        GameManager.Instance.ForwardInventoryUpdateToActor(packetLoop, true);
+                        GameManager.Instance.ForwardInventoryUpdateToActor(splitUpdate, true);
 
-                        if (packetLoop.targetInventoryType == Inventory.TargetInventoryType.Equipment)
+                        if (splitUpdate.targetInventoryType == Inventory.TargetInventoryType.Equipment)
                         {
                             Debug.Log("broadcasting eqquipmentinventory change");
-                            Broadcast(message.Peer, new Message(NeoOpCode.InventoryUpdate, packetLoop));
+                            Broadcast(message.Peer, new Message(NeoOpCode.InventoryUpdate, splitUpdate));
                         }
                     }
                 }
@@ -355,7 +355,7 @@ namespace Glade.Server
                 
             }else if(inventoryUpdate.target == InventoryUpdate.Target.Tile)
             {
-                var tilceInventroy = MapManager.Instance.GetTileInventory(inventoryUpdate.chunkx, inventoryUpdate.chunky, inventoryUpdate.x, inventoryUpdate.y, inventoryUpdate.z);
+                var tileInventory = MapManager.Instance.GetTileInventory(inventoryUpdate.chunkx, inventoryUpdate.chunky, inventoryUpdate.x, inventoryUpdate.y, inventoryUpdate.z);
             }
 
              return true;
