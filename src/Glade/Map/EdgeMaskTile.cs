@@ -42,7 +42,7 @@ namespace Glade.Map
 
         public EdgedStatus edgeState = 0;//wichtig für Flow Controll
 
-        public EdgeMaskTile[] soroundingTiles;
+        public EdgeMaskTile[] surroundingTiles;
         List<TileAsset> presentNeighbourAssets;
 
         //Edge Detecrion Helper
@@ -64,8 +64,8 @@ namespace Glade.Map
         /// wird aufgerufen wenn ein neues Tile mit Edges getzt wurde
         /// </summary>
         /// <param name="tile"></param>
-        /// <param name="updateSoroundingEdges"></param>
-        public void RegisterTile(Tile tile,bool updateSoroundingEdges = true)
+        /// <param name="updateSurroundingEdges"></param>
+        public void RegisterTile(Tile tile,bool updateSurroundingEdges = true)
         {
             if (!tile.tileAsset.hasEdges) return;
             if (!edgedTiles.Contains(tile))
@@ -79,15 +79,15 @@ namespace Glade.Map
 
                 // Before neighbours are resolved the surrounding array is incomplete, so the
                 // refresh waits until setup has finished.
-                if (updateSoroundingEdges && fulllySetup)
+                if (updateSurroundingEdges && fulllySetup)
                 {
                     // Each neighbour rebuilds its own edges because this cell's top asset is part
                     // of their area.
-                    soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
-                    soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
-                    soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
-                    soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
-                    BruteForceUpdateEdgesFromSoroundíngTiles();
+                    surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
+                    surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
+                    surroundingTiles[left].BruteForceUpdateEdgesFromSurroundingTiles();
+                    surroundingTiles[bot].BruteForceUpdateEdgesFromSurroundingTiles();
+                    BruteForceUpdateEdgesFromSurroundingTiles();
                 }
             }
         }
@@ -134,28 +134,28 @@ namespace Glade.Map
             // Unlike RegisterTile this refreshes even when the topmost tile stays the same.
             if (fulllySetup)
             {
-                soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
-                soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
-                soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
-                soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
-                BruteForceUpdateEdgesFromSoroundíngTiles();
+                surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
+                surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
+                surroundingTiles[left].BruteForceUpdateEdgesFromSurroundingTiles();
+                surroundingTiles[bot].BruteForceUpdateEdgesFromSurroundingTiles();
+                BruteForceUpdateEdgesFromSurroundingTiles();
             }
         }
 
         public override void Destroy()
         {
-            if(soroundingTiles != null)
+            if(surroundingTiles != null)
             {
                 // Only border cells of a 10 by 10 chunk (index 0 or 9) have neighbours in another
                 // chunk, and only those neighbours must be told to resolve this side again.
-                if (x == 9 && soroundingTiles[1] != null)//right
-                    soroundingTiles[1].NotifyMissingNeighbour(this);
-                if (y == 9 && soroundingTiles[0] != null)//top
-                    soroundingTiles[0].NotifyMissingNeighbour(this);
-                if (y == 0 && soroundingTiles[2] != null)//bot
-                    soroundingTiles[2].NotifyMissingNeighbour(this);
-                if (x == 0 && soroundingTiles[3] != null)//left
-                    soroundingTiles[3].NotifyMissingNeighbour(this);
+                if (x == 9 && surroundingTiles[1] != null)//right
+                    surroundingTiles[1].NotifyMissingNeighbour(this);
+                if (y == 9 && surroundingTiles[0] != null)//top
+                    surroundingTiles[0].NotifyMissingNeighbour(this);
+                if (y == 0 && surroundingTiles[2] != null)//bot
+                    surroundingTiles[2].NotifyMissingNeighbour(this);
+                if (x == 0 && surroundingTiles[3] != null)//left
+                    surroundingTiles[3].NotifyMissingNeighbour(this);
             }
 
             base.Destroy();
@@ -169,7 +169,7 @@ namespace Glade.Map
             // Uses the neighbours' current top assets, so a list kept from setup is replaced;
             // duplicates are dropped so each asset draws once.
             presentNeighbourAssets = new List<TileAsset>();
-            foreach (EdgeMaskTile t in soroundingTiles)
+            foreach (EdgeMaskTile t in surroundingTiles)
             {
                 TileAsset topAsset = t.TopMostEdgedTileAsset;
                 if (topAsset == null) continue;
@@ -186,7 +186,7 @@ namespace Glade.Map
         /// builds the physical edges
         /// also builds the currentArea since its required for the edge detection
         /// </summary>
-        public void UpdateFromSoroundedTiles()
+        public void UpdateFromSurroundingTiles()
         {
             //clear edges
             foreach (var ge in edgeGameObjects)
@@ -199,7 +199,7 @@ namespace Glade.Map
             }
 
             //build the current area
-            currentArea = BuildOriginalAreaFromSoroundedTiles();
+            currentArea = BuildOriginalAreaFromSurroundingTiles();
 
 
             // Each spawned edge sits slightly in front of the last: with 3 assets the offsets are
@@ -274,15 +274,15 @@ namespace Glade.Map
         /// needs TopMostEdgedTile != null
         /// </summary>
         /// <returns></returns>
-        private TileAsset[] BuildOriginalAreaFromSoroundedTiles()
+        private TileAsset[] BuildOriginalAreaFromSurroundingTiles()
         {
             // The centre must be at index 2 and the order must match what detectEdge expects.
             return new TileAsset[] {
-                soroundingTiles[top].TopMostEdgedTileAsset,
-                soroundingTiles[left].TopMostEdgedTileAsset,
+                surroundingTiles[top].TopMostEdgedTileAsset,
+                surroundingTiles[left].TopMostEdgedTileAsset,
                 TopMostEdgedTile.tileAsset,
-                soroundingTiles[right].TopMostEdgedTileAsset,
-                soroundingTiles[bot].TopMostEdgedTileAsset};
+                surroundingTiles[right].TopMostEdgedTileAsset,
+                surroundingTiles[bot].TopMostEdgedTileAsset};
         }
 
 
@@ -290,7 +290,7 @@ namespace Glade.Map
         /// <summary>
         /// refresh all neightbours and then update this Chunk
         /// </summary>
-        public void BruteForceUpdateEdgesFromSoroundíngTiles()
+        public void BruteForceUpdateEdgesFromSurroundingTiles()
         {
             // The neighbour array is used without null checks below, so running before setup would
             // fail.
@@ -300,7 +300,7 @@ namespace Glade.Map
                 return;
             }
             RefreshNeighbourAssets();
-            UpdateFromSoroundedTiles();
+            UpdateFromSurroundingTiles();
 
         }
 
@@ -321,7 +321,7 @@ namespace Glade.Map
         public override Chunk.ChunkOverlapTask trySetupAffectedTiles()
         {
             fulllySetup = false;
-            soroundingTiles = new EdgeMaskTile[4];
+            surroundingTiles = new EdgeMaskTile[4];
             presentNeighbourAssets = new List<TileAsset>();
 
 
@@ -331,14 +331,14 @@ namespace Glade.Map
             // position.
             if (y + 1 < 10)
             {
-                soroundingTiles[top] = chunk.edgeMask[x, y + 1];
+                surroundingTiles[top] = chunk.edgeMask[x, y + 1];
             }
             else
             {
                 var n = chunk.map.GetEdgeMaskTile(new Vector2Int((int)worldPosition.x, (int)worldPosition.y + 1));
                 if (n != null)
                 {
-                    soroundingTiles[top] = n;
+                    surroundingTiles[top] = n;
                 }
                 else
                 {
@@ -346,21 +346,21 @@ namespace Glade.Map
                 }
             }
             //set neighbour Asset
-            nAsset = soroundingTiles[top].TopMostEdgedTileAsset;
+            nAsset = surroundingTiles[top].TopMostEdgedTileAsset;
             if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //right
             if (x + 1 < 10)
             {
-                soroundingTiles[right] = chunk.edgeMask[x + 1, y];
+                surroundingTiles[right] = chunk.edgeMask[x + 1, y];
             }
             else
             {
                 var n = chunk.map.GetEdgeMaskTile(new Vector2Int((int)worldPosition.x + 1, (int)worldPosition.y));
                 if (n != null)
                 {
-                    soroundingTiles[right] = n;
+                    surroundingTiles[right] = n;
                 }
                 else
                 {
@@ -368,21 +368,21 @@ namespace Glade.Map
                 }
             }
             //set neighbour Asset
-            nAsset = soroundingTiles[right].TopMostEdgedTileAsset;
+            nAsset = surroundingTiles[right].TopMostEdgedTileAsset;
             if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //bot
             if (y - 1 >= 0)
             {
-                soroundingTiles[bot] = chunk.edgeMask[x, y - 1];
+                surroundingTiles[bot] = chunk.edgeMask[x, y - 1];
             }
             else
             {
                 var n = chunk.map.GetEdgeMaskTile(new Vector2Int((int)worldPosition.x, (int)worldPosition.y - 1));
                 if (n != null)
                 {
-                    soroundingTiles[bot] = n;
+                    surroundingTiles[bot] = n;
                 }
                 else
                 {
@@ -391,21 +391,21 @@ namespace Glade.Map
             }
 
             //set neighbour Asset
-            nAsset = soroundingTiles[bot].TopMostEdgedTileAsset;
+            nAsset = surroundingTiles[bot].TopMostEdgedTileAsset;
             if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
             //left
             if (x - 1 >= 0)
             {
-                soroundingTiles[left] = chunk.edgeMask[x - 1, y];
+                surroundingTiles[left] = chunk.edgeMask[x - 1, y];
             }
             else
             {
                 var n = chunk.map.GetEdgeMaskTile(new Vector2Int((int)worldPosition.x - 1, (int)worldPosition.y));
                 if (n != null)
                 {
-                    soroundingTiles[left] = n;
+                    surroundingTiles[left] = n;
                 }
                 else
                 {
@@ -414,7 +414,7 @@ namespace Glade.Map
             }
 
             //set neighbour Asset
-            nAsset = soroundingTiles[left].TopMostEdgedTileAsset;
+            nAsset = surroundingTiles[left].TopMostEdgedTileAsset;
             if (nAsset != null && !presentNeighbourAssets.Contains(nAsset))
                 presentNeighbourAssets.Add(nAsset);
 
@@ -424,7 +424,7 @@ namespace Glade.Map
             fulllySetup = true;
             presentNeighbourAssets.Sort(new GFG());
 
-            UpdateFromSoroundedTiles();
+            UpdateFromSurroundingTiles();
             return null;
         }
         class GFG : IComparer<TileAsset>

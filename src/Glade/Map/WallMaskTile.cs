@@ -9,7 +9,7 @@ namespace Glade.Map
     {
         public EdgeDirection wallDirection;
         public Tile wallTile;
-        public WallMaskTile[] soroundingTiles;
+        public WallMaskTile[] surroundingTiles;
         public float[] currentArea;
         public int isWall
         {
@@ -38,21 +38,21 @@ namespace Glade.Map
         /// Five entries for the edge detector in the order top, left, centre, right, bottom. The
         /// centre is always 0.
         /// </summary>
-        float[] BuildOriginalAreaFromSoroundedTiles()
+        float[] BuildOriginalAreaFromSurroundingTiles()
         {
             float[] area = new float[]
             {
-                soroundingTiles[top].isWall, soroundingTiles[left].isWall, 0, soroundingTiles[right].isWall, soroundingTiles[bot].isWall
+                surroundingTiles[top].isWall, surroundingTiles[left].isWall, 0, surroundingTiles[right].isWall, surroundingTiles[bot].isWall
             };
             return area;
             
         }
 
-        public void BruteForceUpdateEdgesFromSoroundíngTiles()
+        public void BruteForceUpdateEdgesFromSurroundingTiles()
         {
             if (fulllySetup)
             {
-                UpdateFromSoroundedTiles();
+                UpdateFromSurroundingTiles();
                 return;
             }
             else
@@ -62,7 +62,7 @@ namespace Glade.Map
         /// Replaces the wall's GameObject with the directional prefab or the plain prefab. It keeps
         /// the same offset as Tile.Render and parents the result to the wall tile's chunk.
         /// </summary>
-        public void UpdateFromSoroundedTiles()
+        public void UpdateFromSurroundingTiles()
         {
             if (wallTile == null)
             {
@@ -76,7 +76,7 @@ namespace Glade.Map
                 return;
             }
 
-            this.currentArea = BuildOriginalAreaFromSoroundedTiles();
+            this.currentArea = BuildOriginalAreaFromSurroundingTiles();
 
 
             EdgeDetectionHelper.EdgeHit hit = chunk.map.edgeDetectionHelper.detectEdge(currentArea);
@@ -116,17 +116,17 @@ namespace Glade.Map
         public override Chunk.ChunkOverlapTask trySetupAffectedTiles()
         {
             fulllySetup = false;
-            soroundingTiles = new WallMaskTile[4];
+            surroundingTiles = new WallMaskTile[4];
             if (this.y +1 < Chunk.size)
             {
-                soroundingTiles[top] = this.chunk.wallMask[x, y + 1];
+                surroundingTiles[top] = this.chunk.wallMask[x, y + 1];
             }
             else
             {
                 WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x, (int)this.worldPosition.y + 1));
                 if (wall != null)
                 {
-                    soroundingTiles[top] = wall;
+                    surroundingTiles[top] = wall;
                 }
                 else
                 {
@@ -136,14 +136,14 @@ namespace Glade.Map
 
             if (x + 1 < Chunk.size)
             {
-                soroundingTiles[right] = this.chunk.wallMask[x + 1, y];
+                surroundingTiles[right] = this.chunk.wallMask[x + 1, y];
             }
             else
             {
                 WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x + 1, (int)this.worldPosition.y));
                 if (wall != null)
                 {
-                    soroundingTiles[right] = wall;
+                    surroundingTiles[right] = wall;
                 }
                 else
                 {
@@ -153,14 +153,14 @@ namespace Glade.Map
 
             if (this.y - 1 >= 0)
             {
-                soroundingTiles[bot] = this.chunk.wallMask[x, y - 1];
+                surroundingTiles[bot] = this.chunk.wallMask[x, y - 1];
             }
             else
             {
                 WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x, (int)this.worldPosition.y - 1));
                 if (wall != null)
                 {
-                    soroundingTiles[bot] = wall;
+                    surroundingTiles[bot] = wall;
                 }
                 else
                 {
@@ -170,14 +170,14 @@ namespace Glade.Map
 
             if (this.x - 1 >= 0)
             {
-                soroundingTiles[left] = this.chunk.wallMask[x - 1, y];
+                surroundingTiles[left] = this.chunk.wallMask[x - 1, y];
             }
             else
             {
                 WallMaskTile wall = chunk.map.GetWallMaskTile(new Vector2Int((int)this.worldPosition.x - 1, (int)this.worldPosition.y));
                 if (wall != null)
                 {
-                    soroundingTiles[left] = wall;
+                    surroundingTiles[left] = wall;
                 }
                 else
                 {
@@ -186,7 +186,7 @@ namespace Glade.Map
             }
 
             fulllySetup = true;
-            UpdateFromSoroundedTiles();
+            UpdateFromSurroundingTiles();
             return null;
         }
 
@@ -194,16 +194,16 @@ namespace Glade.Map
         /// When linked, refreshes the four neighbours and then itself, because one wall changes the
         /// pieces around it.
         /// </summary>
-        public void RegisterTile(Tile tile, bool updateSoroundingEdges = true)
+        public void RegisterTile(Tile tile, bool updateSurroundingEdges = true)
         {
             this.wallTile = tile;
-            if (updateSoroundingEdges && fulllySetup)
+            if (updateSurroundingEdges && fulllySetup)
             {
-                this.soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[left].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[bot].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.BruteForceUpdateEdgesFromSurroundingTiles();
             }
 
         }
@@ -221,11 +221,11 @@ namespace Glade.Map
             this.wallTile = null;
             if (fulllySetup)
             {
-                this.soroundingTiles[top].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[right].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[left].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.soroundingTiles[bot].BruteForceUpdateEdgesFromSoroundíngTiles();
-                this.BruteForceUpdateEdgesFromSoroundíngTiles();
+                this.surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[left].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.surroundingTiles[bot].BruteForceUpdateEdgesFromSurroundingTiles();
+                this.BruteForceUpdateEdgesFromSurroundingTiles();
             }
         }
 
@@ -242,23 +242,23 @@ namespace Glade.Map
         {
             // Only cells on a chunk border have neighbours in another chunk, and those need
             // notifying.
-            if (soroundingTiles != null)
+            if (surroundingTiles != null)
             {
-                if (x == Chunk.size - 1 && soroundingTiles[right] != null)
+                if (x == Chunk.size - 1 && surroundingTiles[right] != null)
                 {
-                    soroundingTiles[right].NotifyMissingNeighbour(this);
+                    surroundingTiles[right].NotifyMissingNeighbour(this);
                 }
-                if (y == Chunk.size - 1 && soroundingTiles[top] != null)
+                if (y == Chunk.size - 1 && surroundingTiles[top] != null)
                 {
-                    soroundingTiles[top].NotifyMissingNeighbour(this);
+                    surroundingTiles[top].NotifyMissingNeighbour(this);
                 }
-                if (y == 0 && soroundingTiles[bot] != null)
+                if (y == 0 && surroundingTiles[bot] != null)
                 {
-                    soroundingTiles[bot].NotifyMissingNeighbour(this);
+                    surroundingTiles[bot].NotifyMissingNeighbour(this);
                 }
-                if (x == 0 && soroundingTiles[left] != null)
+                if (x == 0 && surroundingTiles[left] != null)
                 {
-                    soroundingTiles[left].NotifyMissingNeighbour(this);
+                    surroundingTiles[left].NotifyMissingNeighbour(this);
                 }
             }
             base.Destroy();
