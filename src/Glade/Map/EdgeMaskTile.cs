@@ -53,7 +53,7 @@ namespace Glade.Map
         List<GameObject> edgeGameObjects = new List<GameObject>();
         TileAsset[] currentArea;
 
-        public bool fulllySetup = false;//true wenn alle nachbarn gesetzt wurden
+        public bool fullySetup = false;//true wenn alle nachbarn gesetzt wurden
 
         public EdgeMaskTile(int x, int y, int z, Chunk chunk) : base(x, y, z, chunk)
         {
@@ -79,7 +79,7 @@ namespace Glade.Map
 
                 // Before neighbours are resolved the surrounding array is incomplete, so the
                 // refresh waits until setup has finished.
-                if (updateSurroundingEdges && fulllySetup)
+                if (updateSurroundingEdges && fullySetup)
                 {
                     // Each neighbour rebuilds its own edges because this cell's top asset is part
                     // of their area.
@@ -132,7 +132,7 @@ namespace Glade.Map
                 edgeState = 0;
 
             // Unlike RegisterTile this refreshes even when the topmost tile stays the same.
-            if (fulllySetup)
+            if (fullySetup)
             {
                 surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
                 surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
@@ -294,7 +294,7 @@ namespace Glade.Map
         {
             // The neighbour array is used without null checks below, so running before setup would
             // fail.
-            if (!fulllySetup)
+            if (!fullySetup)
             {
                 Debug.LogError("NOT SETUP");
                 return;
@@ -309,7 +309,7 @@ namespace Glade.Map
         #region neighbour resolving
         public void NotifyMissingNeighbour(Tile missingTile)
         {
-            fulllySetup = false;
+            fullySetup = false;
             // Queues the neighbour to be resolved again once the missing chunk has loaded.
             chunk.overlapTasks.Add(new Chunk.ChunkOverlapTask(this, missingTile.chunk.x, missingTile.chunk.y));
         }
@@ -320,7 +320,7 @@ namespace Glade.Map
         /// </summary>
         public override Chunk.ChunkOverlapTask trySetupAffectedTiles()
         {
-            fulllySetup = false;
+            fullySetup = false;
             surroundingTiles = new EdgeMaskTile[4];
             presentNeighbourAssets = new List<TileAsset>();
 
@@ -421,7 +421,7 @@ namespace Glade.Map
 
 
             // Set only after all four sides resolved; an early return leaves it false.
-            fulllySetup = true;
+            fullySetup = true;
             presentNeighbourAssets.Sort(new GFG());
 
             UpdateFromSurroundingTiles();

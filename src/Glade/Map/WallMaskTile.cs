@@ -28,11 +28,11 @@ namespace Glade.Map
         const int bot = 2;
         const int left = 3;
 
-        public bool fulllySetup;
+        public bool fullySetup;
 
         public WallMaskTile(int x, int y, int z, Chunk chunk) : base(x,y,z,chunk)
         {
-            fulllySetup = false;
+            fullySetup = false;
         }
         /// <summary>
         /// Five entries for the edge detector in the order top, left, centre, right, bottom. The
@@ -50,7 +50,7 @@ namespace Glade.Map
 
         public void BruteForceUpdateEdgesFromSurroundingTiles()
         {
-            if (fulllySetup)
+            if (fullySetup)
             {
                 UpdateFromSurroundingTiles();
                 return;
@@ -110,12 +110,12 @@ namespace Glade.Map
 
         /// <summary>
         /// Links the four neighbours. Neighbours past a chunk edge are looked up through world
-        /// coordinates. The first unloaded neighbour returns an overlap task, and fulllySetup stays
+        /// coordinates. The first unloaded neighbour returns an overlap task, and fullySetup stays
         /// false until all four are linked.
         /// </summary>
         public override Chunk.ChunkOverlapTask trySetupAffectedTiles()
         {
-            fulllySetup = false;
+            fullySetup = false;
             surroundingTiles = new WallMaskTile[4];
             if (this.y +1 < Chunk.size)
             {
@@ -185,7 +185,7 @@ namespace Glade.Map
                 }
             }
 
-            fulllySetup = true;
+            fullySetup = true;
             UpdateFromSurroundingTiles();
             return null;
         }
@@ -197,7 +197,7 @@ namespace Glade.Map
         public void RegisterTile(Tile tile, bool updateSurroundingEdges = true)
         {
             this.wallTile = tile;
-            if (updateSurroundingEdges && fulllySetup)
+            if (updateSurroundingEdges && fullySetup)
             {
                 this.surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
                 this.surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
@@ -219,7 +219,7 @@ namespace Glade.Map
                 return;
 
             this.wallTile = null;
-            if (fulllySetup)
+            if (fullySetup)
             {
                 this.surroundingTiles[top].BruteForceUpdateEdgesFromSurroundingTiles();
                 this.surroundingTiles[right].BruteForceUpdateEdgesFromSurroundingTiles();
@@ -235,7 +235,7 @@ namespace Glade.Map
         /// </summary>
         public void NotifyMissingNeighbour(Tile missingTile)
         {
-            this.fulllySetup = false;
+            this.fullySetup = false;
             chunk.overlapTasks.Add(new Chunk.ChunkOverlapTask(this, missingTile.chunk.x, missingTile.chunk.y));
         }
         public override void Destroy()
