@@ -178,7 +178,7 @@ namespace Glade.Map
             }
             // Sorting runs from low to high hierarchy, which sets the order in which edge prefabs
             // are stacked.
-            presentNeighbourAssets.Sort(new GFG());
+            presentNeighbourAssets.Sort(new EdgeHierarchyComparer());
 
         }
 
@@ -422,12 +422,12 @@ namespace Glade.Map
 
             // Set only after all four sides resolved; an early return leaves it false.
             fullySetup = true;
-            presentNeighbourAssets.Sort(new GFG());
+            presentNeighbourAssets.Sort(new EdgeHierarchyComparer());
 
             UpdateFromSurroundingTiles();
             return null;
         }
-        class GFG : IComparer<TileAsset>
+        class EdgeHierarchyComparer : IComparer<TileAsset>
         {
             public int Compare(TileAsset x, TileAsset y)
             {
