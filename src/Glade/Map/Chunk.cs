@@ -226,9 +226,9 @@ namespace Glade.Map
         {
             // depth - (depth - z) equals z, so the result is 1 - (z - 5) * 0.0016; layer 0 gives
             // 1.008, layer 5 gives 1.0, higher layers move toward the camera.
-            int fuck = depth - (depth - z);
-            fuck -= 5;
-            return 1f + (fuck * -LayerDistance);
+            int layerOffset = depth - (depth - z);
+            layerOffset -= 5;
+            return 1f + (layerOffset * -LayerDistance);
         }
 
         public bool IsBlockedXY(int x, int y, TileAsset asset)
