@@ -274,10 +274,10 @@ namespace Glade.Map
 
             Debug.Log("Rotation " + tile.rotation.ToString());
 
-            Chunk.ChunkOverlapTask tasd = tile.trySetupAffectedTiles();
-            if (tasd != null)
+            Chunk.ChunkOverlapTask task = tile.trySetupAffectedTiles();
+            if (task != null)
             {
-                overlapTasks.Add(tasd);
+                overlapTasks.Add(task);
             }
 
             bool shouldRender = true;
@@ -527,10 +527,10 @@ namespace Glade.Map
             for (int ix = 0; ix < width; ix++)
                 for (int iy = 0; iy < height; iy++)
                 {
-                    Chunk.ChunkOverlapTask tasd = wallMask[ix, iy].trySetupAffectedTiles();
-                    if (tasd != null)
+                    Chunk.ChunkOverlapTask task = wallMask[ix, iy].trySetupAffectedTiles();
+                    if (task != null)
                     {
-                        overlapTasks.Add(tasd);
+                        overlapTasks.Add(task);
                     }
                 }
         }
