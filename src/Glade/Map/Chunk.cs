@@ -426,19 +426,19 @@ namespace Glade.Map
         {
             // GetItemByInstanceId returns null when the id is unknown (an item already removed or
             // not in this chunk); there is nothing to remove then.
-            SerializedItem serilizedItem = GetItemByInstanceId(itemData.instanceId);
-            if (serilizedItem == null)
+            SerializedItem serializedItem = GetItemByInstanceId(itemData.instanceId);
+            if (serializedItem == null)
                 return;
-            serilizedItem.itemData = itemData;
-            this.droppedItems.Remove(serilizedItem);
-            serilizedItem.Kill();
+            serializedItem.itemData = itemData;
+            this.droppedItems.Remove(serializedItem);
+            serializedItem.Kill();
         }
 
 
         public void AddItemFromItemUpdate(ItemData itemData)
         {
-            SerializedItem serilizedItem = new SerializedItem(itemData, this);
-            this.droppedItems.Add(serilizedItem);
+            SerializedItem serializedItem = new SerializedItem(itemData, this);
+            this.droppedItems.Add(serializedItem);
             // highestItemId tracks the largest id seen so GetNextItemId never reissues an id
             // already loaded or received.
             if (itemData.instanceId > this.highestItemId)
@@ -446,7 +446,7 @@ namespace Glade.Map
                 this.highestItemId = itemData.instanceId;
             }
 
-            this.InstantiateItem(serilizedItem);
+            this.InstantiateItem(serializedItem);
         }
 
         protected SerializedItem GetItemByInstanceId(short id)
