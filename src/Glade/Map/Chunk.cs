@@ -464,7 +464,7 @@ namespace Glade.Map
             return null;
         }
 
-        public void RemoveItemWithoutDestory(SerializedItem serializedItem)
+        public void RemoveItemWithoutDestroy(SerializedItem serializedItem)
         {
             this.droppedItems.Remove(serializedItem);
         }
