@@ -364,15 +364,15 @@ namespace Glade.Map
             Debug.Log(depth);
             Debug.Log(BlockingMaskTile.blockedStateCount);
             Debug.Log((int) tileAsset.FlaggedBlockedState);
-            Debug.Log(ToInt((int) tileAsset.FlaggedBlockedState));
+            Debug.Log(LowestSetBitPosition((int) tileAsset.FlaggedBlockedState));
             Debug.Log(tileAsset.FlaggedBlockedState.ToString());
-            Debug.Log(depth - BlockingMaskTile.blockedStateCount + ToInt((int) tileAsset.FlaggedBlockedState) - 3);
+            Debug.Log(depth - BlockingMaskTile.blockedStateCount + LowestSetBitPosition((int) tileAsset.FlaggedBlockedState) - 3);
             // The layer is chosen by the asset's lowest flagged blocked state, counted from depth
             // minus blockedStateCount minus 3.
-            return depth - BlockingMaskTile.blockedStateCount + ToInt((int) tileAsset.FlaggedBlockedState) - 3;
+            return depth - BlockingMaskTile.blockedStateCount + LowestSetBitPosition((int) tileAsset.FlaggedBlockedState) - 3;
         }
 
-        private int ToInt(int n)
+        private int LowestSetBitPosition(int n)
         {
             // n & -n keeps only the lowest set bit, and log2 of it plus one is that bit's 1-based
             // position; 1 gives 1, 4 gives 3, 12 gives 3. For 0 the log is negative infinity and
