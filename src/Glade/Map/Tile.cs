@@ -377,9 +377,9 @@ namespace Glade.Map
                 bool isClient = this.chunk is Client.ChunkClient;
                 foreach (BlockingMaskTile blockingMaskTile in tilesToCheck)
                 {
-                    var foo = blockingMaskTile.chunk.blockingMask[blockingMaskTile.x, blockingMaskTile.y];
-                    foo.AddBlockingTile(this);
-                    AffectedTiles[j] = foo;
+                    var maskTile = blockingMaskTile.chunk.blockingMask[blockingMaskTile.x, blockingMaskTile.y];
+                    maskTile.AddBlockingTile(this);
+                    AffectedTiles[j] = maskTile;
                     if (isWall)
                         blockingMaskTile.chunk.wallMask[blockingMaskTile.x, blockingMaskTile.y].RegisterTile(this);
 
