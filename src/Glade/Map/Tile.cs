@@ -406,7 +406,7 @@ namespace Glade.Map
         /// <summary>
         /// The base class only raises the event. Subclasses apply the actual health change.
         /// </summary>
-        public virtual void DamageApply(int damage,Actors.Actor damaginActor, bool forceDestructable = false)
+        public virtual void DamageApply(int damage,Actors.Actor damagingActor, bool forceDestructable = false)
         {
             OnDamageTaken?.Invoke(damage);            
         }
