@@ -656,7 +656,7 @@ namespace Glade.Map
         {
             // The chunk comes from the world position, but the tile's own x, y and z are passed as
             // they are.
-            GetChunkFromWorldPosition(tile.worldPosition).SetTileAt((int)tile.x, (int)tile.y, (int)tile.z, tile);
+            GetChunkFromWorldPosition(tile.worldPosition).SetTileAt(tile.x, tile.y, tile.z, tile);
         }
 
         /// <summary>

@@ -256,7 +256,7 @@ namespace Glade.Map
                 foreach (var affectedTile in AffectedTiles)
                 {
                     affectedTile.RemoveBlockingTile(this);
-                    affectedTile.chunk.wallMask[(int)affectedTile.x, (int)affectedTile.y].UnRegisterTile(this);
+                    affectedTile.chunk.wallMask[affectedTile.x, affectedTile.y].UnRegisterTile(this);
                 }
             }
 

@@ -112,7 +112,7 @@ namespace Glade.Map
             {
                 // Scales the shake by the share of base health: 20 damage on a 100 HP asset gives
                 // 1.0.
-                damageAnimator.DamageApply(((float)damage / (float)tile.tileAsset.health) * 5f);
+                damageAnimator.DamageApply(((float)damage / tile.tileAsset.health) * 5f);
                 // Redistributed damage returns 0 and skips both the tile's own damage and the
                 // indicator.
                 return 0;
@@ -121,7 +121,7 @@ namespace Glade.Map
 
             
 
-            damageAnimator.DamageApply(((float)damage / (float)tile.tileAsset.health) * 5f);
+            damageAnimator.DamageApply(((float)damage / tile.tileAsset.health) * 5f);
             tile.DamageApply(damage, damagingActor, false);
 
             // client: create damage indicator

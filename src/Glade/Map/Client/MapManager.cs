@@ -339,8 +339,8 @@ namespace Glade.Map.Client {
 							// The 256-entry buffer is larger than the size*size block drawn; only
 							// the first size*size entries reach the texture.
 							pixels = new Color[256];
-							float xStep = 1.0f/(float)size;
-							float yStep = 1.0f/(float)size;
+							float xStep = 1.0f/size;
+							float yStep = 1.0f/size;
 							for(int i = 0; i < pixels.Length; i++) {
 								// Samples the sprite at u,v steps of 1/size: with size 2, entry 3
 								// samples (0.5, 0.5).

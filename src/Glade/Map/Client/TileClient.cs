@@ -29,7 +29,7 @@ namespace Glade.Map.Client {
 
 			// Shake grows with health/damage, capped at 0.05: health 100 and damage 200 give
 			// 0.025, health 100 and damage 10 give 0.05.
-			float amt = Mathf.Clamp((float) tileAsset.health / (float) damage * 0.05f, 0f, 0.05f);
+			float amt = Mathf.Clamp((float) tileAsset.health / damage * 0.05f, 0f, 0.05f);
 			// Only the local player's own hits shake the screen.
 			if (actor == GameManager.Instance.player) {
 				ScreenShake.Instance.Shake(ScreenShake.Type.Linear, new Vector2(1f, 1f) * amt, 0.1f);

@@ -384,7 +384,7 @@ namespace Glade.Map.Server
 
                     for (int z = 0; z < this.depth; z++)
                     {
-                        this.tiles[z, y, x] = new TileServer(x, y, z, this as Chunk);
+                        this.tiles[z, y, x] = new TileServer(x, y, z, this);
                     }
                 }
             }
@@ -392,7 +392,7 @@ namespace Glade.Map.Server
 
         public override Tile CreateTile(int x, int y, int z)
         {
-            Tile tile = new TileServer(x, y, z, this as Chunk);
+            Tile tile = new TileServer(x, y, z, this);
             this.tiles[z, y, x] = tile;
             return tile;
         }
@@ -415,16 +415,16 @@ namespace Glade.Map.Server
             if (this.HasRegisteredPlayer(player))
                 return false;
 
-            this.registeredPlayers.Add((NetPlayer)player);
+            this.registeredPlayers.Add(player);
             player.RegisterChunk(this, false);
 
-            Message message = new Message(NeoOpCode.CHUNK_CREATE, (ISerializablePacket)this.SaveAsPacket());
+            Message message = new Message(NeoOpCode.CHUNK_CREATE, this.SaveAsPacket());
             player.Send(message);
 
             foreach (var npc in this.registeredNPCs)
             {
                 PlayerSpawn playerSpawnPacket = new PlayerSpawn(npc);
-                Message playerSpawn = new Message(NeoOpCode.NPC_SPAWN, (ISerializablePacket)playerSpawnPacket);
+                Message playerSpawn = new Message(NeoOpCode.NPC_SPAWN, playerSpawnPacket);
                 player.Send(playerSpawn);
             }
             var handler = OnRegisterPlayer;
@@ -442,11 +442,11 @@ namespace Glade.Map.Server
             if (!this.HasRegisteredPlayer(player))
                 return false;
 
-            this.registeredPlayers.Remove((NetPlayer)player);
+            this.registeredPlayers.Remove(player);
 
             if (sendFeedback)
             {
-                Message message = new Message(NeoOpCode.CHUNK_DESTROY, (ISerializablePacket)new ChunkDestroy((Chunk)this));
+                Message message = new Message(NeoOpCode.CHUNK_DESTROY, new ChunkDestroy(this));
                 player.Send(message);
 
                 foreach (var npc in this.registeredNPCs)
@@ -641,7 +641,7 @@ namespace Glade.Map.Server
                                     foreach (var blockMask in affectedTiles)
                                     {
                                         Chunk overlapBlockMaskChunk = blockMask.chunk;
-                                        var overlapMask = overlapBlockMaskChunk.blockingMask[(int)blockMask.x, (int)blockMask.y];
+                                        var overlapMask = overlapBlockMaskChunk.blockingMask[blockMask.x, blockMask.y];
                                         overlapMask.AddBlockingTile(tile);
                                         tile.AffectedTiles[j] = overlapMask;
                                         j++;

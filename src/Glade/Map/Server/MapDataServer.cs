@@ -656,7 +656,7 @@ namespace Glade.Map.Server
 
                                         for (int k = 0; k < pixels.Length; k++)
                                         {
-                                            pixels[k] = t_source.GetPixelBilinear((float)incX * ((float)k % resolution), (float)incY * ((float)Mathf.Floor(k / resolution)));
+                                            pixels[k] = t_source.GetPixelBilinear(incX * ((float)k % resolution), incY * Mathf.Floor(k / resolution));
                                         }
 
                                         loadedPixels.Add(currTileAsset.type, pixels);
@@ -859,7 +859,7 @@ namespace Glade.Map.Server
 
                             for (int k = 0; k < t_resultTex.Length; k++)
                             {
-                                t_resultTex[k] = t_source.GetPixelBilinear((float)incX * ((float)k % (resolution)), (float)incY * ((float)Mathf.Floor(k / (resolution))));
+                                t_resultTex[k] = t_source.GetPixelBilinear(incX * ((float)k % (resolution)), incY * Mathf.Floor(k / (resolution)));
                             }
                         }
                         
@@ -897,11 +897,11 @@ namespace Glade.Map.Server
         {
             Texture2D result = new Texture2D(targetWidth, targetHeight, source.format, true);
             Color[] rpixels = result.GetPixels(0);
-            float incX = (1.0f / (float)targetWidth);
-            float incY = (1.0f / (float)targetHeight);
+            float incX = (1.0f / targetWidth);
+            float incY = (1.0f / targetHeight);
             for (int k = 0; k < rpixels.Length; k++)
             {
-                rpixels[k] = source.GetPixelBilinear((float)incX * ((float)k % targetWidth), (float)incY * ((float)Mathf.Floor(k / targetWidth)));
+                rpixels[k] = source.GetPixelBilinear(incX * ((float)k % targetWidth), incY * Mathf.Floor(k / targetWidth));
             }
             result.SetPixels(rpixels, 0);
             result.Apply();
