@@ -45,9 +45,6 @@ namespace Glade.Map
         public override void InitializeElevation(Chunk chunk)
         {
             noiseMap = NoiseMap.Generate(chunk.x * 10, chunk.y * 10, 10, 10, subTerrain.scale, chunk.map.seed);
-
-            int r = noiseMap.GetLength(0);//number of rows
-            int c = noiseMap.GetLength(1);//number of collumns
         }
 
         public override TileType GetTileAssetType(int x, int y)

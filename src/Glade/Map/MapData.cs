@@ -590,8 +590,7 @@ namespace Glade.Map
         {
             // Linear search over all chunks. Returns null when no chunk has these chunk
             // coordinates.
-            Chunk chunk = chunks.Find((Chunk c) => c.x == x && c.y == y);
-            return chunk;
+            return chunks.Find((Chunk c) => c.x == x && c.y == y);
         }
         public Chunk GetChunkAt(Vector2Int pos)
         {

@@ -18,8 +18,7 @@ namespace Glade.Map
                 {
                     return 0; 
                 }
-                        int wallstate = 1;
-               return wallstate;
+                return 1;
             }
         }
 

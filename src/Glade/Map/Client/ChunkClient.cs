@@ -24,8 +24,7 @@ namespace Glade.Map.Client {
 			this.map = map;
 			this.biome = chunkData.biome;
 			droppedItems = new List<SerializedItem>();
-			Tile[,,] recievedTiles = chunkData.getTiles(this);
-			tiles = recievedTiles;
+			tiles = chunkData.getTiles(this);
 			blockingMask	= new BlockingMaskTile[10,10];
 			edgeMask 		= new EdgeMaskTile[10,10];
 			wallMask		= new WallMaskTile[10,10];

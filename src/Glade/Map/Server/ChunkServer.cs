@@ -108,8 +108,7 @@ namespace Glade.Map.Server
 
             this.navMeshTiles = new List<TileServer>();
 
-            Tile[,,] tiles = chunkData.getTiles(this);
-            this.tiles = tiles;
+            this.tiles = chunkData.getTiles(this);
 
             this.overlapTasks = new List<ChunkOverlapTask>();
             map.OnChunkDataReady += this.QueueOverlapTask;
@@ -427,8 +426,7 @@ namespace Glade.Map.Server
                 Message playerSpawn = new Message(NeoOpCode.NPC_SPAWN, playerSpawnPacket);
                 player.Send(playerSpawn);
             }
-            var handler = OnRegisterPlayer;
-            handler?.Invoke(player);
+            OnRegisterPlayer?.Invoke(player);
             return true;
         }
 
