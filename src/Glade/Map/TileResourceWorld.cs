@@ -141,13 +141,13 @@ namespace Glade.Map
             }
 
             // create damage indicator
-            GameObject damageIndicator_obj = PrefabManager.GetPrefabByType(PrefabManager.PrefabType.DamageIndicator);
+            GameObject damageIndicatorPrefab = PrefabManager.GetPrefabByType(PrefabManager.PrefabType.DamageIndicator);
             Vector3 position = tile.GetRect().center;
 
             Vector3 randomOffset = UnityEngine.Random.Range(-0.25f, 0.25f) * Vector2.one;
 
-            GameObject damageIndicatoggameObject = Instantiate(damageIndicator_obj, position + randomOffset, Quaternion.identity);
-            Glade.UI.DamageIndicator damageIndicator = damageIndicatoggameObject.GetComponent<Glade.UI.DamageIndicator>();
+            GameObject damageIndicatorObject = Instantiate(damageIndicatorPrefab, position + randomOffset, Quaternion.identity);
+            Glade.UI.DamageIndicator damageIndicator = damageIndicatorObject.GetComponent<Glade.UI.DamageIndicator>();
             damageIndicator.SetValue(damage);
         }
 
