@@ -64,18 +64,18 @@ namespace Glade.Map.Server
             {
                 // The NPC is left alive while any player is within 20 units, so it never vanishes
                 // in view.
-                bool areTherPlayersInSight = false;
+                bool arePlayersInSight = false;
 
                 foreach (var p in chunkServer.registeredPlayers)
                 {
                     if (Vector2.Distance(p.Position, tile.worldPosition) < 20)
                     {
-                        areTherPlayersInSight = true;
+                        arePlayersInSight = true;
                         break;
                     }
                 }
 
-                if (!areTherPlayersInSight)
+                if (!arePlayersInSight)
                 {
                     NpcInstance.GetComponent<NPC>().Despawn();
                 }
