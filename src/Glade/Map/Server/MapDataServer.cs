@@ -491,7 +491,7 @@ namespace Glade.Map.Server
             //Get Playerspawn
             Vector2 spawnPosition = GameManager.PlayerSpawnPosition;
             // The first custom structure is placed at the spawn chunk minus one on both axes.
-            Vector2Int spawnctorChunkPos = GetChunkPosFromWorldPos(spawnPosition);
+            Vector2Int spawnChunkPos = GetChunkPosFromWorldPos(spawnPosition);
             // This holds the full map size; the loops halve it. Example: Mapsize 100 covers chunks
             // -50..49.
             var halfMapSize = MapManager.Instance.Mapsize;
@@ -501,7 +501,7 @@ namespace Glade.Map.Server
                 for (int y = -(halfMapSize / 2); y < halfMapSize / 2; y++)
                 {
                     MapMeta rolledChunk;
-                    if (CustomChunks.Count > 0 && x == spawnctorChunkPos.x - 1 && y == spawnctorChunkPos.y - 1)
+                    if (CustomChunks.Count > 0 && x == spawnChunkPos.x - 1 && y == spawnChunkPos.y - 1)
                     {
                         UnityEngine.Debug.LogWarning("PLACING CUSTOM CHUNK");
                         rolledChunk = CustomChunks[0];
