@@ -618,8 +618,8 @@ namespace Glade.Map.Server
             {
                 for (int ihigh = 0; ihigh < chunksHigh; ihigh++)
                 {
-                    var backgroundTextureColors = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
-                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, backgroundTextureColors);
+                    var biome = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
+                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, biome);
 
                     //Draw every included tile of the chunk
                     Tile[,,] tiles = tempChunk.tiles;
@@ -666,7 +666,7 @@ namespace Glade.Map.Server
                                         pixels = loadedPixels[currTileAsset.type];
                                     }
 
-                                    var biomePixels = overlayColors[backgroundTextureColors.type];
+                                    var biomePixels = overlayColors[biome.type];
                                     for (int p = 0; p < pixels.Length; p++)
                                     {
                                         // Partly transparent pixels take the biome background's
@@ -789,8 +789,8 @@ namespace Glade.Map.Server
             {
                 for (int ihigh = 0; ihigh < chunksHigh; ihigh++)
                 {
-                    var backgroundTextureColors = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
-                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, backgroundTextureColors);
+                    var biome = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
+                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, biome);
 
                     //Find the most frequented tiletype in the chunk
                     Tile[,,] tiles = tempChunk.tiles;
@@ -835,7 +835,7 @@ namespace Glade.Map.Server
                     // A chunk without any included tile shows its biome background alone.
                     if (countedTileAssets.Count == 0)
                     {
-                        map.SetPixels((iwide) * resolution, (ihigh) * resolution, 1 * resolution, 1 * resolution, biomeColors[backgroundTextureColors]);
+                        map.SetPixels((iwide) * resolution, (ihigh) * resolution, 1 * resolution, 1 * resolution, biomeColors[biome]);
                         continue;
                     }
                     // When weights tie, the order of the dictionary decides.
@@ -866,7 +866,7 @@ namespace Glade.Map.Server
                         loadedColors[mostFrequentTileAsset.type] = t_resultTex;
                     }
                     var currColors = loadedColors[mostFrequentTileAsset.type];
-                    var biomeColor = biomeColors[backgroundTextureColors];
+                    var biomeColor = biomeColors[biome];
                     for (int c = 0; c < currColors.Length; c++)
                     {
                         // Blends by alpha over the biome colour. Any pixel that is still partly
