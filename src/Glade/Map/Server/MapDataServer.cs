@@ -494,11 +494,11 @@ namespace Glade.Map.Server
             Vector2Int spawnChunkPos = GetChunkPosFromWorldPos(spawnPosition);
             // This holds the full map size; the loops halve it. Example: Mapsize 100 covers chunks
             // -50..49.
-            var halfMapSize = MapManager.Instance.Mapsize;
+            var mapSize = MapManager.Instance.Mapsize;
 
-            for (int x = -(halfMapSize / 2); x < halfMapSize / 2; x++)
+            for (int x = -(mapSize / 2); x < mapSize / 2; x++)
             {
-                for (int y = -(halfMapSize / 2); y < halfMapSize / 2; y++)
+                for (int y = -(mapSize / 2); y < mapSize / 2; y++)
                 {
                     MapMeta rolledChunk;
                     if (CustomChunks.Count > 0 && x == spawnChunkPos.x - 1 && y == spawnChunkPos.y - 1)
