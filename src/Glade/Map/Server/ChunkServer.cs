@@ -586,18 +586,18 @@ namespace Glade.Map.Server
                                 // Walks the whole footprint, which is colliderBlock.x by
                                 // colliderBlock.y cells. The first cell that refuses the asset
                                 // cancels the placement.
-                                for (int xAdd = 0; xAdd < tileAsset.colliderBlock.y; xAdd++)
+                                for (int yAdd = 0; yAdd < tileAsset.colliderBlock.y; yAdd++)
                                 {
 
-                                    for (int yAdd = 0; yAdd < tileAsset.colliderBlock.x; yAdd++)
+                                    for (int xAdd = 0; xAdd < tileAsset.colliderBlock.x; xAdd++)
                                     {
-                                        if (!this.blockingMask[x + yAdd, y + xAdd].IsPlacementAllowed(tileAsset))
+                                        if (!this.blockingMask[x + xAdd, y + yAdd].IsPlacementAllowed(tileAsset))
                                         {
                                             isPlacementAllowed = false;
                                             break;
                                         }
 
-                                        var blockingMask = new BlockingMaskTile(x + yAdd, y + xAdd, 0, this);
+                                        var blockingMask = new BlockingMaskTile(x + xAdd, y + yAdd, 0, this);
                                         affectedTiles[i] = blockingMask;
                                         blockingMask.AddBlockedState(tileAsset.FlaggedBlockedState);
 
