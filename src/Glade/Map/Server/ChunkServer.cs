@@ -358,16 +358,17 @@ namespace Glade.Map.Server
                     i--;
                 }
             }
-            // opt starts at 1 and is only ever decreased here. So the first call ends without
-            // repeating the passes, and later calls drive it below zero and never repeat either.
-            opt--;
-            if (opt > 0)
+            // remainingOptimizationPasses starts at 1 and is only ever decreased here. So the first
+            // call ends without repeating the passes, and later calls drive it below zero and never
+            // repeat either.
+            remainingOptimizationPasses--;
+            if (remainingOptimizationPasses > 0)
             {
                 OptimizeNavColliders(this);
             }
         }
 
-        int opt = 1;
+        int remainingOptimizationPasses = 1;
 
         /// <summary>
         /// Fills every layer with an empty TileServer and clears the deko flags. The deko mask is
