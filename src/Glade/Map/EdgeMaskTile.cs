@@ -148,14 +148,14 @@ namespace Glade.Map
             {
                 // Only border cells of a 10 by 10 chunk (index 0 or 9) have neighbours in another
                 // chunk, and only those neighbours must be told to resolve this side again.
-                if (x == 9 && surroundingTiles[1] != null)//right
-                    surroundingTiles[1].NotifyMissingNeighbour(this);
-                if (y == 9 && surroundingTiles[0] != null)//top
-                    surroundingTiles[0].NotifyMissingNeighbour(this);
-                if (y == 0 && surroundingTiles[2] != null)//bot
-                    surroundingTiles[2].NotifyMissingNeighbour(this);
-                if (x == 0 && surroundingTiles[3] != null)//left
-                    surroundingTiles[3].NotifyMissingNeighbour(this);
+                if (x == 9 && surroundingTiles[right] != null)//right
+                    surroundingTiles[right].NotifyMissingNeighbour(this);
+                if (y == 9 && surroundingTiles[top] != null)//top
+                    surroundingTiles[top].NotifyMissingNeighbour(this);
+                if (y == 0 && surroundingTiles[bot] != null)//bot
+                    surroundingTiles[bot].NotifyMissingNeighbour(this);
+                if (x == 0 && surroundingTiles[left] != null)//left
+                    surroundingTiles[left].NotifyMissingNeighbour(this);
             }
 
             base.Destroy();
