@@ -32,7 +32,7 @@ namespace Glade.Map
         /// <summary>
         /// Rect takes (x, y, width, height): chunk (2,3) covers 20..30 by 30..40.
         /// </summary>
-        public Rect bounds => new Rect(x * 10, y * 10, 10, 10);
+        public Rect bounds => new Rect(x * width, y * height, width, height);
 
         public Tile[,,] tiles { get; protected set; }
         public int depth => tiles.GetLength(0);
@@ -80,8 +80,8 @@ namespace Glade.Map
             // Chunk coordinates are in chunk units, so the container sits at x*10, y*10 in world
             // space, e.g. chunk (2,3) starts at world (20,30).
             container.position = new Vector3(x * width, y * height, 0);
-            for (int ix = 0; ix < 10; ix++)
-                for (int iy = 0; iy < 10; iy++)
+            for (int ix = 0; ix < size; ix++)
+                for (int iy = 0; iy < size; iy++)
                 {
                     // The masks are indexed [x, y] with iy as the first index here; the loop
                     // covers all 100 cells of the 10x10 chunk either way.

@@ -148,9 +148,9 @@ namespace Glade.Map
             {
                 // Only border cells of a 10 by 10 chunk (index 0 or 9) have neighbours in another
                 // chunk, and only those neighbours must be told to resolve this side again.
-                if (x == 9 && surroundingTiles[right] != null)//right
+                if (x == Chunk.size - 1 && surroundingTiles[right] != null)//right
                     surroundingTiles[right].NotifyMissingNeighbour(this);
-                if (y == 9 && surroundingTiles[top] != null)//top
+                if (y == Chunk.size - 1 && surroundingTiles[top] != null)//top
                     surroundingTiles[top].NotifyMissingNeighbour(this);
                 if (y == 0 && surroundingTiles[bot] != null)//bot
                     surroundingTiles[bot].NotifyMissingNeighbour(this);
@@ -329,7 +329,7 @@ namespace Glade.Map
             TileAsset nAsset;
             // Chunks are 10 cells wide; neighbours outside the chunk are looked up by world
             // position.
-            if (y + 1 < 10)
+            if (y + 1 < Chunk.size)
             {
                 surroundingTiles[top] = chunk.edgeMask[x, y + 1];
             }
@@ -351,7 +351,7 @@ namespace Glade.Map
                 presentNeighbourAssets.Add(nAsset);
 
             //right
-            if (x + 1 < 10)
+            if (x + 1 < Chunk.size)
             {
                 surroundingTiles[right] = chunk.edgeMask[x + 1, y];
             }

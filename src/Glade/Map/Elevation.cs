@@ -44,7 +44,7 @@ namespace Glade.Map
         /// </summary>
         public override void InitializeElevation(Chunk chunk)
         {
-            noiseMap = NoiseMap.Generate(chunk.x * 10, chunk.y * 10, 10, 10, subTerrain.scale, chunk.map.seed);
+            noiseMap = NoiseMap.Generate(chunk.x * Chunk.width, chunk.y * Chunk.height, Chunk.width, Chunk.height, subTerrain.scale, chunk.map.seed);
         }
 
         public override TileType GetTileAssetType(int x, int y)

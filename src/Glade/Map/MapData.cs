@@ -600,7 +600,7 @@ namespace Glade.Map
         {
             // Chunks are 10 world units wide. FloorToInt keeps negatives correct: x = -0.5 gives
             // chunk -1, and x = 15 gives chunk 1.
-            int x = Mathf.FloorToInt(pos.x / 10f), y = Mathf.FloorToInt(pos.y / 10f);
+            int x = Mathf.FloorToInt(pos.x / Chunk.width), y = Mathf.FloorToInt(pos.y / Chunk.height);
             return new Vector2Int(x, y);
         }
         public Chunk GetChunkFromWorldPosition(Vector2 pos)

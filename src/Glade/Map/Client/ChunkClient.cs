@@ -25,9 +25,9 @@ namespace Glade.Map.Client {
 			this.biome = chunkData.biome;
 			droppedItems = new List<SerializedItem>();
 			tiles = chunkData.getTiles(this);
-			blockingMask	= new BlockingMaskTile[10,10];
-			edgeMask 		= new EdgeMaskTile[10,10];
-			wallMask		= new WallMaskTile[10,10];
+			blockingMask	= new BlockingMaskTile[width,height];
+			edgeMask 		= new EdgeMaskTile[width,height];
+			wallMask		= new WallMaskTile[width,height];
 			Init();
 			
 			overlapTasks = new List<ChunkOverlapTask>();
@@ -54,8 +54,8 @@ namespace Glade.Map.Client {
 		}
 
 		void SetupOverlayTasks(Chunk chunk) {
-			for(int x = 0; x < 10; x++) {
-				for(int y = 0; y < 10; y++) {
+			for(int x = 0; x < width; x++) {
+				for(int y = 0; y < height; y++) {
 					// Any edge mask cell may return null when it has no overlap task; only
 					// non-null tasks are kept.
 					ChunkOverlapTask task = edgeMask[x,y].trySetupAffectedTiles();
@@ -101,8 +101,8 @@ namespace Glade.Map.Client {
 			blockerParent = new GameObject("blocker Parent").transform;
 			blockerParent.SetParent(container);
 
-			for(int x = 0; x < 10; x++) {
-				for(int y = 0; y < 10; y++) {
+			for(int x = 0; x < width; x++) {
+				for(int y = 0; y < height; y++) {
 					// The loop variables are passed swapped into IsBlockedXY, and the quad
 					// position uses the same swap, so quad placement follows IsBlockedXY's
 					// argument order.
@@ -172,13 +172,13 @@ namespace Glade.Map.Client {
 			}
 			// Only the border ring of edge masks is destroyed; corners are visited twice, once by
 			// each loop.
-			for(int i = 0; i < 10; i++) {
+			for(int i = 0; i < width; i++) {
 				edgeMask[i,0].Destroy();
-				edgeMask[i,9].Destroy();
+				edgeMask[i,height - 1].Destroy();
 			}
-			for(int j = 0; j < 10; j++) {
+			for(int j = 0; j < height; j++) {
 				edgeMask[0,j].Destroy();
-				edgeMask[9,j].Destroy();
+				edgeMask[width - 1,j].Destroy();
 			}
 		}
 	}

@@ -296,7 +296,7 @@ namespace Glade.Map.Client {
 			// Each tile becomes a 2x2 pixel block, so a 10x10 chunk covers 20x20 pixels.
 			int size = 2; // number of pixels per tile to draw. This helps tile/text legibility
 			
-			Texture2D tile = new Texture2D(10 * size, 10 * size);
+			Texture2D tile = new Texture2D(Chunk.width * size, Chunk.height * size);
 
 			int drawnTiles = 0;
 			for(int x = 0; x < chunk.tiles.GetLength(2); x++) {
@@ -394,8 +394,8 @@ namespace Glade.Map.Client {
 
 		public void ValidateChunks(float x, float y) {
 			// Chunk indexes, not tiles
-			int ix = Mathf.FloorToInt(x / 10.0f);
-			int iy = Mathf.FloorToInt(y / 10.0f);
+			int ix = Mathf.FloorToInt(x / Chunk.width);
+			int iy = Mathf.FloorToInt(y / Chunk.height);
 			int cullingRadius = 3;
 			int minX = ix - cullingRadius;
 			int maxX = ix + cullingRadius;

@@ -56,8 +56,8 @@ namespace Glade.Map.Server
             this.tiles = new Tile[depth, MapManager.dimension, MapManager.dimension];
             this.blockingMask = new BlockingMaskTile[MapManager.dimension, MapManager.dimension];
             this.wallMask = new WallMaskTile[MapManager.dimension, MapManager.dimension];
-            this.edgeMask = new EdgeMaskTile[10, 10];
-            this.dekoMask = new bool[10, 10];
+            this.edgeMask = new EdgeMaskTile[MapManager.dimension, MapManager.dimension];
+            this.dekoMask = new bool[MapManager.dimension, MapManager.dimension];
 
             this.navMeshTiles = new List<TileServer>();
             
@@ -103,8 +103,8 @@ namespace Glade.Map.Server
             this.npcSpawners = new List<NpcSpawner>();
             this.blockingMask = new BlockingMaskTile[MapManager.dimension, MapManager.dimension];
             this.wallMask = new WallMaskTile[MapManager.dimension, MapManager.dimension];
-            this.edgeMask = new EdgeMaskTile[10, 10];
-            this.dekoMask = new bool[10, 10];
+            this.edgeMask = new EdgeMaskTile[MapManager.dimension, MapManager.dimension];
+            this.dekoMask = new bool[MapManager.dimension, MapManager.dimension];
 
             this.navMeshTiles = new List<TileServer>();
 

@@ -94,8 +94,8 @@ namespace Glade.Map.Server
 
             // A chunk is 10 tiles wide. FloorToInt keeps negative positions in the right chunk: x
             // = -1 gives chunk -1, not 0.
-            int chunkX = Mathf.FloorToInt(x / 10f);
-            int chunkY = Mathf.FloorToInt(y / 10f);
+            int chunkX = Mathf.FloorToInt(x / (float)MapManager.dimension);
+            int chunkY = Mathf.FloorToInt(y / (float)MapManager.dimension);
             // 2 chunks on each side, giving (2*2+1)^2 = 25 chunks.
             int range = 2;
 
@@ -562,7 +562,7 @@ namespace Glade.Map.Server
             var chunksHalfHigh = chunksHigh / 2;
             var resolution = 2;
             // Example: Mapsize 100 gives 100 * 10 * 2 = 2000 pixels per side.
-            Texture2D map = new Texture2D(chunksWide * 10 * resolution, chunksHigh * 10 * resolution);
+            Texture2D map = new Texture2D(chunksWide * MapManager.dimension * resolution, chunksHigh * MapManager.dimension * resolution);
 
             List<TileType> includedTileTypes = new List<TileType>();
             includedTileTypes.Add(TileType.RockTile);
@@ -679,7 +679,7 @@ namespace Glade.Map.Server
                                     }
                                     // Offsets by half the map size in tiles, so world (0,0) lands
                                     // at the image centre.
-                                    map.SetPixels(Mathf.FloorToInt(currTile.worldPosition.x + chunksHalfWide * 10) * resolution, Mathf.FloorToInt(currTile.worldPosition.y + chunksHalfHigh * 10) * resolution, resolution, resolution, pixels);
+                                    map.SetPixels(Mathf.FloorToInt(currTile.worldPosition.x + chunksHalfWide * MapManager.dimension) * resolution, Mathf.FloorToInt(currTile.worldPosition.y + chunksHalfHigh * MapManager.dimension) * resolution, resolution, resolution, pixels);
                                 }
                             }
                         }
