@@ -126,7 +126,7 @@ namespace Glade.Map
             map.NotifyChunkDataIsReady(this);
             // Rendering continues inside the same coroutine, so stopping the coroutine also stops
             // rendering.
-            yield return Render2();
+            yield return RenderTiles();
         }
 
         public Transform RenderInCoroutine()
@@ -136,7 +136,7 @@ namespace Glade.Map
             return container;
         }
 
-        protected IEnumerator Render2()
+        protected IEnumerator RenderTiles()
         {
             // At most 50 tiles are rendered per frame; a counter at 50 yields and restarts,
             // independent of layer boundaries.
