@@ -239,18 +239,18 @@ namespace Glade.Map.Server
             int kernel_x = kernel.GetLength(0);
             int kernel_y = kernel.GetLength(1);
 
-            float erg = 0;
+            float sum = 0;
             for(int y = 0; y < kernel_y; y++)
             {
                 for(int x = 0; x < kernel_x; x++)
                 {
                     v += " " + area[x, y];
-                    erg += kernel[x, y] * area[x, y];
+                    sum += kernel[x, y] * area[x, y];
                 }
                 v += "\n";
             }
             Debug.Log(v);
-            return erg;
+            return sum;
         }
 
         private bool applyKernelBool(float[,] kernel, float[,] area, float optimum)
@@ -258,19 +258,19 @@ namespace Glade.Map.Server
             int kernel_x = kernel.GetLength(0);
             int kernel_y = kernel.GetLength(1);
 
-            float erg = 0;
+            float sum = 0;
             for (int y = 0; y < kernel_y; y++)
             {
                 for (int x = 0; x < kernel_x; x++)
                 {
-                    erg += kernel[x, y] * area[x, y];
+                    sum += kernel[x, y] * area[x, y];
                 }
             }
 
             // Exact float equality holds because every area value is 0 or 1 and every kernel
             // weight is -1, 0 or 1, so sums are small integers. Example: a Top edge gives 1 from
             // the one matching neighbour and 0 elsewhere, equal to optimum 1.
-            if (erg == optimum)
+            if (sum == optimum)
                 return true;
             else
                 return false;
