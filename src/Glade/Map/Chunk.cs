@@ -32,7 +32,7 @@ namespace Glade.Map
         /// <summary>
         /// Rect takes (x, y, width, height): chunk (2,3) covers 20..30 by 30..40.
         /// </summary>
-        public Rect bounds => new Rect(x * 10, y * 10, 10, 10);
+        public Rect bounds => new Rect(x * width, y * height, width, height);
 
         public Tile[,,] tiles { get; protected set; }
         public int depth => tiles.GetLength(0);
@@ -80,8 +80,8 @@ namespace Glade.Map
             // Chunk coordinates are in chunk units, so the container sits at x*10, y*10 in world
             // space, e.g. chunk (2,3) starts at world (20,30).
             container.position = new Vector3(x * width, y * height, 0);
-            for (int ix = 0; ix < 10; ix++)
-                for (int iy = 0; iy < 10; iy++)
+            for (int ix = 0; ix < size; ix++)
+                for (int iy = 0; iy < size; iy++)
                 {
                     // The masks are indexed [x, y] with iy as the first index here; the loop
                     // covers all 100 cells of the 10x10 chunk either way.
@@ -126,7 +126,7 @@ namespace Glade.Map
             map.NotifyChunkDataIsReady(this);
             // Rendering continues inside the same coroutine, so stopping the coroutine also stops
             // rendering.
-            yield return Render2();
+            yield return RenderTiles();
         }
 
         public Transform RenderInCoroutine()
@@ -136,7 +136,7 @@ namespace Glade.Map
             return container;
         }
 
-        protected IEnumerator Render2()
+        protected IEnumerator RenderTiles()
         {
             // At most 50 tiles are rendered per frame; a counter at 50 yields and restarts,
             // independent of layer boundaries.
@@ -226,9 +226,9 @@ namespace Glade.Map
         {
             // depth - (depth - z) equals z, so the result is 1 - (z - 5) * 0.0016; layer 0 gives
             // 1.008, layer 5 gives 1.0, higher layers move toward the camera.
-            int fuck = depth - (depth - z);
-            fuck -= 5;
-            return 1f + (fuck * -LayerDistance);
+            int layerOffset = depth - (depth - z);
+            layerOffset -= 5;
+            return 1f + (layerOffset * -LayerDistance);
         }
 
         public bool IsBlockedXY(int x, int y, TileAsset asset)
@@ -274,10 +274,10 @@ namespace Glade.Map
 
             Debug.Log("Rotation " + tile.rotation.ToString());
 
-            Chunk.ChunkOverlapTask tasd = tile.trySetupAffectedTiles();
-            if (tasd != null)
+            Chunk.ChunkOverlapTask task = tile.trySetupAffectedTiles();
+            if (task != null)
             {
-                overlapTasks.Add(tasd);
+                overlapTasks.Add(task);
             }
 
             bool shouldRender = true;
@@ -364,15 +364,15 @@ namespace Glade.Map
             Debug.Log(depth);
             Debug.Log(BlockingMaskTile.blockedStateCount);
             Debug.Log((int) tileAsset.FlaggedBlockedState);
-            Debug.Log(ToInt((int) tileAsset.FlaggedBlockedState));
+            Debug.Log(LowestSetBitPosition((int) tileAsset.FlaggedBlockedState));
             Debug.Log(tileAsset.FlaggedBlockedState.ToString());
-            Debug.Log(depth - BlockingMaskTile.blockedStateCount + ToInt((int) tileAsset.FlaggedBlockedState) - 3);
+            Debug.Log(depth - BlockingMaskTile.blockedStateCount + LowestSetBitPosition((int) tileAsset.FlaggedBlockedState) - 3);
             // The layer is chosen by the asset's lowest flagged blocked state, counted from depth
             // minus blockedStateCount minus 3.
-            return depth - BlockingMaskTile.blockedStateCount + ToInt((int) tileAsset.FlaggedBlockedState) - 3;
+            return depth - BlockingMaskTile.blockedStateCount + LowestSetBitPosition((int) tileAsset.FlaggedBlockedState) - 3;
         }
 
-        private int ToInt(int n)
+        private int LowestSetBitPosition(int n)
         {
             // n & -n keeps only the lowest set bit, and log2 of it plus one is that bit's 1-based
             // position; 1 gives 1, 4 gives 3, 12 gives 3. For 0 the log is negative infinity and
@@ -426,19 +426,19 @@ namespace Glade.Map
         {
             // GetItemByInstanceId returns null when the id is unknown (an item already removed or
             // not in this chunk); there is nothing to remove then.
-            SerializedItem serilizedItem = GetItemByInstanceId(itemData.instanceId);
-            if (serilizedItem == null)
+            SerializedItem serializedItem = GetItemByInstanceId(itemData.instanceId);
+            if (serializedItem == null)
                 return;
-            serilizedItem.itemData = itemData;
-            this.droppedItems.Remove(serilizedItem);
-            serilizedItem.Kill();
+            serializedItem.itemData = itemData;
+            this.droppedItems.Remove(serializedItem);
+            serializedItem.Kill();
         }
 
 
         public void AddItemFromItemUpdate(ItemData itemData)
         {
-            SerializedItem serilizedItem = new SerializedItem(itemData, this);
-            this.droppedItems.Add(serilizedItem);
+            SerializedItem serializedItem = new SerializedItem(itemData, this);
+            this.droppedItems.Add(serializedItem);
             // highestItemId tracks the largest id seen so GetNextItemId never reissues an id
             // already loaded or received.
             if (itemData.instanceId > this.highestItemId)
@@ -446,7 +446,7 @@ namespace Glade.Map
                 this.highestItemId = itemData.instanceId;
             }
 
-            this.InstantiateItem(serilizedItem);
+            this.InstantiateItem(serializedItem);
         }
 
         protected SerializedItem GetItemByInstanceId(short id)
@@ -464,7 +464,7 @@ namespace Glade.Map
             return null;
         }
 
-        public void RemoveItemWithoutDestory(SerializedItem serializedItem)
+        public void RemoveItemWithoutDestroy(SerializedItem serializedItem)
         {
             this.droppedItems.Remove(serializedItem);
         }
@@ -527,10 +527,10 @@ namespace Glade.Map
             for (int ix = 0; ix < width; ix++)
                 for (int iy = 0; iy < height; iy++)
                 {
-                    Chunk.ChunkOverlapTask tasd = wallMask[ix, iy].trySetupAffectedTiles();
-                    if (tasd != null)
+                    Chunk.ChunkOverlapTask task = wallMask[ix, iy].trySetupAffectedTiles();
+                    if (task != null)
                     {
-                        overlapTasks.Add(tasd);
+                        overlapTasks.Add(task);
                     }
                 }
         }

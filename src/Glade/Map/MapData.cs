@@ -590,8 +590,7 @@ namespace Glade.Map
         {
             // Linear search over all chunks. Returns null when no chunk has these chunk
             // coordinates.
-            Chunk chunk = chunks.Find((Chunk c) => c.x == x && c.y == y);
-            return chunk;
+            return chunks.Find((Chunk c) => c.x == x && c.y == y);
         }
         public Chunk GetChunkAt(Vector2Int pos)
         {
@@ -601,7 +600,7 @@ namespace Glade.Map
         {
             // Chunks are 10 world units wide. FloorToInt keeps negatives correct: x = -0.5 gives
             // chunk -1, and x = 15 gives chunk 1.
-            int x = Mathf.FloorToInt(pos.x / 10f), y = Mathf.FloorToInt(pos.y / 10f);
+            int x = Mathf.FloorToInt(pos.x / Chunk.width), y = Mathf.FloorToInt(pos.y / Chunk.height);
             return new Vector2Int(x, y);
         }
         public Chunk GetChunkFromWorldPosition(Vector2 pos)
@@ -656,7 +655,7 @@ namespace Glade.Map
         {
             // The chunk comes from the world position, but the tile's own x, y and z are passed as
             // they are.
-            GetChunkFromWorldPosition(tile.worldPosition).SetTileAt((int)tile.x, (int)tile.y, (int)tile.z, tile);
+            GetChunkFromWorldPosition(tile.worldPosition).SetTileAt(tile.x, tile.y, tile.z, tile);
         }
 
         /// <summary>

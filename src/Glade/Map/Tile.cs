@@ -256,7 +256,7 @@ namespace Glade.Map
                 foreach (var affectedTile in AffectedTiles)
                 {
                     affectedTile.RemoveBlockingTile(this);
-                    affectedTile.chunk.wallMask[(int)affectedTile.x, (int)affectedTile.y].UnRegisterTile(this);
+                    affectedTile.chunk.wallMask[affectedTile.x, affectedTile.y].UnRegisterTile(this);
                 }
             }
 
@@ -377,9 +377,9 @@ namespace Glade.Map
                 bool isClient = this.chunk is Client.ChunkClient;
                 foreach (BlockingMaskTile blockingMaskTile in tilesToCheck)
                 {
-                    var foo = blockingMaskTile.chunk.blockingMask[blockingMaskTile.x, blockingMaskTile.y];
-                    foo.AddBlockingTile(this);
-                    AffectedTiles[j] = foo;
+                    var maskTile = blockingMaskTile.chunk.blockingMask[blockingMaskTile.x, blockingMaskTile.y];
+                    maskTile.AddBlockingTile(this);
+                    AffectedTiles[j] = maskTile;
                     if (isWall)
                         blockingMaskTile.chunk.wallMask[blockingMaskTile.x, blockingMaskTile.y].RegisterTile(this);
 
@@ -406,7 +406,7 @@ namespace Glade.Map
         /// <summary>
         /// The base class only raises the event. Subclasses apply the actual health change.
         /// </summary>
-        public virtual void DamageApply(int damage,Actors.Actor damaginActor, bool forceDestructable = false)
+        public virtual void DamageApply(int damage,Actors.Actor damagingActor, bool forceDestructable = false)
         {
             OnDamageTaken?.Invoke(damage);            
         }

@@ -112,7 +112,7 @@ namespace Glade.Map
             {
                 // Scales the shake by the share of base health: 20 damage on a 100 HP asset gives
                 // 1.0.
-                damageAnimator.DamageApply(((float)damage / (float)tile.tileAsset.health) * 5f);
+                damageAnimator.DamageApply(((float)damage / tile.tileAsset.health) * 5f);
                 // Redistributed damage returns 0 and skips both the tile's own damage and the
                 // indicator.
                 return 0;
@@ -121,7 +121,7 @@ namespace Glade.Map
 
             
 
-            damageAnimator.DamageApply(((float)damage / (float)tile.tileAsset.health) * 5f);
+            damageAnimator.DamageApply(((float)damage / tile.tileAsset.health) * 5f);
             tile.DamageApply(damage, damagingActor, false);
 
             // client: create damage indicator
@@ -141,13 +141,13 @@ namespace Glade.Map
             }
 
             // create damage indicator
-            GameObject damageIndicator_obj = PrefabManager.GetPrefabByType(PrefabManager.PrefabType.DamageIndicator);
+            GameObject damageIndicatorPrefab = PrefabManager.GetPrefabByType(PrefabManager.PrefabType.DamageIndicator);
             Vector3 position = tile.GetRect().center;
 
             Vector3 randomOffset = UnityEngine.Random.Range(-0.25f, 0.25f) * Vector2.one;
 
-            GameObject damageIndicatoggameObject = Instantiate(damageIndicator_obj, position + randomOffset, Quaternion.identity);
-            Glade.UI.DamageIndicator damageIndicator = damageIndicatoggameObject.GetComponent<Glade.UI.DamageIndicator>();
+            GameObject damageIndicatorObject = Instantiate(damageIndicatorPrefab, position + randomOffset, Quaternion.identity);
+            Glade.UI.DamageIndicator damageIndicator = damageIndicatorObject.GetComponent<Glade.UI.DamageIndicator>();
             damageIndicator.SetValue(damage);
         }
 

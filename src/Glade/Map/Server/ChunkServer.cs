@@ -56,8 +56,8 @@ namespace Glade.Map.Server
             this.tiles = new Tile[depth, MapManager.dimension, MapManager.dimension];
             this.blockingMask = new BlockingMaskTile[MapManager.dimension, MapManager.dimension];
             this.wallMask = new WallMaskTile[MapManager.dimension, MapManager.dimension];
-            this.edgeMask = new EdgeMaskTile[10, 10];
-            this.dekoMask = new bool[10, 10];
+            this.edgeMask = new EdgeMaskTile[MapManager.dimension, MapManager.dimension];
+            this.dekoMask = new bool[MapManager.dimension, MapManager.dimension];
 
             this.navMeshTiles = new List<TileServer>();
             
@@ -103,13 +103,12 @@ namespace Glade.Map.Server
             this.npcSpawners = new List<NpcSpawner>();
             this.blockingMask = new BlockingMaskTile[MapManager.dimension, MapManager.dimension];
             this.wallMask = new WallMaskTile[MapManager.dimension, MapManager.dimension];
-            this.edgeMask = new EdgeMaskTile[10, 10];
-            this.dekoMask = new bool[10, 10];
+            this.edgeMask = new EdgeMaskTile[MapManager.dimension, MapManager.dimension];
+            this.dekoMask = new bool[MapManager.dimension, MapManager.dimension];
 
             this.navMeshTiles = new List<TileServer>();
 
-            Tile[,,] tiles = chunkData.getTiles(this);
-            this.tiles = tiles;
+            this.tiles = chunkData.getTiles(this);
 
             this.overlapTasks = new List<ChunkOverlapTask>();
             map.OnChunkDataReady += this.QueueOverlapTask;
@@ -359,16 +358,17 @@ namespace Glade.Map.Server
                     i--;
                 }
             }
-            // opt starts at 1 and is only ever decreased here. So the first call ends without
-            // repeating the passes, and later calls drive it below zero and never repeat either.
-            opt--;
-            if (opt > 0)
+            // remainingOptimizationPasses starts at 1 and is only ever decreased here. So the first
+            // call ends without repeating the passes, and later calls drive it below zero and never
+            // repeat either.
+            remainingOptimizationPasses--;
+            if (remainingOptimizationPasses > 0)
             {
                 OptimizeNavColliders(this);
             }
         }
 
-        int opt = 1;
+        int remainingOptimizationPasses = 1;
 
         /// <summary>
         /// Fills every layer with an empty TileServer and clears the deko flags. The deko mask is
@@ -384,7 +384,7 @@ namespace Glade.Map.Server
 
                     for (int z = 0; z < this.depth; z++)
                     {
-                        this.tiles[z, y, x] = new TileServer(x, y, z, this as Chunk);
+                        this.tiles[z, y, x] = new TileServer(x, y, z, this);
                     }
                 }
             }
@@ -392,7 +392,7 @@ namespace Glade.Map.Server
 
         public override Tile CreateTile(int x, int y, int z)
         {
-            Tile tile = new TileServer(x, y, z, this as Chunk);
+            Tile tile = new TileServer(x, y, z, this);
             this.tiles[z, y, x] = tile;
             return tile;
         }
@@ -415,20 +415,19 @@ namespace Glade.Map.Server
             if (this.HasRegisteredPlayer(player))
                 return false;
 
-            this.registeredPlayers.Add((NetPlayer)player);
+            this.registeredPlayers.Add(player);
             player.RegisterChunk(this, false);
 
-            Message message = new Message(NeoOpCode.CHUNK_CREATE, (ISerializablePacket)this.SaveAsPacket());
+            Message message = new Message(NeoOpCode.CHUNK_CREATE, this.SaveAsPacket());
             player.Send(message);
 
             foreach (var npc in this.registeredNPCs)
             {
                 PlayerSpawn playerSpawnPacket = new PlayerSpawn(npc);
-                Message playerSpawn = new Message(NeoOpCode.NPC_SPAWN, (ISerializablePacket)playerSpawnPacket);
+                Message playerSpawn = new Message(NeoOpCode.NPC_SPAWN, playerSpawnPacket);
                 player.Send(playerSpawn);
             }
-            var handler = OnRegisterPlayer;
-            handler?.Invoke(player);
+            OnRegisterPlayer?.Invoke(player);
             return true;
         }
 
@@ -442,11 +441,11 @@ namespace Glade.Map.Server
             if (!this.HasRegisteredPlayer(player))
                 return false;
 
-            this.registeredPlayers.Remove((NetPlayer)player);
+            this.registeredPlayers.Remove(player);
 
             if (sendFeedback)
             {
-                Message message = new Message(NeoOpCode.CHUNK_DESTROY, (ISerializablePacket)new ChunkDestroy((Chunk)this));
+                Message message = new Message(NeoOpCode.CHUNK_DESTROY, new ChunkDestroy(this));
                 player.Send(message);
 
                 foreach (var npc in this.registeredNPCs)
@@ -588,18 +587,18 @@ namespace Glade.Map.Server
                                 // Walks the whole footprint, which is colliderBlock.x by
                                 // colliderBlock.y cells. The first cell that refuses the asset
                                 // cancels the placement.
-                                for (int xAdd = 0; xAdd < tileAsset.colliderBlock.y; xAdd++)
+                                for (int yAdd = 0; yAdd < tileAsset.colliderBlock.y; yAdd++)
                                 {
 
-                                    for (int yAdd = 0; yAdd < tileAsset.colliderBlock.x; yAdd++)
+                                    for (int xAdd = 0; xAdd < tileAsset.colliderBlock.x; xAdd++)
                                     {
-                                        if (!this.blockingMask[x + yAdd, y + xAdd].IsPlacementAllowed(tileAsset))
+                                        if (!this.blockingMask[x + xAdd, y + yAdd].IsPlacementAllowed(tileAsset))
                                         {
                                             isPlacementAllowed = false;
                                             break;
                                         }
 
-                                        var blockingMask = new BlockingMaskTile(x + yAdd, y + xAdd, 0, this);
+                                        var blockingMask = new BlockingMaskTile(x + xAdd, y + yAdd, 0, this);
                                         affectedTiles[i] = blockingMask;
                                         blockingMask.AddBlockedState(tileAsset.FlaggedBlockedState);
 
@@ -641,7 +640,7 @@ namespace Glade.Map.Server
                                     foreach (var blockMask in affectedTiles)
                                     {
                                         Chunk overlapBlockMaskChunk = blockMask.chunk;
-                                        var overlapMask = overlapBlockMaskChunk.blockingMask[(int)blockMask.x, (int)blockMask.y];
+                                        var overlapMask = overlapBlockMaskChunk.blockingMask[blockMask.x, blockMask.y];
                                         overlapMask.AddBlockingTile(tile);
                                         tile.AffectedTiles[j] = overlapMask;
                                         j++;

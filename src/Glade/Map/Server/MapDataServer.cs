@@ -94,8 +94,8 @@ namespace Glade.Map.Server
 
             // A chunk is 10 tiles wide. FloorToInt keeps negative positions in the right chunk: x
             // = -1 gives chunk -1, not 0.
-            int chunkX = Mathf.FloorToInt(x / 10f);
-            int chunkY = Mathf.FloorToInt(y / 10f);
+            int chunkX = Mathf.FloorToInt(x / (float)MapManager.dimension);
+            int chunkY = Mathf.FloorToInt(y / (float)MapManager.dimension);
             // 2 chunks on each side, giving (2*2+1)^2 = 25 chunks.
             int range = 2;
 
@@ -491,17 +491,17 @@ namespace Glade.Map.Server
             //Get Playerspawn
             Vector2 spawnPosition = GameManager.PlayerSpawnPosition;
             // The first custom structure is placed at the spawn chunk minus one on both axes.
-            Vector2Int spawnctorChunkPos = GetChunkPosFromWorldPos(spawnPosition);
+            Vector2Int spawnChunkPos = GetChunkPosFromWorldPos(spawnPosition);
             // This holds the full map size; the loops halve it. Example: Mapsize 100 covers chunks
             // -50..49.
-            var halfMapSize = MapManager.Instance.Mapsize;
+            var mapSize = MapManager.Instance.Mapsize;
 
-            for (int x = -(halfMapSize / 2); x < halfMapSize / 2; x++)
+            for (int x = -(mapSize / 2); x < mapSize / 2; x++)
             {
-                for (int y = -(halfMapSize / 2); y < halfMapSize / 2; y++)
+                for (int y = -(mapSize / 2); y < mapSize / 2; y++)
                 {
                     MapMeta rolledChunk;
-                    if (CustomChunks.Count > 0 && x == spawnctorChunkPos.x - 1 && y == spawnctorChunkPos.y - 1)
+                    if (CustomChunks.Count > 0 && x == spawnChunkPos.x - 1 && y == spawnChunkPos.y - 1)
                     {
                         UnityEngine.Debug.LogWarning("PLACING CUSTOM CHUNK");
                         rolledChunk = CustomChunks[0];
@@ -562,7 +562,7 @@ namespace Glade.Map.Server
             var chunksHalfHigh = chunksHigh / 2;
             var resolution = 2;
             // Example: Mapsize 100 gives 100 * 10 * 2 = 2000 pixels per side.
-            Texture2D map = new Texture2D(chunksWide * 10 * resolution, chunksHigh * 10 * resolution);
+            Texture2D map = new Texture2D(chunksWide * MapManager.dimension * resolution, chunksHigh * MapManager.dimension * resolution);
 
             List<TileType> includedTileTypes = new List<TileType>();
             includedTileTypes.Add(TileType.RockTile);
@@ -618,8 +618,8 @@ namespace Glade.Map.Server
             {
                 for (int ihigh = 0; ihigh < chunksHigh; ihigh++)
                 {
-                    var backgroundTextureColors = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
-                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, backgroundTextureColors);
+                    var biome = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
+                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, biome);
 
                     //Draw every included tile of the chunk
                     Tile[,,] tiles = tempChunk.tiles;
@@ -656,7 +656,7 @@ namespace Glade.Map.Server
 
                                         for (int k = 0; k < pixels.Length; k++)
                                         {
-                                            pixels[k] = t_source.GetPixelBilinear((float)incX * ((float)k % resolution), (float)incY * ((float)Mathf.Floor(k / resolution)));
+                                            pixels[k] = t_source.GetPixelBilinear(incX * ((float)k % resolution), incY * Mathf.Floor(k / resolution));
                                         }
 
                                         loadedPixels.Add(currTileAsset.type, pixels);
@@ -666,7 +666,7 @@ namespace Glade.Map.Server
                                         pixels = loadedPixels[currTileAsset.type];
                                     }
 
-                                    var biomePixels = overlayColors[backgroundTextureColors.type];
+                                    var biomePixels = overlayColors[biome.type];
                                     for (int p = 0; p < pixels.Length; p++)
                                     {
                                         // Partly transparent pixels take the biome background's
@@ -679,7 +679,7 @@ namespace Glade.Map.Server
                                     }
                                     // Offsets by half the map size in tiles, so world (0,0) lands
                                     // at the image centre.
-                                    map.SetPixels(Mathf.FloorToInt(currTile.worldPosition.x + chunksHalfWide * 10) * resolution, Mathf.FloorToInt(currTile.worldPosition.y + chunksHalfHigh * 10) * resolution, resolution, resolution, pixels);
+                                    map.SetPixels(Mathf.FloorToInt(currTile.worldPosition.x + chunksHalfWide * MapManager.dimension) * resolution, Mathf.FloorToInt(currTile.worldPosition.y + chunksHalfHigh * MapManager.dimension) * resolution, resolution, resolution, pixels);
                                 }
                             }
                         }
@@ -789,8 +789,8 @@ namespace Glade.Map.Server
             {
                 for (int ihigh = 0; ihigh < chunksHigh; ihigh++)
                 {
-                    var backgroundTextureColors = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
-                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, backgroundTextureColors);
+                    var biome = GetBiomeForPosition(-chunksHalfWide + iwide,-chunksHalfHigh + ihigh);
+                    ChunkServer tempChunk = new ChunkServer(-chunksHalfWide + iwide, -chunksHalfHigh + ihigh, this, biome);
 
                     //Find the most frequented tiletype in the chunk
                     Tile[,,] tiles = tempChunk.tiles;
@@ -835,7 +835,7 @@ namespace Glade.Map.Server
                     // A chunk without any included tile shows its biome background alone.
                     if (countedTileAssets.Count == 0)
                     {
-                        map.SetPixels((iwide) * resolution, (ihigh) * resolution, 1 * resolution, 1 * resolution, biomeColors[backgroundTextureColors]);
+                        map.SetPixels((iwide) * resolution, (ihigh) * resolution, 1 * resolution, 1 * resolution, biomeColors[biome]);
                         continue;
                     }
                     // When weights tie, the order of the dictionary decides.
@@ -859,14 +859,14 @@ namespace Glade.Map.Server
 
                             for (int k = 0; k < t_resultTex.Length; k++)
                             {
-                                t_resultTex[k] = t_source.GetPixelBilinear((float)incX * ((float)k % (resolution)), (float)incY * ((float)Mathf.Floor(k / (resolution))));
+                                t_resultTex[k] = t_source.GetPixelBilinear(incX * ((float)k % (resolution)), incY * Mathf.Floor(k / (resolution)));
                             }
                         }
                         
                         loadedColors[mostFrequentTileAsset.type] = t_resultTex;
                     }
                     var currColors = loadedColors[mostFrequentTileAsset.type];
-                    var biomeColor = biomeColors[backgroundTextureColors];
+                    var biomeColor = biomeColors[biome];
                     for (int c = 0; c < currColors.Length; c++)
                     {
                         // Blends by alpha over the biome colour. Any pixel that is still partly
@@ -897,11 +897,11 @@ namespace Glade.Map.Server
         {
             Texture2D result = new Texture2D(targetWidth, targetHeight, source.format, true);
             Color[] rpixels = result.GetPixels(0);
-            float incX = (1.0f / (float)targetWidth);
-            float incY = (1.0f / (float)targetHeight);
+            float incX = (1.0f / targetWidth);
+            float incY = (1.0f / targetHeight);
             for (int k = 0; k < rpixels.Length; k++)
             {
-                rpixels[k] = source.GetPixelBilinear((float)incX * ((float)k % targetWidth), (float)incY * ((float)Mathf.Floor(k / targetWidth)));
+                rpixels[k] = source.GetPixelBilinear(incX * ((float)k % targetWidth), incY * Mathf.Floor(k / targetWidth));
             }
             result.SetPixels(rpixels, 0);
             result.Apply();
