@@ -490,7 +490,7 @@ public class Inventory
                 // The spawn position is relative to the chunk container, shifted half a unit left,
                 // and tagged with the actor's chunk coordinates. The asset id and diff are
                 // narrowed to short.
-                ItemData itemData = new ItemData((short)recipe.drop.item.uniqueId, (short)diff, (Vector2)actor.Position - (Vector2)actor.chunk.container.position- new Vector2(0.5f,0), 0, new Vector2Int(actor.chunk.x, actor.chunk.y));
+                ItemData itemData = new ItemData((short)recipe.drop.item.uniqueId, (short)diff, actor.Position - (Vector2)actor.chunk.container.position- new Vector2(0.5f,0), 0, new Vector2Int(actor.chunk.x, actor.chunk.y));
                 itemData.state = ItemData.State.WorldAppear;
                 // Gives the dropped item a small sideways push and a slight upward push, so drops
                 // do not land in exactly the same spot.
@@ -809,10 +809,10 @@ public class Inventory
             sltToFill = inventorySlots[preferedIndex];
         }
 
-        // Both counts are cast to int before subtracting, so the difference can go negative
-        // instead of wrapping. Example: the slot holds 3 and 5 are removed. The slot is set to 0
-        // and the recursion takes the other 2 from the first non-empty slot of the same asset.
-        if (((int)sltToFill.count - (int)count) < 0)
+        // The difference can go negative. Example: the slot holds 3 and 5 are removed. The slot
+        // is set to 0 and the recursion takes the other 2 from the first non-empty slot of the
+        // same asset.
+        if ((sltToFill.count - count) < 0)
         {
             Debug.Log("reducing slot at pos " + sltToFill.index + " values will go below zero");
             count = count - (sltToFill.count);
@@ -860,7 +860,7 @@ public class Inventory
 
                 // Both swap and index change go through the non-user path of SwapPlaces, which
                 // moves the slot objects directly.
-                SwapPlaces((int)index, (int)newIndex, false);
+                SwapPlaces(index, newIndex, false);
             }
         }
 
@@ -872,7 +872,7 @@ public class Inventory
                 int index = inventoryUpdate.index;
                 int newIndex = inventoryUpdate.newIndex;
 
-                SwapPlaces((int)index, (int)newIndex, false);
+                SwapPlaces(index, newIndex, false);
             }
         }
 
@@ -882,7 +882,7 @@ public class Inventory
             {
                 Debug.Log("applying Add");
                 // index may be -1, which lets AddItemToInventory choose the slot.
-                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.index);
+                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
             }
         }
 
@@ -914,8 +914,8 @@ public class Inventory
                 Debug.Log("applying Split Stack");
                 // Reduce runs before add, and both use the same count and asset, so the total
                 // amount of the item is unchanged.
-                ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.index);
-                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.newIndex);
+                ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
+                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.newIndex);
 
             }
         }

@@ -65,7 +65,7 @@ namespace Glade.Items
             this.serializedItem = serializedItem;
             if (serializedItem.itemData.state == ItemData.State.WorldAppear)
             {
-                jumpDirection = (Vector3)serializedItem.itemData.direction;
+                jumpDirection = serializedItem.itemData.direction;
                 jumpAnimate = true;
             }
 
@@ -76,7 +76,7 @@ namespace Glade.Items
             }
 
 			serializedItem.itemWorld = this;
-			Setup(item, (int)serializedItem.itemData.count);
+			Setup(item, serializedItem.itemData.count);
 		}
 
 		public void Setup(ItemAsset item, int count)
@@ -140,7 +140,7 @@ namespace Glade.Items
             idleAnimate = true;
             jumpAnimate = false;
             startPos = transform.position;
-            serializedItem.itemData.relativePosition = (Vector2)(startPos - serializedItem.chunk.container.position);
+            serializedItem.itemData.relativePosition = startPos - serializedItem.chunk.container.position;
             serializedItem.itemData.state = ItemData.State.World;
             startSize = transform.localScale;
             idleStartTime = Time.time;
@@ -158,7 +158,7 @@ namespace Glade.Items
 
         protected virtual void Idle()
         {
-            Vector3 idlePos = new Vector3(0f, hoverMax + Mathf.Sin((float)(Mathf.PI * 1.5f + idleStartTime - Time.time * hoverSpeed)) * hoverMax, 0f);
+            Vector3 idlePos = new Vector3(0f, hoverMax + Mathf.Sin(Mathf.PI * 1.5f + idleStartTime - Time.time * hoverSpeed) * hoverMax, 0f);
             idlePos = image.localRotation * idlePos;
 
             idlePos.y += offsetY;
