@@ -850,9 +850,9 @@ public class Inventory
         Debug.Log("Recieved Inventory update");
         if (inventoryUpdate.state == InventoryUpdate.State.SwapIndex)
         {
-            // A target of 0 is treated the same as Actor. Chest updates are ignored by every
-            // branch here.
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            // A Tile target is treated the same as Actor. Updates between two inventories are
+            // ignored by every branch here.
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying swap");
                 int index = inventoryUpdate.index;
@@ -866,7 +866,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.ChangeIndex)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Change Index");
                 int index = inventoryUpdate.index;
@@ -878,7 +878,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Add)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Add");
                 // index may be -1, which lets AddItemToInventory choose the slot.
@@ -888,7 +888,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Remove)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Remove");
                 ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
@@ -897,7 +897,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Replace)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Replace");
                 // Delete comes first so the slot at that index is empty, and the replacement then
@@ -909,7 +909,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.SplitStack)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Split Stack");
                 // Reduce runs before add, and both use the same count and asset, so the total

@@ -96,7 +96,7 @@ namespace Glade.Items.Server
             Chunk chunkToBlock = serializedItem.chunk;
             // Tile coordinates outside 0..9 mean the landing spot is in another chunk, so the
             // lookup is repeated there.
-            if (tilePos.x >= 10 || tilePos.x < 0 || tilePos.y >= 10 || tilePos.y < 0)
+            if (tilePos.x >= Chunk.width || tilePos.x < 0 || tilePos.y >= Chunk.height || tilePos.y < 0)
             {
                 chunkToBlock = MapManager.Instance.map.GetChunkFromWorldPosition(Mathf.RoundToInt(startPos.x), Mathf.FloorToInt(startPos.y));
                 tilePos = chunkToBlock.WorldPositionToTilePosition(Mathf.RoundToInt(startPos.x), Mathf.FloorToInt(startPos.y));
