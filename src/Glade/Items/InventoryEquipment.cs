@@ -69,10 +69,10 @@ namespace Glade.Items
             return disabledSlots[slot.index];
         }
 
-        public void SetSlotActiveByArmorType(ArmorSlot type, bool state)
+        public void SetSlotDisabledByArmorType(ArmorSlot type, bool disabled)
         {
             int index = GetSlotForOfArmorType(type).index;
-            disabledSlots[index] = state;
+            disabledSlots[index] = disabled;
         }
 
         public override InventorySlot GetUnfilledSlotOfType(ItemAsset itemAsset)

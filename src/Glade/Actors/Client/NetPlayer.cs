@@ -716,12 +716,12 @@ namespace Glade.Actors.Client
 
             weaponSpriteRenderer.sprite = weaponSprite;
 
-            // Going from one hand to two hands: the shield slot is marked active and any shield in
-            // it is unequipped.
+            // Going from one hand to two hands: the shield slot is marked disabled and any shield
+            // in it is unequipped.
             if (!MainHand.twoHanded && item.twoHanded)
             {
                 ArmorItemAsset shield = equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).itemAsset as ArmorItemAsset;
-                equipmentInventory.SetSlotActiveByArmorType(ArmorSlot.Shield, true);
+                equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, true);
 
                 if (shield != null)
                 {
@@ -729,11 +729,11 @@ namespace Glade.Actors.Client
                 }
             }
 
-            // Going from two hands to one hand: the slot is marked inactive again and a stored
-            // shield is put back on.
+            // Going from two hands to one hand: the slot is enabled again and a stored shield is
+            // put back on.
             if (MainHand.twoHanded && !item.twoHanded)
             {
-                equipmentInventory.SetSlotActiveByArmorType(ArmorSlot.Shield, false);
+                equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, false);
 
                 if (!equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).isEmpty)
                 {
