@@ -699,13 +699,13 @@ public class Inventory
     /// <param name="item"></param>
     /// <param name="count"></param>
     /// <returns>Wether item amount was more than the free space or not</returns>
-    protected virtual bool AddItemToInventory(ItemAsset item, int count, int preferedIndex = -1)
+    protected virtual bool AddItemToInventory(ItemAsset item, int count, int preferredIndex = -1)
     {
         bool filledInventory = false;
         int posToFill = 0;
         // A negative index means no preference: the first unfilled stack of the same asset,
         // otherwise the first empty slot.
-        if (preferedIndex < 0)
+        if (preferredIndex < 0)
         {
             Debug.Log("prefered index smaller zero, looking for spare slot");
             InventorySlot slot = GetUnfilledSlotOfType(item);
@@ -722,14 +722,14 @@ public class Inventory
         }
         else
         {
-            posToFill = preferedIndex;
+            posToFill = preferredIndex;
             Debug.Log("prefered index is " + posToFill);
             // A preferred slot holding another asset is abandoned for the first empty slot. A
             // preferred slot holding the same asset is kept even if full, and the overflow branch
             // handles that.
-            if (!inventorySlots[preferedIndex].isEmpty)
+            if (!inventorySlots[preferredIndex].isEmpty)
             {
-                if (inventorySlots[preferedIndex].itemAsset != item)
+                if (inventorySlots[preferredIndex].itemAsset != item)
                 {
                     Debug.Log("prefered index slot is type of another itemasset, taking spare spot");
                     posToFill = GetFreeSpotInInventory();
@@ -794,19 +794,19 @@ public class Inventory
     /// </summary>
     /// <param name="itemAsset"></param>
     /// <returns>The position where the item were reduced</returns>
-    private int ReduceItem(ItemAsset itemAsset, int count, int preferedIndex = -1)
+    private int ReduceItem(ItemAsset itemAsset, int count, int preferredIndex = -1)
     {
         //1. find a slot with the prefered itemAsset
         InventorySlot sltToFill = null;
-        if (preferedIndex < 0)
+        if (preferredIndex < 0)
         {
             Debug.Log("prefered index smaller zero, for a slot with same item");
             sltToFill = GetSlotOfType(itemAsset);
         }
         else
         {
-            Debug.Log("prefered index is " + preferedIndex);
-            sltToFill = inventorySlots[preferedIndex];
+            Debug.Log("prefered index is " + preferredIndex);
+            sltToFill = inventorySlots[preferredIndex];
         }
 
         // The difference can go negative. Example: the slot holds 3 and 5 are removed. The slot

@@ -91,7 +91,7 @@ namespace Glade.Items
             return null;
         }
 
-        protected override bool AddItemToInventory(ItemAsset item, int count, int preferedIndex = -1)
+        protected override bool AddItemToInventory(ItemAsset item, int count, int preferredIndex = -1)
         {
             if (!(item is ArmorItemAsset))
                 return false;
