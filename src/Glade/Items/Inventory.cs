@@ -94,12 +94,12 @@ public class Inventory
 
         }
 
-        // Saved items are written into their stored index, so every tmp.index must be below width
+        // Saved items are written into their stored index, so every entry.index must be below width
         // * height. Assets are resolved through the catalog by id.
-        foreach(InventoryItemData tmp in inventoryData.items)
+        foreach(InventoryItemData entry in inventoryData.items)
         {
-            inventorySlots[tmp.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(tmp.itemAssetId);
-            inventorySlots[tmp.index].count = tmp.count;
+            inventorySlots[entry.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(entry.itemAssetId);
+            inventorySlots[entry.index].count = entry.count;
         }
 
         IsServer = (NetworkManager.Instance == null);
@@ -120,10 +120,10 @@ public class Inventory
 
         }
 
-        foreach (InventoryItemData tmp in inventoryData.items)
+        foreach (InventoryItemData entry in inventoryData.items)
         {
-            inventorySlots[tmp.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(tmp.itemAssetId);
-            inventorySlots[tmp.index].count = tmp.count;
+            inventorySlots[entry.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(entry.itemAssetId);
+            inventorySlots[entry.index].count = entry.count;
         }
 
         IsServer = (NetworkManager.Instance == null);
@@ -437,7 +437,7 @@ public class Inventory
         if (actor is Glade.Actors.Server.Player)
         {
             
-            Glade.Actors.Server.Player plyr = actor as Glade.Actors.Server.Player;
+            Glade.Actors.Server.Player player = actor as Glade.Actors.Server.Player;
 
             //remove items first
             foreach (Ingredient ingredient in recipe.ingredients)
@@ -448,7 +448,7 @@ public class Inventory
                     InventoryUpdate removeItemPacket = InventoryUpdate.RemoveItem(this, ingredient.item, (ingredient.count * count), -1);
                     removeItemPacket.OperatorId = actor.id;
                     //send inventory update to client for the player
-                    plyr.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
+                    player.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
                     ApplyInventoryUpdate(removeItemPacket);
                 }
             }
@@ -551,9 +551,9 @@ public class Inventory
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
             // The base validator throws on an invalid update instead of returning null; both
             // count as an impossible move here.
-            InventoryUpdate UpdateValidation = null;
-            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
-            if (UpdateValidation == null)
+            InventoryUpdate validatedUpdate = null;
+            try { validatedUpdate = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
+            if (validatedUpdate == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
                 IngameUIManager.Instance.ResetItemslot(first);
@@ -592,9 +592,9 @@ public class Inventory
             update = InventoryUpdate.SplitStackSingleInventory(this, first, second, count);
 
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
-            InventoryUpdate UpdateValidation = null;
-            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
-            if (UpdateValidation == null)
+            InventoryUpdate validatedUpdate = null;
+            try { validatedUpdate = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
+            if (validatedUpdate == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
                 IngameUIManager.Instance.ResetItemslot(first);
@@ -618,10 +618,10 @@ public class Inventory
     {
         
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external_second);
-        InventoryUpdate[] eh =  InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        InventoryUpdate[] splitUpdates =  InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
         // A null result, or a null half for either inventory, means the move cannot be split into
         // valid per-inventory updates, so nothing is sent and the UI slot is reset.
-        if(eh == null || eh[0] == null || eh[1] == null)
+        if(splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);            
@@ -642,8 +642,8 @@ public class Inventory
     {
 
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -661,8 +661,8 @@ public class Inventory
 
         // The count is narrowed to short for the packet.
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external_second,(short)count);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -679,8 +679,8 @@ public class Inventory
     {
 
         InventoryUpdate update = InventoryUpdate.SwapItemsBetweenInventorys(this_first, external_second);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -797,38 +797,38 @@ public class Inventory
     private int ReduceItem(ItemAsset itemAsset, int count, int preferredIndex = -1)
     {
         //1. find a slot with the prefered itemAsset
-        InventorySlot sltToFill = null;
+        InventorySlot slotToReduce = null;
         if (preferredIndex < 0)
         {
             Debug.Log("prefered index smaller zero, for a slot with same item");
-            sltToFill = GetSlotOfType(itemAsset);
+            slotToReduce = GetSlotOfType(itemAsset);
         }
         else
         {
             Debug.Log("prefered index is " + preferredIndex);
-            sltToFill = inventorySlots[preferredIndex];
+            slotToReduce = inventorySlots[preferredIndex];
         }
 
         // The difference can go negative. Example: the slot holds 3 and 5 are removed. The slot
         // is set to 0 and the recursion takes the other 2 from the first non-empty slot of the
         // same asset.
-        if ((sltToFill.count - count) < 0)
+        if ((slotToReduce.count - count) < 0)
         {
-            Debug.Log("reducing slot at pos " + sltToFill.index + " values will go below zero");
-            count = count - (sltToFill.count);
-            sltToFill.SetCount(0);
+            Debug.Log("reducing slot at pos " + slotToReduce.index + " values will go below zero");
+            count = count - (slotToReduce.count);
+            slotToReduce.SetCount(0);
             Debug.Log("removing " + (count) + " from another slot");
             ReduceItem(itemAsset, count);
         }
         else
         {
-            Debug.Log("reducing slot at pos " + sltToFill.index);
-            sltToFill.SetCount((sltToFill.count - count));
+            Debug.Log("reducing slot at pos " + slotToReduce.index);
+            slotToReduce.SetCount((slotToReduce.count - count));
         }
 
         // With a preferred index this is that slot, even when the recursion took the rest from
         // other slots.
-        return sltToFill.index;
+        return slotToReduce.index;
 
     }
 
@@ -839,9 +839,9 @@ public class Inventory
     /// <returns>The position where the item were deleted</returns>
     private int DeleteItem(int index)
     {
-        InventorySlot sltToDelete = inventorySlots[index];
-        sltToDelete.DeleteFromInventory();
-        return sltToDelete.index;
+        InventorySlot slotToDelete = inventorySlots[index];
+        slotToDelete.DeleteFromInventory();
+        return slotToDelete.index;
     }
 
     public void ApplyInventoryUpdate(InventoryUpdate inventoryUpdate)
@@ -947,7 +947,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Add");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 // An index of -1 means no particular slot. Any other index must lie inside the
                 // grid.
                 if (inventoryUpdate.count < 0 || (inventoryUpdate.index != -1 && !IsSlotIndexInRange(inventoryUpdate.index)))
@@ -960,7 +960,7 @@ public class Inventory
                 {
                     // Without an index, the whole grid's free room for the asset must cover the
                     // count.
-                    if(getMaximumRemainingCapacity(tmp) >= inventoryUpdate.count)
+                    if(getMaximumRemainingCapacity(itemAsset) >= inventoryUpdate.count)
                     {
                         return inventoryUpdate;
                     }
@@ -970,7 +970,7 @@ public class Inventory
                 }
 
                 var slot = inventorySlots[inventoryUpdate.index];
-                if (getMaximumRemainingCapacity(tmp) >= inventoryUpdate.count)
+                if (getMaximumRemainingCapacity(itemAsset) >= inventoryUpdate.count)
                 {
                     // With an index, the grid must have room, and the chosen slot must be empty or
                     // hold the same asset id with room to stay within maxStacks.
@@ -995,7 +995,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Remove");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (inventoryUpdate.count < 0 || (inventoryUpdate.index != -1 && !IsSlotIndexInRange(inventoryUpdate.index)))
                 {
                     Debug.LogError("Validation failed");
@@ -1006,7 +1006,7 @@ public class Inventory
                 if (inventoryUpdate.index == -1)
                 {
                     // Without an index, the amount summed over all slots must cover the removal.
-                    if (GetItemCount(tmp) >= inventoryUpdate.count)
+                    if (GetItemCount(itemAsset) >= inventoryUpdate.count)
                     {
                         return inventoryUpdate;
                     }
@@ -1016,7 +1016,7 @@ public class Inventory
                 }
 
                 var slot = inventorySlots[inventoryUpdate.index];
-                if (slot.itemAsset == tmp && slot.count >= inventoryUpdate.count)
+                if (slot.itemAsset == itemAsset && slot.count >= inventoryUpdate.count)
                 {
                         return inventoryUpdate;
                 }
@@ -1037,10 +1037,10 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Replace");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 // The slot being replaced must currently hold the asset named by itemId. The
                 // replacement's count_2 must not be negative.
-                if(IsSlotIndexInRange(inventoryUpdate.index) && inventoryUpdate.count_2 >= 0 && inventorySlots[inventoryUpdate.index].itemAsset == tmp)
+                if(IsSlotIndexInRange(inventoryUpdate.index) && inventoryUpdate.count_2 >= 0 && inventorySlots[inventoryUpdate.index].itemAsset == itemAsset)
                 {
                     return inventoryUpdate;
                 }
@@ -1057,7 +1057,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating SplitStack");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (inventoryUpdate.count < 0 || !IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");
@@ -1069,11 +1069,11 @@ public class Inventory
                 if (slot1 != null)
                 {
                     // The source must hold the named asset with enough count.
-                    if(slot1.itemAsset == tmp && slot1.count >= inventoryUpdate.count)
+                    if(slot1.itemAsset == itemAsset && slot1.count >= inventoryUpdate.count)
                     {
                         // The destination may be empty or hold the same asset, but the moved count
                         // must not push it past maxStacks.
-                        if (slot2 == null|| slot2.isEmpty || (slot2.itemAsset == tmp && (slot2.count + inventoryUpdate.count <= slot2.itemAsset.maxStacks)))
+                        if (slot2 == null|| slot2.isEmpty || (slot2.itemAsset == itemAsset && (slot2.count + inventoryUpdate.count <= slot2.itemAsset.maxStacks)))
                         {
                             //valid
                             return inventoryUpdate;
@@ -1095,7 +1095,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating ChangeIndex");
-               var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+               var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (!IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");
@@ -1129,7 +1129,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Swap Index");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (!IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");
