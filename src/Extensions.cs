@@ -20,8 +20,8 @@ public static class Extensions
     /// </summary>
     public static float ToNearestEven(this float value)
     {
-        double halftruncated = System.Math.Truncate(value);
+        double truncated = System.Math.Truncate(value);
 
-        return (float)(halftruncated + System.Math.Truncate(halftruncated) % 2);
+        return (float)(truncated + System.Math.Truncate(truncated) % 2);
     }
 }

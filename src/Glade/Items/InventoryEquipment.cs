@@ -182,12 +182,12 @@ namespace Glade.Items
                         if (!IsValidSlotIndex(inventoryUpdate.index))
                             return null;
                         var currentSlot = inventorySlots[inventoryUpdate.index];
-                        var item1 = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId_2);
+                        var newItemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId_2);
 
-                        if (!(item1 is ArmorItemAsset))
+                        if (!(newItemAsset is ArmorItemAsset))
                             return null;
 
-                        var armorItemAsset = (item1 as ArmorItemAsset);
+                        var armorItemAsset = (newItemAsset as ArmorItemAsset);
                         var armorCorrespondingSlot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
 
                         inventoryUpdate.newIndex = (short)armorCorrespondingSlot.index;

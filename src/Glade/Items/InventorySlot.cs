@@ -52,9 +52,9 @@ namespace Glade.Items
 			inventory.OnItemCountChanged.Invoke(this);
         }
 
-		public void AddCount(int pcount)
+		public void AddCount(int amount)
 		{
-			count += pcount;
+			count += amount;
 
             if (count <= 0)
 			{

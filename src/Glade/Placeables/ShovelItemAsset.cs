@@ -80,8 +80,8 @@ namespace Glade.Placeables
                         if (newTileAsset != null)
                         {
                             Debug.Log("... new Tile is "+newTileAsset.type.ToString() );
-                            var addTileServer = (Map.Server.TileServer)tile;
-                            addTileServer.DropResources();
+                            var tileServer = (Map.Server.TileServer)tile;
+                            tileServer.DropResources();
                             
                             tile.SetAsset(newTileAsset);
                             tile.trySetupAffectedTiles();

@@ -62,12 +62,12 @@ namespace Glade.Items.Client
                 PlayCollectedFX();
 
                 // Play trail to player on pickup
-                Actors.Client.NetPlayer np = Glade.Client.GameManager.Instance.GetPlayerById(serializedItem.itemData.ActorId);
+                Actors.Client.NetPlayer netPlayer = Glade.Client.GameManager.Instance.GetPlayerById(serializedItem.itemData.ActorId);
                 // The collecting player may not be known on this client, in which case only the
                 // trail is skipped.
-                if (np != null)
+                if (netPlayer != null)
                 {
-                    PlayTrailFX(np.transform);
+                    PlayTrailFX(netPlayer.transform);
                 }
                 else
                 {

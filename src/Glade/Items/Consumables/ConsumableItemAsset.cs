@@ -56,11 +56,11 @@ namespace Glade.Items.Consumables
                 return;
             }
 
-            var iu = InventoryUpdate.RemoveItem(owner.inventory, this, 1, -1);
-            owner.inventory.ApplyInventoryUpdate(iu);
+            var inventoryUpdate = InventoryUpdate.RemoveItem(owner.inventory, this, 1, -1);
+            owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
 
             if (owner is Glade.Actors.Server.Player)
-                ((Glade.Actors.Server.Player)owner).Send(new Message(NeoOpCode.InventoryUpdate, iu));
+                ((Glade.Actors.Server.Player)owner).Send(new Message(NeoOpCode.InventoryUpdate, inventoryUpdate));
         }
 
         public override void OnEquip(Actor owner)
