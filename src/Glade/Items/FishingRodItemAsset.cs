@@ -13,9 +13,7 @@ namespace Glade.Items
         private Dictionary<Actor, FishingBait> baits = new Dictionary<Actor, FishingBait>();
         public override bool OnAction(Actor owner, Vector2 aimVector, Vector3 position)
         {
-            bool result = true;
-
-            return result;
+            return true;
         }
 
         public override void OnActionServer(Actor owner, Vector2 aimVector, Vector3 position)

@@ -25,12 +25,10 @@ namespace Glade.Items.Consumables
 
         public override bool OnAction(Actor owner, Vector2 aimVector, Vector3 position)
         {
-            bool result = true;
-            
-			if (result && sfx != null)
+			if (sfx != null)
 				sfx.PlayOneShot(owner.gameObject);
 
-            return result;
+            return true;
         }
 
         public override void OnActionServer(Actor owner, Vector2 aimVector, Vector3 position)
