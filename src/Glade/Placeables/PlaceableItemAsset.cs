@@ -92,7 +92,6 @@ namespace Glade.Placeables
             }
             else
             {
-                var slot = owner.inventory.GetSlotOfType(this);
                 var inventoryUpdate = InventoryUpdate.AddItem(owner.inventory, this, 1);
                 
                 var message = new Neo.Networking.Message(NeoOpCode.W2CRemoveItemRequest, inventoryUpdate);
