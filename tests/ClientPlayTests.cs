@@ -646,7 +646,7 @@ namespace Tests
 
             // Equip the helmet on the equipment panel.
             Drag(window.itemUiDict.Values.Single(s => s.inventorySlot.index == 1), new Vector2(650, 950));
-            Wait(() => !player.equipmentInventory.GetSlotForOfArmorType(Glade.Items.Armor.ArmorSlot.Head).isEmpty);
+            Wait(() => !player.equipmentInventory.GetSlotOfArmorType(Glade.Items.Armor.ArmorSlot.Head).isEmpty);
             Assert.NotEmpty(IngameUIManager.Instance.statsDisplay.text.text);
 
             // Drop the three wood into the world.

@@ -140,9 +140,9 @@ namespace Tests
             Click("PanelCharCreate/Create");
 
             var saved = GameManager.Instance.LoadArmorInventoryFromDisk(creation.GetComponent<MenuActor>());
-            Assert.Equal(creation.Hairstyles[1], saved.GetSlotForOfArmorType(ArmorSlot.Hair).itemAsset);
-            Assert.Equal(creation.SkinTones[1].body, saved.GetSlotForOfArmorType(ArmorSlot.NakedChest).itemAsset);
-            Assert.Equal(creation.SkinTones[1].face, saved.GetSlotForOfArmorType(ArmorSlot.Face).itemAsset);
+            Assert.Equal(creation.Hairstyles[1], saved.GetSlotOfArmorType(ArmorSlot.Hair).itemAsset);
+            Assert.Equal(creation.SkinTones[1].body, saved.GetSlotOfArmorType(ArmorSlot.NakedChest).itemAsset);
+            Assert.Equal(creation.SkinTones[1].face, saved.GetSlotOfArmorType(ArmorSlot.Face).itemAsset);
             CharacterSlot slot = Listed<CharacterSlot>("PanelCharSelect").Single();
             Assert.Equal("Ayla", Text(slot.nametag));
             Assert.NotNull(slot.sprite.sprite);

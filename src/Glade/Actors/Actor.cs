@@ -367,7 +367,7 @@ namespace Glade.Actors
 						tx = x.Value.spriteSheet;
 						break;
 					case ArmorSlot.Chest:
-						var naked = (equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest).itemAsset as ArmorItemAsset);
+						var naked = (equipmentInventory.GetSlotOfArmorType(ArmorSlot.NakedChest).itemAsset as ArmorItemAsset);
 						// With no chest armor the naked chest from equipment is drawn instead.
 						tx = x.Value == null? naked.spriteSheet : x.Value.spriteSheet;
 						break;

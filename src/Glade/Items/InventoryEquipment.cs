@@ -71,7 +71,7 @@ namespace Glade.Items
 
         public void SetSlotDisabledByArmorType(ArmorSlot type, bool disabled)
         {
-            int index = GetSlotForOfArmorType(type).index;
+            int index = GetSlotOfArmorType(type).index;
             disabledSlots[index] = disabled;
         }
 
@@ -82,7 +82,7 @@ namespace Glade.Items
 
             var armorItem = (ArmorItemAsset)itemAsset;
 
-            var correctSlot = GetSlotForOfArmorType(armorItem.armorSlot);
+            var correctSlot = GetSlotOfArmorType(armorItem.armorSlot);
             if (!correctSlot.isEmpty && correctSlot.itemAsset == itemAsset && correctSlot.count < itemAsset.maxStacks)
             {
                 return correctSlot;
@@ -97,7 +97,7 @@ namespace Glade.Items
                 return false;
 
             var armorItem = (ArmorItemAsset)item;
-            int correctIndex = GetSlotForOfArmorType(armorItem.armorSlot).index;
+            int correctIndex = GetSlotOfArmorType(armorItem.armorSlot).index;
 
             if (inventorySlots[correctIndex].isEmpty)
             {
@@ -134,7 +134,7 @@ namespace Glade.Items
                             return null;
 
                         var armorItemAsset = (itemAsset as ArmorItemAsset);
-                        var armorCorrespondingSlot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
+                        var armorCorrespondingSlot = GetSlotOfArmorType(armorItemAsset.armorSlot);
 
                         // setting incoming index to the one the item is actually placed in the equipment inventory
                         // so we don't lose data between server and client
@@ -188,7 +188,7 @@ namespace Glade.Items
                             return null;
 
                         var armorItemAsset = (newItemAsset as ArmorItemAsset);
-                        var armorCorrespondingSlot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
+                        var armorCorrespondingSlot = GetSlotOfArmorType(armorItemAsset.armorSlot);
 
                         inventoryUpdate.newIndex = (short)armorCorrespondingSlot.index;
                         return inventoryUpdate;
@@ -203,7 +203,7 @@ namespace Glade.Items
                             return null;
 
                         var armorItemAsset = (itemAsset as ArmorItemAsset);
-                        var armorCorrespondingSlot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
+                        var armorCorrespondingSlot = GetSlotOfArmorType(armorItemAsset.armorSlot);
 
                         if (IsValidSlotIndex(inventoryUpdate.newIndex) && inventorySlots[inventoryUpdate.newIndex] == armorCorrespondingSlot)
                         {
@@ -223,10 +223,10 @@ namespace Glade.Items
                             return null;
 
                         var armorItemAsset = (itemAsset as ArmorItemAsset);
-                        var thisCorrespondingSlot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
+                        var thisCorrespondingSlot = GetSlotOfArmorType(armorItemAsset.armorSlot);
 
                         var otherArmorItemAsset = (otherItemAsset as ArmorItemAsset);
-                        var otherCorrespondingSlot = GetSlotForOfArmorType(otherArmorItemAsset.armorSlot);
+                        var otherCorrespondingSlot = GetSlotOfArmorType(otherArmorItemAsset.armorSlot);
 
                         if ((GetSlotOfType(otherItemAsset) == thisCorrespondingSlot) && (GetSlotOfType(itemAsset) == otherCorrespondingSlot))
                         {
@@ -279,7 +279,7 @@ namespace Glade.Items
             return Inventory.TargetInventoryType.Equipment;
         }
 
-        public InventorySlot GetSlotForOfArmorType(ArmorSlot armorSlot)
+        public InventorySlot GetSlotOfArmorType(ArmorSlot armorSlot)
         {
             return inventorySlots[(int)armorSlot];
         }
@@ -289,7 +289,7 @@ namespace Glade.Items
             if (originalSlot.itemAsset is ArmorItemAsset)
             {
                 ArmorItemAsset itemAsset = originalSlot.itemAsset as ArmorItemAsset;
-                return GetSlotForOfArmorType(itemAsset.armorSlot);
+                return GetSlotOfArmorType(itemAsset.armorSlot);
             }
             else
                 return null;
@@ -304,7 +304,7 @@ namespace Glade.Items
 
             int capacity = 0;
 
-            var slot = GetSlotForOfArmorType(armorItemAsset.armorSlot);
+            var slot = GetSlotOfArmorType(armorItemAsset.armorSlot);
             if (slot.itemAsset == itemAsset)
             {
                 capacity += itemAsset.maxStacks - slot.count;

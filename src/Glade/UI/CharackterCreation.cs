@@ -61,7 +61,7 @@ namespace Glade.UI
                 hairStyleIndex = hairStyleIndex == 0 ? Hairstyles.Length - 1 : hairStyleIndex - 1;
             }
 
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[hairStyleIndex], 1);
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[hairStyleIndex], 1);
             UpdateSpriteSheet();
         }
 
@@ -76,9 +76,9 @@ namespace Glade.UI
                 skinToneIndex = skinToneIndex == 0 ? SkinTones.Length - 1 : skinToneIndex - 1;
             }
 
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest)
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.NakedChest)
                 .SetAsset(SkinTones[skinToneIndex].body, 1);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Face)
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.Face)
                 .SetAsset(SkinTones[skinToneIndex].face, 1);
             UpdateSpriteSheet();
         }
@@ -90,10 +90,10 @@ namespace Glade.UI
         void Start()
         {
             equipmentInventory = new InventoryEquipment(GetComponent<MenuActor>(), 1, 8);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[0], 1);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest)
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.Hair).SetAsset(Hairstyles[0], 1);
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.NakedChest)
                 .SetAsset(SkinTones[0].body, 1);
-            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Face).SetAsset(SkinTones[0].face, 1);
+            equipmentInventory.GetSlotOfArmorType(ArmorSlot.Face).SetAsset(SkinTones[0].face, 1);
 
             nextHairStyle.onClick.AddListener(() => { ChangeHairStyle(1); });
             prevHairStyle.onClick.AddListener(() => { ChangeHairStyle(-1); });

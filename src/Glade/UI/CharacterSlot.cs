@@ -98,7 +98,7 @@ namespace Glade.UI
                         break;
                     case ArmorSlot.Chest:
                         var nakedChestItem =
-                            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.NakedChest).itemAsset as
+                            equipmentInventory.GetSlotOfArmorType(ArmorSlot.NakedChest).itemAsset as
                                 ArmorItemAsset;
                         // Falls back to the NakedChest body sprite when no chest armor is worn.
                         tex = item == null ? nakedChestItem.spriteSheet : item.spriteSheet;
@@ -108,7 +108,7 @@ namespace Glade.UI
                         break;
                     case ArmorSlot.Hair:
                         var headItem =
-                            equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Head).itemAsset as
+                            equipmentInventory.GetSlotOfArmorType(ArmorSlot.Head).itemAsset as
                                 ArmorItemAsset;
                         // Hair is skipped when the worn head item hides it.
                         if (headItem != null && headItem.hidesHair)

@@ -175,7 +175,7 @@ namespace Glade.UI
                                     return;
                                 }
                                 var armorAsset = (ArmorItemAsset)itemAsset;
-                                otherSlot = ((InventoryEquipment)otherInventoryWorld.inventory).GetSlotForOfArmorType(armorAsset.armorSlot);
+                                otherSlot = ((InventoryEquipment)otherInventoryWorld.inventory).GetSlotOfArmorType(armorAsset.armorSlot);
                             }
                             // A different item in the target is swapped. An empty target or the
                             // same item asset takes a move.

@@ -720,12 +720,12 @@ namespace Glade.Actors.Client
             // in it is unequipped.
             if (!MainHand.twoHanded && item.twoHanded)
             {
-                ArmorItemAsset shield = equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).itemAsset as ArmorItemAsset;
+                ArmorItemAsset shield = equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield).itemAsset as ArmorItemAsset;
                 equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, true);
 
                 if (shield != null)
                 {
-                    UnEquipArmor(equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield));
+                    UnEquipArmor(equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield));
                 }
             }
 
@@ -735,9 +735,9 @@ namespace Glade.Actors.Client
             {
                 equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, false);
 
-                if (!equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).isEmpty)
+                if (!equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield).isEmpty)
                 {
-                    EquipArmor(equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield));
+                    EquipArmor(equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield));
                 }
             }
         }

@@ -615,7 +615,7 @@ namespace Glade.Actors.Client
             // the server with stop set to true.
             if (input.GetButtonUp("Interact")) {
                 
-                InventorySlot shieldSlot = equipmentInventory.GetSlotForOfArmorType(Items.Armor.ArmorSlot.Shield);
+                InventorySlot shieldSlot = equipmentInventory.GetSlotOfArmorType(Items.Armor.ArmorSlot.Shield);
                 if (!shieldSlot.isEmpty && !equipmentInventory.IsSlotDisabled(shieldSlot)) {
                     Vector2 position = GetMouseAim(); 
                     if (shieldSlot.itemAsset.OnAction(this, aimDirection, position)) {
