@@ -94,12 +94,12 @@ public class Inventory
 
         }
 
-        // Saved items are written into their stored index, so every tmp.index must be below width
+        // Saved items are written into their stored index, so every entry.index must be below width
         // * height. Assets are resolved through the catalog by id.
-        foreach(InventoryItemData tmp in inventoryData.items)
+        foreach(InventoryItemData entry in inventoryData.items)
         {
-            inventorySlots[tmp.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(tmp.itemAssetId);
-            inventorySlots[tmp.index].count = tmp.count;
+            inventorySlots[entry.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(entry.itemAssetId);
+            inventorySlots[entry.index].count = entry.count;
         }
 
         IsServer = (NetworkManager.Instance == null);
@@ -120,10 +120,10 @@ public class Inventory
 
         }
 
-        foreach (InventoryItemData tmp in inventoryData.items)
+        foreach (InventoryItemData entry in inventoryData.items)
         {
-            inventorySlots[tmp.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(tmp.itemAssetId);
-            inventorySlots[tmp.index].count = tmp.count;
+            inventorySlots[entry.index].itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(entry.itemAssetId);
+            inventorySlots[entry.index].count = entry.count;
         }
 
         IsServer = (NetworkManager.Instance == null);
@@ -437,7 +437,7 @@ public class Inventory
         if (actor is Glade.Actors.Server.Player)
         {
             
-            Glade.Actors.Server.Player plyr = actor as Glade.Actors.Server.Player;
+            Glade.Actors.Server.Player player = actor as Glade.Actors.Server.Player;
 
             //remove items first
             foreach (Ingredient ingredient in recipe.ingredients)
@@ -448,7 +448,7 @@ public class Inventory
                     InventoryUpdate removeItemPacket = InventoryUpdate.RemoveItem(this, ingredient.item, (ingredient.count * count), -1);
                     removeItemPacket.OperatorId = actor.id;
                     //send inventory update to client for the player
-                    plyr.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
+                    player.Send(new Neo.Networking.Message(NeoOpCode.InventoryUpdate, removeItemPacket));
                     ApplyInventoryUpdate(removeItemPacket);
                 }
             }
@@ -490,7 +490,7 @@ public class Inventory
                 // The spawn position is relative to the chunk container, shifted half a unit left,
                 // and tagged with the actor's chunk coordinates. The asset id and diff are
                 // narrowed to short.
-                ItemData itemData = new ItemData((short)recipe.drop.item.uniqueId, (short)diff, (Vector2)actor.Position - (Vector2)actor.chunk.container.position- new Vector2(0.5f,0), 0, new Vector2Int(actor.chunk.x, actor.chunk.y));
+                ItemData itemData = new ItemData((short)recipe.drop.item.uniqueId, (short)diff, actor.Position - (Vector2)actor.chunk.container.position- new Vector2(0.5f,0), 0, new Vector2Int(actor.chunk.x, actor.chunk.y));
                 itemData.state = ItemData.State.WorldAppear;
                 // Gives the dropped item a small sideways push and a slight upward push, so drops
                 // do not land in exactly the same spot.
@@ -551,9 +551,9 @@ public class Inventory
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
             // The base validator throws on an invalid update instead of returning null; both
             // count as an impossible move here.
-            InventoryUpdate UpdateValidation = null;
-            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
-            if (UpdateValidation == null)
+            InventoryUpdate validatedUpdate = null;
+            try { validatedUpdate = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
+            if (validatedUpdate == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
                 IngameUIManager.Instance.ResetItemslot(first);
@@ -592,9 +592,9 @@ public class Inventory
             update = InventoryUpdate.SplitStackSingleInventory(this, first, second, count);
 
             update.OperatorId = Glade.Client.GameManager.Instance.player.id;
-            InventoryUpdate UpdateValidation = null;
-            try { UpdateValidation = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
-            if (UpdateValidation == null)
+            InventoryUpdate validatedUpdate = null;
+            try { validatedUpdate = ValidateInventoryUpdate(update); } catch (System.InvalidOperationException) { }
+            if (validatedUpdate == null)
             {
                 Debug.Log("Impossible move, do a ui user warning of some kind");
                 IngameUIManager.Instance.ResetItemslot(first);
@@ -618,10 +618,10 @@ public class Inventory
     {
         
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external_second);
-        InventoryUpdate[] eh =  InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        InventoryUpdate[] splitUpdates =  InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
         // A null result, or a null half for either inventory, means the move cannot be split into
         // valid per-inventory updates, so nothing is sent and the UI slot is reset.
-        if(eh == null || eh[0] == null || eh[1] == null)
+        if(splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);            
@@ -642,8 +642,8 @@ public class Inventory
     {
 
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -661,8 +661,8 @@ public class Inventory
 
         // The count is narrowed to short for the packet.
         InventoryUpdate update = InventoryUpdate.MoveItems(this_first, external_second,(short)count);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -679,8 +679,8 @@ public class Inventory
     {
 
         InventoryUpdate update = InventoryUpdate.SwapItemsBetweenInventories(this_first, external_second);
-        InventoryUpdate[] eh = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
-        if (eh == null || eh[0] == null || eh[1] == null)
+        InventoryUpdate[] splitUpdates = InventoryUpdate.SplitInventoryUpdate(update, this_first.inventory, external_second.inventory);
+        if (splitUpdates == null || splitUpdates[0] == null || splitUpdates[1] == null)
         {
             Debug.Log("Impossible move, do a ui user warning of some kind");
             IngameUIManager.Instance.ResetItemslot(this_first);
@@ -699,13 +699,13 @@ public class Inventory
     /// <param name="item"></param>
     /// <param name="count"></param>
     /// <returns>Wether item amount was more than the free space or not</returns>
-    protected virtual bool AddItemToInventory(ItemAsset item, int count, int preferedIndex = -1)
+    protected virtual bool AddItemToInventory(ItemAsset item, int count, int preferredIndex = -1)
     {
         bool filledInventory = false;
         int posToFill = 0;
         // A negative index means no preference: the first unfilled stack of the same asset,
         // otherwise the first empty slot.
-        if (preferedIndex < 0)
+        if (preferredIndex < 0)
         {
             Debug.Log("prefered index smaller zero, looking for spare slot");
             InventorySlot slot = GetUnfilledSlotOfType(item);
@@ -722,14 +722,14 @@ public class Inventory
         }
         else
         {
-            posToFill = preferedIndex;
+            posToFill = preferredIndex;
             Debug.Log("prefered index is " + posToFill);
             // A preferred slot holding another asset is abandoned for the first empty slot. A
             // preferred slot holding the same asset is kept even if full, and the overflow branch
             // handles that.
-            if (!inventorySlots[preferedIndex].isEmpty)
+            if (!inventorySlots[preferredIndex].isEmpty)
             {
-                if (inventorySlots[preferedIndex].itemAsset != item)
+                if (inventorySlots[preferredIndex].itemAsset != item)
                 {
                     Debug.Log("prefered index slot is type of another itemasset, taking spare spot");
                     posToFill = GetFreeSpotInInventory();
@@ -794,41 +794,41 @@ public class Inventory
     /// </summary>
     /// <param name="itemAsset"></param>
     /// <returns>The position where the item were reduced</returns>
-    private int ReduceItem(ItemAsset itemAsset, int count, int preferedIndex = -1)
+    private int ReduceItem(ItemAsset itemAsset, int count, int preferredIndex = -1)
     {
         //1. find a slot with the prefered itemAsset
-        InventorySlot sltToFill = null;
-        if (preferedIndex < 0)
+        InventorySlot slotToReduce = null;
+        if (preferredIndex < 0)
         {
             Debug.Log("prefered index smaller zero, for a slot with same item");
-            sltToFill = GetSlotOfType(itemAsset);
+            slotToReduce = GetSlotOfType(itemAsset);
         }
         else
         {
-            Debug.Log("prefered index is " + preferedIndex);
-            sltToFill = inventorySlots[preferedIndex];
+            Debug.Log("prefered index is " + preferredIndex);
+            slotToReduce = inventorySlots[preferredIndex];
         }
 
-        // Both counts are cast to int before subtracting, so the difference can go negative
-        // instead of wrapping. Example: the slot holds 3 and 5 are removed. The slot is set to 0
-        // and the recursion takes the other 2 from the first non-empty slot of the same asset.
-        if (((int)sltToFill.count - (int)count) < 0)
+        // The difference can go negative. Example: the slot holds 3 and 5 are removed. The slot
+        // is set to 0 and the recursion takes the other 2 from the first non-empty slot of the
+        // same asset.
+        if ((slotToReduce.count - count) < 0)
         {
-            Debug.Log("reducing slot at pos " + sltToFill.index + " values will go below zero");
-            count = count - (sltToFill.count);
-            sltToFill.SetCount(0);
+            Debug.Log("reducing slot at pos " + slotToReduce.index + " values will go below zero");
+            count = count - (slotToReduce.count);
+            slotToReduce.SetCount(0);
             Debug.Log("removing " + (count) + " from another slot");
             ReduceItem(itemAsset, count);
         }
         else
         {
-            Debug.Log("reducing slot at pos " + sltToFill.index);
-            sltToFill.SetCount((sltToFill.count - count));
+            Debug.Log("reducing slot at pos " + slotToReduce.index);
+            slotToReduce.SetCount((slotToReduce.count - count));
         }
 
         // With a preferred index this is that slot, even when the recursion took the rest from
         // other slots.
-        return sltToFill.index;
+        return slotToReduce.index;
 
     }
 
@@ -839,9 +839,9 @@ public class Inventory
     /// <returns>The position where the item were deleted</returns>
     private int DeleteItem(int index)
     {
-        InventorySlot sltToDelete = inventorySlots[index];
-        sltToDelete.DeleteFromInventory();
-        return sltToDelete.index;
+        InventorySlot slotToDelete = inventorySlots[index];
+        slotToDelete.DeleteFromInventory();
+        return slotToDelete.index;
     }
 
     public void ApplyInventoryUpdate(InventoryUpdate inventoryUpdate)
@@ -850,9 +850,9 @@ public class Inventory
         Debug.Log("Recieved Inventory update");
         if (inventoryUpdate.state == InventoryUpdate.State.SwapIndex)
         {
-            // A target of 0 is treated the same as Actor. Chest updates are ignored by every
-            // branch here.
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            // A Tile target is treated the same as Actor. Updates between two inventories are
+            // ignored by every branch here.
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying swap");
                 int index = inventoryUpdate.index;
@@ -860,35 +860,35 @@ public class Inventory
 
                 // Both swap and index change go through the non-user path of SwapPlaces, which
                 // moves the slot objects directly.
-                SwapPlaces((int)index, (int)newIndex, false);
+                SwapPlaces(index, newIndex, false);
             }
         }
 
         if (inventoryUpdate.state == InventoryUpdate.State.ChangeIndex)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Change Index");
                 int index = inventoryUpdate.index;
                 int newIndex = inventoryUpdate.newIndex;
 
-                SwapPlaces((int)index, (int)newIndex, false);
+                SwapPlaces(index, newIndex, false);
             }
         }
 
         if (inventoryUpdate.state == InventoryUpdate.State.Add)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Add");
                 // index may be -1, which lets AddItemToInventory choose the slot.
-                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.index);
+                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
             }
         }
 
         if (inventoryUpdate.state == InventoryUpdate.State.Remove)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Remove");
                 ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
@@ -897,7 +897,7 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.Replace)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Replace");
                 // Delete comes first so the slot at that index is empty, and the replacement then
@@ -909,13 +909,13 @@ public class Inventory
 
         if (inventoryUpdate.state == InventoryUpdate.State.SplitStack)
         {
-            if (inventoryUpdate.target == 0 || inventoryUpdate.target == InventoryUpdate.Target.Actor)
+            if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("applying Split Stack");
                 // Reduce runs before add, and both use the same count and asset, so the total
                 // amount of the item is unchanged.
-                ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.index);
-                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), (short)inventoryUpdate.count, inventoryUpdate.newIndex);
+                ReduceItem(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.index);
+                AddItemToInventory(catalog.GetAssetOfId(inventoryUpdate.itemId), inventoryUpdate.count, inventoryUpdate.newIndex);
 
             }
         }
@@ -947,7 +947,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Add");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 // An index of -1 means no particular slot. Any other index must lie inside the
                 // grid.
                 if (inventoryUpdate.count < 0 || (inventoryUpdate.index != -1 && !IsSlotIndexInRange(inventoryUpdate.index)))
@@ -960,7 +960,7 @@ public class Inventory
                 {
                     // Without an index, the whole grid's free room for the asset must cover the
                     // count.
-                    if(getMaximumRemainingCapacity(tmp) >= inventoryUpdate.count)
+                    if(getMaximumRemainingCapacity(itemAsset) >= inventoryUpdate.count)
                     {
                         return inventoryUpdate;
                     }
@@ -970,7 +970,7 @@ public class Inventory
                 }
 
                 var slot = inventorySlots[inventoryUpdate.index];
-                if (getMaximumRemainingCapacity(tmp) >= inventoryUpdate.count)
+                if (getMaximumRemainingCapacity(itemAsset) >= inventoryUpdate.count)
                 {
                     // With an index, the grid must have room, and the chosen slot must be empty or
                     // hold the same asset id with room to stay within maxStacks.
@@ -995,7 +995,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Remove");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (inventoryUpdate.count < 0 || (inventoryUpdate.index != -1 && !IsSlotIndexInRange(inventoryUpdate.index)))
                 {
                     Debug.LogError("Validation failed");
@@ -1006,7 +1006,7 @@ public class Inventory
                 if (inventoryUpdate.index == -1)
                 {
                     // Without an index, the amount summed over all slots must cover the removal.
-                    if (GetItemCount(tmp) >= inventoryUpdate.count)
+                    if (GetItemCount(itemAsset) >= inventoryUpdate.count)
                     {
                         return inventoryUpdate;
                     }
@@ -1016,7 +1016,7 @@ public class Inventory
                 }
 
                 var slot = inventorySlots[inventoryUpdate.index];
-                if (slot.itemAsset == tmp && slot.count >= inventoryUpdate.count)
+                if (slot.itemAsset == itemAsset && slot.count >= inventoryUpdate.count)
                 {
                         return inventoryUpdate;
                 }
@@ -1037,10 +1037,10 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Replace");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 // The slot being replaced must currently hold the asset named by itemId. The
                 // replacement's count_2 must not be negative.
-                if(IsSlotIndexInRange(inventoryUpdate.index) && inventoryUpdate.count_2 >= 0 && inventorySlots[inventoryUpdate.index].itemAsset == tmp)
+                if(IsSlotIndexInRange(inventoryUpdate.index) && inventoryUpdate.count_2 >= 0 && inventorySlots[inventoryUpdate.index].itemAsset == itemAsset)
                 {
                     return inventoryUpdate;
                 }
@@ -1057,7 +1057,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating SplitStack");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (inventoryUpdate.count < 0 || !IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");
@@ -1069,11 +1069,11 @@ public class Inventory
                 if (slot1 != null)
                 {
                     // The source must hold the named asset with enough count.
-                    if(slot1.itemAsset == tmp && slot1.count >= inventoryUpdate.count)
+                    if(slot1.itemAsset == itemAsset && slot1.count >= inventoryUpdate.count)
                     {
                         // The destination may be empty or hold the same asset, but the moved count
                         // must not push it past maxStacks.
-                        if (slot2 == null|| slot2.isEmpty || (slot2.itemAsset == tmp && (slot2.count + inventoryUpdate.count <= slot2.itemAsset.maxStacks)))
+                        if (slot2 == null|| slot2.isEmpty || (slot2.itemAsset == itemAsset && (slot2.count + inventoryUpdate.count <= slot2.itemAsset.maxStacks)))
                         {
                             //valid
                             return inventoryUpdate;
@@ -1095,7 +1095,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating ChangeIndex");
-               var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+               var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (!IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");
@@ -1129,7 +1129,7 @@ public class Inventory
             if (inventoryUpdate.target == InventoryUpdate.Target.Tile || inventoryUpdate.target == InventoryUpdate.Target.Actor)
             {
                 Debug.Log("Validating Swap Index");
-                var tmp = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
+                var itemAsset = CatalogHolder.Instance.itemCatalog.GetAssetOfId(inventoryUpdate.itemId);
                 if (!IsSlotIndexInRange(inventoryUpdate.index) || !IsSlotIndexInRange(inventoryUpdate.newIndex))
                 {
                     Debug.LogError("Validation failed");

@@ -716,28 +716,28 @@ namespace Glade.Actors.Client
 
             weaponSpriteRenderer.sprite = weaponSprite;
 
-            // Going from one hand to two hands: the shield slot is marked active and any shield in
-            // it is unequipped.
+            // Going from one hand to two hands: the shield slot is marked disabled and any shield
+            // in it is unequipped.
             if (!MainHand.twoHanded && item.twoHanded)
             {
-                ArmorItemAsset shield = equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).itemAsset as ArmorItemAsset;
-                equipmentInventory.SetSlotActiveByArmorType(ArmorSlot.Shield, true);
+                ArmorItemAsset shield = equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield).itemAsset as ArmorItemAsset;
+                equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, true);
 
                 if (shield != null)
                 {
-                    UnEquipArmor(equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield));
+                    UnEquipArmor(equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield));
                 }
             }
 
-            // Going from two hands to one hand: the slot is marked inactive again and a stored
-            // shield is put back on.
+            // Going from two hands to one hand: the slot is enabled again and a stored shield is
+            // put back on.
             if (MainHand.twoHanded && !item.twoHanded)
             {
-                equipmentInventory.SetSlotActiveByArmorType(ArmorSlot.Shield, false);
+                equipmentInventory.SetSlotDisabledByArmorType(ArmorSlot.Shield, false);
 
-                if (!equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield).isEmpty)
+                if (!equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield).isEmpty)
                 {
-                    EquipArmor(equipmentInventory.GetSlotForOfArmorType(ArmorSlot.Shield));
+                    EquipArmor(equipmentInventory.GetSlotOfArmorType(ArmorSlot.Shield));
                 }
             }
         }

@@ -25,12 +25,10 @@ namespace Glade.Items.Consumables
 
         public override bool OnAction(Actor owner, Vector2 aimVector, Vector3 position)
         {
-            bool result = true;
-            
-			if (result && sfx != null)
+			if (sfx != null)
 				sfx.PlayOneShot(owner.gameObject);
 
-            return result;
+            return true;
         }
 
         public override void OnActionServer(Actor owner, Vector2 aimVector, Vector3 position)
@@ -56,11 +54,11 @@ namespace Glade.Items.Consumables
                 return;
             }
 
-            var iu = InventoryUpdate.RemoveItem(owner.inventory, this, 1, -1);
-            owner.inventory.ApplyInventoryUpdate(iu);
+            var inventoryUpdate = InventoryUpdate.RemoveItem(owner.inventory, this, 1, -1);
+            owner.inventory.ApplyInventoryUpdate(inventoryUpdate);
 
             if (owner is Glade.Actors.Server.Player)
-                ((Glade.Actors.Server.Player)owner).Send(new Message(NeoOpCode.InventoryUpdate, iu));
+                ((Glade.Actors.Server.Player)owner).Send(new Message(NeoOpCode.InventoryUpdate, inventoryUpdate));
         }
 
         public override void OnEquip(Actor owner)
