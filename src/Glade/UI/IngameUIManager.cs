@@ -91,7 +91,7 @@ namespace Glade.UI
 		[Header("Health/Mana Display Boss")]
 		public GameObject BossHealthbarPrefab;
 
-		GameObject BossHelathBarInstance;
+		GameObject BossHealthBarInstance;
 		Image BossHealthBarFilledImage;
 
 		Actor CurrentBoss;
@@ -466,9 +466,9 @@ namespace Glade.UI
 			CurrentBoss = boss;
 			CurrentBoss.OnHpChange += UpdateBossHealthbar;
 
-			if (BossHelathBarInstance == null)
+			if (BossHealthBarInstance == null)
 			{
-				BossHelathBarInstance = Instantiate(BossHealthbarPrefab, HpBarCanvas.transform);
+				BossHealthBarInstance = Instantiate(BossHealthbarPrefab, HpBarCanvas.transform);
 			}
 			// The health argument is ignored. The fill is read from the boss itself.
 			UpdateBossHealthbar(boss, 0);
@@ -481,13 +481,13 @@ namespace Glade.UI
 
 			CurrentBoss = null;
 
-			if (BossHelathBarInstance != null)
-				Destroy(BossHelathBarInstance);
+			if (BossHealthBarInstance != null)
+				Destroy(BossHealthBarInstance);
 		}
 
 		void UpdateBossHealthbar(IDamageable damageable, short health)
 		{
-			BossHelathBarInstance.GetComponent<Image>().fillAmount = (float) damageable.Health / damageable.HealthMax;
+			BossHealthBarInstance.GetComponent<Image>().fillAmount = (float) damageable.Health / damageable.HealthMax;
 		}
 
 		public void UpdatePlayerHealthbar(IDamageable actor, short health)
