@@ -327,7 +327,7 @@ namespace Glade.UI
 		/// The external inventory is checked first, and only while it is open. The hotbar is never
 		/// checked. Returns null when no inventory is under pos.
 		/// </summary>
-		public InventoryWorld TestDropToOtherInventorys(Vector2 pos)
+		public InventoryWorld TestDropToOtherInventories(Vector2 pos)
 		{
 			if (state == InventoryState.ExternalInventory && ExternalInventory.IsPositionInsideInventory(pos))
 			{

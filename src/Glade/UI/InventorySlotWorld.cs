@@ -125,7 +125,7 @@ namespace Glade.UI
             isDragged = false;
 
             // Checked first, but a drop inside this inventory takes precedence.
-            var otherInventoryWorld = IngameUIManager.Instance.TestDropToOtherInventorys(eventData.position);
+            var otherInventoryWorld = IngameUIManager.Instance.TestDropToOtherInventories(eventData.position);
 
             // drop to this inventory
             if (inventoryWorld.IsPositionInsideInventory(eventData.position))

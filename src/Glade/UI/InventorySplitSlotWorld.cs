@@ -39,7 +39,7 @@ namespace Glade.UI {
             // A slot whose own inventory window is not interactable only resets on release.
             if (OriginalSlot.inventoryWorld.interactable) {
 
-                InventoryWorld otherInventory = IngameUIManager.Instance.TestDropToOtherInventorys(position);
+                InventoryWorld otherInventory = IngameUIManager.Instance.TestDropToOtherInventories(position);
                 // Inventories without an actor belong to a tile, so the sound plays at the tile's
                 // position.
                 if (OriginalSlot.inventorySlot.inventory.actor != null) {
