@@ -21,7 +21,7 @@ namespace Glade.UI
         public RecipeAnnouncement recipeBottom;
         Animator _animator;
         bool visible;
-        int currectIndex;
+        int currentIndex;
         Canvas canvas;
 
         void Start()
@@ -90,7 +90,7 @@ namespace Glade.UI
             recipeTop.SetRecipe(recipeDisplayQueue[0]);
             recipeBottom.Hide();
             // The first card is shown straight away, so the loop starts from index 1.
-            currectIndex++;
+            currentIndex++;
 
             // Waits out any time the inventory hides the canvas so cards are not cycled unseen.
             while(!canvas.enabled)
@@ -99,20 +99,20 @@ namespace Glade.UI
             }
 
             yield return new WaitForSeconds(0.5f);
-            while(currectIndex < recipeDisplayQueue.Count)
+            while(currentIndex < recipeDisplayQueue.Count)
             {
                 while(!canvas.enabled)
                 {
                     yield return null;
                 }
                 yield return new WaitForSeconds(2.5f);
-                recipeBottom.SetRecipe(recipeDisplayQueue[currectIndex]);
+                recipeBottom.SetRecipe(recipeDisplayQueue[currentIndex]);
                 // Moves the incoming card into sibling slot 1, which changes its draw order
                 // relative to the outgoing card.
                 recipeBottom.transform.SetSiblingIndex(1);
                 recipeBottom.Appear();
                 recipeTop.Disappear();
-                currectIndex++;
+                currentIndex++;
                 // Swap roles so the card just shown becomes recipeTop and is the one faded out
                 // next time.
                 RecipeAnnouncement temp = recipeBottom;
@@ -128,7 +128,7 @@ namespace Glade.UI
         {
             // The queue is reset before the delay, so recipes announced during the one-second fade
             // are dropped unless Appear stops this coroutine first.
-            currectIndex = 0;
+            currentIndex = 0;
             recipeDisplayQueue.Clear();
             yield return new WaitForSeconds(delay);
             gameObject.SetActive(false);
