@@ -83,7 +83,7 @@ namespace Glade.UI
             UpdateValue();
         }
 
-        void SetResultion(Resolution resolution)
+        void SetResolution(Resolution resolution)
         {
             currentResolution = resolution;
             // Uses the live fullscreen mode, so a pending change on the fullscreen setting is not
@@ -95,7 +95,7 @@ namespace Glade.UI
             base.Apply();
             try
             {
-                SetResultion(resolutions[index]);
+                SetResolution(resolutions[index]);
             }catch(Exception)
             {
 
