@@ -36,7 +36,7 @@ namespace Glade.Editor.Map
             MapEditorUIManager.Instance.NotifySelectedLayerChanged(Layer);
         }
 
-        public void resetBackgronudColor()
+        public void ResetBackgroundColor()
         {
             background.color = normalColor;
         }

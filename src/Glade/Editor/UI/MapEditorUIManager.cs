@@ -92,7 +92,7 @@ namespace Glade.Editor.UI
 			// highlight.
 			if (newLayer != selectedLayer)
 			{
-				layerUIs[selectedLayer].resetBackgronudColor();
+				layerUIs[selectedLayer].ResetBackgroundColor();
 				selectedLayer = newLayer;
 			}
 		}
