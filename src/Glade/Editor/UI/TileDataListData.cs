@@ -41,10 +41,10 @@ namespace Glade.Editor.UI
 			Children = new List<ListData>();
 		}
 
-		public void SelectItemAsset(bool toogle)
+		public void SelectItemAsset(bool toggle)
 		{
 			// Only the selected state acts; a deselect leaves the current tile unchanged.
-			if (toogle) {
+			if (toggle) {
 				MapEditorPlayer.Instance.SetCurrentTile(asset);
 			}
 		}
