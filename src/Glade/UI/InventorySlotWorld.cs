@@ -43,9 +43,7 @@ namespace Glade.UI
 
         public void Init()
         {
-            var uiSlot = this;
-
-            uiSlot.image.sprite = inventorySlot.itemAsset.sprite;
+            image.sprite = inventorySlot.itemAsset.sprite;
 
             // add count text to inventory item slot
             var count = inventorySlot.count;
@@ -53,12 +51,12 @@ namespace Glade.UI
             // Only stackable items show a counter. A maxStacks of 1 hides it.
             if (inventorySlot.itemAsset.maxStacks != 1)
             {
-                uiSlot.countText.text = count.ToString();
-                uiSlot.countTextShadow.text = count.ToString();
+                countText.text = count.ToString();
+                countTextShadow.text = count.ToString();
             }
             else
             {
-                uiSlot.counter.gameObject.SetActive(false);
+                counter.gameObject.SetActive(false);
             }
         }
 
