@@ -525,7 +525,7 @@ namespace Glade.UI
 			else
 			{
 				healthBarImage.gameObject.SetActive(true);
-				healthBarImage.transform.Find("Bar").GetComponent<Image>().fillAmount = ((float)actor.Health / (float)actor.HealthMax);
+				healthBarImage.transform.Find("Bar").GetComponent<Image>().fillAmount = ((float)actor.Health / actor.HealthMax);
 			}
 		}
 

@@ -127,17 +127,17 @@ namespace Glade.Editor.UI
 		{
 			// Setting the value without notify keeps the dropdown's change callbacks from firing
 			// when the map is loaded.
-			BiomeDropdown.SetValueWithoutNotify((int) (byte) biome);
+			BiomeDropdown.SetValueWithoutNotify((byte) biome);
 		}
 		
 		public void SetSelectedRarity(MapMeta.Rarity rarity)
 		{
-			RarityDropdown.SetValueWithoutNotify((int) (byte) rarity);
+			RarityDropdown.SetValueWithoutNotify((byte) rarity);
 		}
 		
 		public void SetSelectedMapType(MapMeta.MapType type)
 		{
-			MapTypeDropdown.SetValueWithoutNotify((int) (byte) type);
+			MapTypeDropdown.SetValueWithoutNotify((byte) type);
 		}
 	}
 }
