@@ -87,11 +87,11 @@ namespace Glade.UI {
                 message = message.Substring(0, maxSpeechLength);
                 message += "...";
             }
-            var temp = Instantiate(SpeechBubblePrefab, offset, Quaternion.identity);
+            var bubbleObject = Instantiate(SpeechBubblePrefab, offset, Quaternion.identity);
             // worldPositionStays false keeps the offset as a local position, so the bubble sits
             // above the actor and moves with it.
-            temp.transform.SetParent(actor.transform, false);
-            var bubble = temp.GetComponent<SpeechBubble>();
+            bubbleObject.transform.SetParent(actor.transform, false);
+            var bubble = bubbleObject.GetComponent<SpeechBubble>();
             bubble.SetText(message);
             ActorSpeechBubbles.Add(actor, bubble);
             SpeechBubbleRemovals[actor] = StartCoroutine(DestroySpeechBubble(actor, duration));
