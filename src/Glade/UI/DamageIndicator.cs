@@ -24,15 +24,15 @@ namespace Glade.UI {
         }
 
         public void SetValue(int value) {
-            var temp = value.ToString();
+            var valueText = value.ToString();
             // Zero damage shows a red X that rises straight up.
             if (value==0){
                 text.text = "<color=red>X</color>";
                 shadow.text = "X";
                 vec.x = 0f;
             } else {
-                text.text = temp;
-                shadow.text = temp;
+                text.text = valueText;
+                shadow.text = valueText;
             }
             // The indicator removes itself expireTime seconds after its value is set.
             Destroy(gameObject, expireTime);
