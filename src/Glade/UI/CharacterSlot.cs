@@ -30,8 +30,8 @@ namespace Glade.UI
         public void SetIndex(int index) { this.index = index; }
         public void SetName(string name)
         {
-            var textC = nametag.GetComponentsInChildren<TMP_Text>();
-            foreach (var t in textC)
+            var texts = nametag.GetComponentsInChildren<TMP_Text>();
+            foreach (var t in texts)
             {
                 t.SetText(name);
             }
