@@ -115,12 +115,12 @@ namespace Glade.UI
         }
         protected void AddItem(InventorySlot inventorySlot)
         {
-            var InventorySlotObject = Instantiate(ItemPrefab, GetParentForIndex(inventorySlot.index)).GetComponent<InventorySlotWorld>();
-            InventorySlotObject.inventorySlot = inventorySlot;
-            InventorySlotObject.inventoryWorld = this;
-            InventorySlotObject.Init();
+            var inventorySlotWorld = Instantiate(ItemPrefab, GetParentForIndex(inventorySlot.index)).GetComponent<InventorySlotWorld>();
+            inventorySlotWorld.inventorySlot = inventorySlot;
+            inventorySlotWorld.inventoryWorld = this;
+            inventorySlotWorld.Init();
             // Dictionary.Add throws if this slot already has an icon.
-            itemUiDict.Add(inventorySlot, InventorySlotObject);
+            itemUiDict.Add(inventorySlot, inventorySlotWorld);
         }
 
         public virtual void SetVisibleState(InventoryState state)
