@@ -59,7 +59,7 @@ namespace Glade.UI
         /// Stops repeating while still held and resets the hold time, so a new press starts again
         /// from the start of the curve.
         /// </summary>
-        public void MiniStop()
+        public void StopRepeating()
         {
             holding = false;
             holdTimeStamp = Time.time;

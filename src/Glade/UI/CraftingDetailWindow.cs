@@ -190,7 +190,7 @@ namespace Glade.UI {
                 // would no longer be affordable, so holding stops at the largest craftable count.
                 if (moreButton.holding) {
                     if (!inventory.CheckRecipeWithCount(recipe, targetCraftCount+1)) {
-                        moreButton.MiniStop();
+                        moreButton.StopRepeating();
                     }
                 }
             } else {
