@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Glade.Items;
+using Glade.Items.Armor;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -100,10 +101,10 @@ namespace Glade.UI
             {
                 // Slots 0, 1, 2 and 8 get no item view here; GetParentForIndex subtracts 3 and
                 // would give a negative index for 0 to 2.
-                if (index != 1 &&
-                    index != 0 &&
-                    index != 2 &&
-                    index != 8 &&
+                if (index != (int) ArmorSlot.Face &&
+                    index != (int) ArmorSlot.NONE &&
+                    index != (int) ArmorSlot.Hair &&
+                    index != (int) ArmorSlot.NakedChest &&
                     !inventory.inventorySlots[index].isEmpty)
                 {
                     AddItem(inventory.inventorySlots[index]);
@@ -125,7 +126,7 @@ namespace Glade.UI
         /// </summary>
         public override Transform GetParentForIndex(int index)
         {
-            return SlotBackgrounds[index - 3].transform;
+            return SlotBackgrounds[index - (int) ArmorSlot.Head].transform;
         }
     }
 }
