@@ -40,7 +40,7 @@ namespace Glade.Editor
 		{
 			// Pan speed grows with distance: at |z| = 30 the factor is (30 - 10) / 5 = 4, and
 			// below |z| = 15 it stays at 1.
-			Vector3 d = (Vector3)((v / panSpeed) * Mathf.Max(1, (Mathf.Abs(cameraZ) - 10) / 5));
+			Vector3 d = (v / panSpeed) * Mathf.Max(1, (Mathf.Abs(cameraZ) - 10) / 5);
 			d += transform.position;
 			d.z = cameraZ;
 			transform.position = d;
