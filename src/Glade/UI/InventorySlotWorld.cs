@@ -30,7 +30,7 @@ namespace Glade.UI
         RectTransform trans;
         bool isDragged;
         float lastClickTimestamp;
-        float doubleClickMinTimeDelta = 0.5f;
+        float doubleClickMaxTimeDelta = 0.5f;
         GameObject tooltip;
         Transform tooltipPanel;
         PointerEventData pointerData;
@@ -278,7 +278,7 @@ namespace Glade.UI
             {
                 // Two left clicks less than 0.5 s apart count as a double click. Clicks during a
                 // drag are ignored.
-                if (Time.time - lastClickTimestamp < doubleClickMinTimeDelta)
+                if (Time.time - lastClickTimestamp < doubleClickMaxTimeDelta)
                 {
                     // In the player's own inventory, a double click sends the item to an open
                     // external inventory, or else quick-uses it. Any other inventory sends it to
