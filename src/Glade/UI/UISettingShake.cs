@@ -13,7 +13,7 @@ namespace Glade.UI
     public class UISettingShake : UISetting
     {
         int index;
-        int maxLength;
+        int settingCount;
         ScreenShake.Setting defaultSetting = ScreenShake.Setting.On;
 
         protected override void Setup()
@@ -21,7 +21,7 @@ namespace Glade.UI
             base.Setup();
             // Number of ScreenShake.Setting values, used for wrapping; assumes the enum values run
             // 0 to n-1.
-            maxLength = Enum.GetValues(typeof(ScreenShake.Setting)).Length;
+            settingCount = Enum.GetValues(typeof(ScreenShake.Setting)).Length;
             if (!PlayerPrefs.HasKey("Screenshake"))
             {
                 index = (int)defaultSetting;
@@ -39,7 +39,7 @@ namespace Glade.UI
             base.Increase();
 
             index++;
-            index %= maxLength;
+            index %= settingCount;
 
             UpdateValue();
         }
@@ -49,7 +49,7 @@ namespace Glade.UI
             index--;
             if (index < 0)
             {
-                index = maxLength - 1;
+                index = settingCount - 1;
             }
             UpdateValue();
         }
