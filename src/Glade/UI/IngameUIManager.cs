@@ -428,11 +428,11 @@ namespace Glade.UI
 			// The fade resumes from the current progress, and fadingSpeed is its duration in
 			// seconds. With fadingSpeed 0.5 and progress 0.4 it starts at 0.2 s. If fadingSpeed is
 			// 0, the loop is skipped and the fade jumps straight to 1.
-			for (float remainingTime = fadingProgress * fadingSpeed;
-				remainingTime < fadingSpeed;
-				remainingTime += Time.deltaTime)
+			for (float elapsedTime = fadingProgress * fadingSpeed;
+				elapsedTime < fadingSpeed;
+				elapsedTime += Time.deltaTime)
 			{
-				fadingProgress = remainingTime / fadingSpeed;
+				fadingProgress = elapsedTime / fadingSpeed;
 				PlacementGridMaterial.SetFloat("_Transparecny", BlendInCurve.Evaluate(fadingProgress));
 				yield return null;
 			}
