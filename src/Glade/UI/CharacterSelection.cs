@@ -42,7 +42,7 @@ namespace Glade.UI
         /// </summary>
         private void Reset()
         {
-            for (int i = SlotContainer.childCount, j = 0; j < i; j++)
+            for (int childCount = SlotContainer.childCount, j = 0; j < childCount; j++)
             {
                 SlotContainer.GetChild(j).gameObject.SetActive(false);
             }
