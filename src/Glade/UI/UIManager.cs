@@ -165,7 +165,7 @@ namespace Glade.UI
         /// Spawns a new copy of the registered prefab each time, so calling this twice with the
         /// same type stacks two instances. Returns null if no prefab is registered for the type.
         /// </summary>
-        public GameObject Open(UIElement.Type type, bool KeepOnSceneChange)
+        public GameObject Open(UIElement.Type type, bool keepOnSceneChange)
         {
             UIElement element = UIElements.Find(e => e.type == type);
             if (element == null)
@@ -176,7 +176,7 @@ namespace Glade.UI
             }
             GameObject newElementObject = Instantiate(element.gameObject);
             UIElement newUIElement = newElementObject.GetComponent<UIElement>();
-            if (KeepOnSceneChange) {
+            if (keepOnSceneChange) {
                 DontDestroyOnLoad(newElementObject);
             }
 
