@@ -91,7 +91,7 @@ namespace Glade.UI
 		[Header("Health/Mana Display Boss")]
 		public GameObject BossHealthbarPrefab;
 
-		GameObject BossHelathBarInstance;
+		GameObject BossHealthBarInstance;
 		Image BossHealthBarFilledImage;
 
 		Actor CurrentBoss;
@@ -327,7 +327,7 @@ namespace Glade.UI
 		/// The external inventory is checked first, and only while it is open. The hotbar is never
 		/// checked. Returns null when no inventory is under pos.
 		/// </summary>
-		public InventoryWorld TestDropToOtherInventorys(Vector2 pos)
+		public InventoryWorld TestDropToOtherInventories(Vector2 pos)
 		{
 			if (state == InventoryState.ExternalInventory && ExternalInventory.IsPositionInsideInventory(pos))
 			{
@@ -428,11 +428,11 @@ namespace Glade.UI
 			// The fade resumes from the current progress, and fadingSpeed is its duration in
 			// seconds. With fadingSpeed 0.5 and progress 0.4 it starts at 0.2 s. If fadingSpeed is
 			// 0, the loop is skipped and the fade jumps straight to 1.
-			for (float remainingTime = fadingProgress * fadingSpeed;
-				remainingTime < fadingSpeed;
-				remainingTime += Time.deltaTime)
+			for (float elapsedTime = fadingProgress * fadingSpeed;
+				elapsedTime < fadingSpeed;
+				elapsedTime += Time.deltaTime)
 			{
-				fadingProgress = remainingTime / fadingSpeed;
+				fadingProgress = elapsedTime / fadingSpeed;
 				PlacementGridMaterial.SetFloat("_Transparecny", BlendInCurve.Evaluate(fadingProgress));
 				yield return null;
 			}
@@ -466,9 +466,9 @@ namespace Glade.UI
 			CurrentBoss = boss;
 			CurrentBoss.OnHpChange += UpdateBossHealthbar;
 
-			if (BossHelathBarInstance == null)
+			if (BossHealthBarInstance == null)
 			{
-				BossHelathBarInstance = Instantiate(BossHealthbarPrefab, HpBarCanvas.transform);
+				BossHealthBarInstance = Instantiate(BossHealthbarPrefab, HpBarCanvas.transform);
 			}
 			// The health argument is ignored. The fill is read from the boss itself.
 			UpdateBossHealthbar(boss, 0);
@@ -481,13 +481,13 @@ namespace Glade.UI
 
 			CurrentBoss = null;
 
-			if (BossHelathBarInstance != null)
-				Destroy(BossHelathBarInstance);
+			if (BossHealthBarInstance != null)
+				Destroy(BossHealthBarInstance);
 		}
 
 		void UpdateBossHealthbar(IDamageable damageable, short health)
 		{
-			BossHelathBarInstance.GetComponent<Image>().fillAmount = (float) damageable.Health / damageable.HealthMax;
+			BossHealthBarInstance.GetComponent<Image>().fillAmount = (float) damageable.Health / damageable.HealthMax;
 		}
 
 		public void UpdatePlayerHealthbar(IDamageable actor, short health)
@@ -525,7 +525,7 @@ namespace Glade.UI
 			else
 			{
 				healthBarImage.gameObject.SetActive(true);
-				healthBarImage.transform.Find("Bar").GetComponent<Image>().fillAmount = ((float)actor.Health / (float)actor.HealthMax);
+				healthBarImage.transform.Find("Bar").GetComponent<Image>().fillAmount = ((float)actor.Health / actor.HealthMax);
 			}
 		}
 

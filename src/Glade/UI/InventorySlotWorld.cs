@@ -30,7 +30,7 @@ namespace Glade.UI
         RectTransform trans;
         bool isDragged;
         float lastClickTimestamp;
-        float doubleClickMinTimeDelta = 0.5f;
+        float doubleClickMaxTimeDelta = 0.5f;
         GameObject tooltip;
         Transform tooltipPanel;
         PointerEventData pointerData;
@@ -43,9 +43,7 @@ namespace Glade.UI
 
         public void Init()
         {
-            var uiSlot = this;
-
-            uiSlot.image.sprite = inventorySlot.itemAsset.sprite;
+            image.sprite = inventorySlot.itemAsset.sprite;
 
             // add count text to inventory item slot
             var count = inventorySlot.count;
@@ -53,12 +51,12 @@ namespace Glade.UI
             // Only stackable items show a counter. A maxStacks of 1 hides it.
             if (inventorySlot.itemAsset.maxStacks != 1)
             {
-                uiSlot.countText.text = count.ToString();
-                uiSlot.countTextShadow.text = count.ToString();
+                countText.text = count.ToString();
+                countTextShadow.text = count.ToString();
             }
             else
             {
-                uiSlot.counter.gameObject.SetActive(false);
+                counter.gameObject.SetActive(false);
             }
         }
 
@@ -125,7 +123,7 @@ namespace Glade.UI
             isDragged = false;
 
             // Checked first, but a drop inside this inventory takes precedence.
-            var otherInventoryWorld = IngameUIManager.Instance.TestDropToOtherInventorys(eventData.position);
+            var otherInventoryWorld = IngameUIManager.Instance.TestDropToOtherInventories(eventData.position);
 
             // drop to this inventory
             if (inventoryWorld.IsPositionInsideInventory(eventData.position))
@@ -280,7 +278,7 @@ namespace Glade.UI
             {
                 // Two left clicks less than 0.5 s apart count as a double click. Clicks during a
                 // drag are ignored.
-                if (Time.time - lastClickTimestamp < doubleClickMinTimeDelta)
+                if (Time.time - lastClickTimestamp < doubleClickMaxTimeDelta)
                 {
                     // In the player's own inventory, a double click sends the item to an open
                     // external inventory, or else quick-uses it. Any other inventory sends it to
