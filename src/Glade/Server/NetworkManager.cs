@@ -417,7 +417,7 @@ namespace Glade.Server
         protected void RequestInventoryResync(Player player)
         {
             Debug.LogWarning("Inventorys out of sync, requesting resync for player " + player.name +" with id " + player.id);
-            player.ResyncInventorys();
+            player.ResyncInventories();
             var resyncInventoryMessage = new Message((short)NeoOpCode.RequestInventorySync, new byte[] { });
             player.Send(resyncInventoryMessage);
         }

@@ -352,7 +352,7 @@ namespace Glade.Actors.Server
 			}
 		}
 
-		public void ResyncInventorys()
+		public void ResyncInventories()
 		{
 			armorInventoryIsSetup = false;
 			inventoryIsSetup      = false;
